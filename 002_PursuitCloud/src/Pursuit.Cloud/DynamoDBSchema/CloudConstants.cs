@@ -1,0 +1,7 @@
+namespace Pursuit.Cloud.DynamoDBSchema
+{
+    public class CloudConstants
+    {
+        public const string StringNULL = "NULL";
+    }
+}

@@ -1,0 +1,9 @@
+using Pursuit.Common;
+
+namespace Pursuit.Core
+{
+    public interface IUIManager
+    {
+        void OnSessionEvent(SessionEvent sessionEvent);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Pursuit.Core
+{
+    public enum RowType
+    {
+        List,
+        Hour
+    }
+}

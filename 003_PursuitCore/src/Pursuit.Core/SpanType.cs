@@ -1,0 +1,13 @@
+namespace Pursuit.Core
+{
+    public enum SpanType
+    {
+        OneSlot,
+        StartHour,
+        ThroughHour,
+        EndHour,
+        FirstDay,
+        ThroughDay,
+        LastDay
+    }
+}

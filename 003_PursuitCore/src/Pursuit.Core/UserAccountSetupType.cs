@@ -1,0 +1,11 @@
+namespace Pursuit.Core
+{
+    public enum UserAccountSetupType
+    {
+        SignUpNewAccount,
+        LogInExistingAccount,
+        ProceedWithoutCloudAccount,
+        SpecifyExistingDataFile,
+        PreviouslyConfiguredAccount
+    }
+}

@@ -1,0 +1,7 @@
+namespace Pursuit.Core.ViewModel
+{
+    public enum MessageTone
+    {
+        Info, Success, Error
+    }
+}

@@ -1,0 +1,4 @@
+namespace Pursuit.Core
+{
+    public delegate bool WobAction(WorkObject wob);
+}

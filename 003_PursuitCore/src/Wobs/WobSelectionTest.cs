@@ -1,0 +1,4 @@
+namespace Pursuit.Core
+{
+    public delegate bool WobSelectionTest(WorkObject wob);
+}

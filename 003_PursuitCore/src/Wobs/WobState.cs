@@ -1,0 +1,7 @@
+namespace Pursuit.Core
+{
+    public enum WobState
+    {
+        Ghost, New, Available, Archived, Deleted, Purged
+    }
+}

@@ -1,0 +1,7 @@
+namespace Pursuit.Core
+{
+    public enum WorkPlanItemState
+    {
+        Ghost, AddToNode, New, Available, Deleted, Purged
+    }
+}

@@ -1,0 +1,7 @@
+namespace Pursuit.Core
+{
+    public enum WorkPlanItemType
+    {
+        PlanPeriod, TaskTime, DueDate, JournalEntry
+    }
+}

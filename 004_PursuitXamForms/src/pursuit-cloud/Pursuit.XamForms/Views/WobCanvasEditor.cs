@@ -1,0 +1,4 @@
+namespace Pursuit.XamForms.Views
+{
+    public delegate void WobCanvasEditorChangedEventHandler();
+}

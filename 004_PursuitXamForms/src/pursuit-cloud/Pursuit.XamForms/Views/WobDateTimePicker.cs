@@ -1,0 +1,6 @@
+namespace Pursuit.XamForms.Views
+{
+    using Xamarin.Forms;
+
+    public delegate void WobDateTimePickerEventHandler();
+}
