@@ -25,7 +25,7 @@ namespace Pursuit.macOS
         {
             try
             {
-                AppCore.SetState(SessionState.Startup);
+                AppCore.SetState(SessionState.Launching);
 
                 // populate from saved settings
                 AppCore.SetFeatureMode(XamForms.Helpers.Settings.FeatureMode);
@@ -37,7 +37,7 @@ namespace Pursuit.macOS
                     AppClient.UIManager,
                     AppClient.CloudLink);
 
-                Logger.DiagnosticsLevel = XamForms.Helpers.Settings.DebugLoggingOn ? LogLevel.VERBOSE : LogLevel.ERROR;
+                Logger.DiagnosticsLevel = XamForms.Helpers.Settings.DebugLoggingOn ? LogLevel.Trace : LogLevel.Error;
 
                 Logger.Trace("");
                 Logger.Trace("Starting application");

@@ -124,7 +124,7 @@ namespace Pursuit.Core
         }
 
         public Boolean HasWorkPlanItem { get { return (object)this.WobPlanItem != (object)WobPlanItem.Null; } }
-        public String PlanItemSymbol { get { return Pursuit.Core.Icon.GetSymbol(this.WobPlanItem.Type == WorkPlanItemType.TaskTime ? IconID.PlanTaskTime : IconID.PlanDueDate); } }
+        public String PlanItemSymbol { get { return Pursuit.Core.Icon.GetSymbol(this.WobPlanItem.Type == WorkPlanItemType.TaskTime ? IconID.WorkPlanTaskTime : IconID.WorkPlanDueDate); } }
         public Boolean IsTaskTimeDone { get { return (object)this.WobPlanItem != (object)WobPlanItem.Null && this.WobPlanItem.IsDone; } set { } }
         public Boolean IsTaskTimeMissed { get { return (object)this.WobPlanItem != (object)WobPlanItem.Null && this.WobPlanItem.IsInactive && !this.WobPlanItem.IsDone; } }
         public Boolean IsTaskTimeDeleted { get { return (object)this.WobPlanItem != (object)WobPlanItem.Null && this.WobPlanItem.State == WorkPlanItemState.Deleted; } }

@@ -172,16 +172,17 @@ namespace Pursuit.Core
                 var logInAuthResult = await CloudLink.BackgroundLogInAccountAsync();
                 switch (logInAuthResult)
                 {
-                    case AuthResult.Success:
+                    case AuthResult.AuthenticationSuccessful:
                         SetCloudLinkState(CloudLinkState.LoggedIn);
                         Logger.Trace("Logged in to cloud account");
                         break;
-                    case AuthResult.MissingCredentials:
-                    case AuthResult.CredentialsNotFound:
+                    case AuthResult.LogInErrorEmailAddressNotSet:
+                    case AuthResult.LogInErrorPasswordNotSet:
+                    case AuthResult.AuthenticationErrorUserNotFound:
                         SetCloudLinkState(CloudLinkState.LoggedOut);
                         Logger.Trace("Cloud account credentials missing");
                         break;
-                    case AuthResult.PasswordNotValid:
+                    case AuthResult.AuthenticationErrorIncorrectUsernameOrPassword:
                         SetCloudLinkState(CloudLinkState.AccountError);
                         Logger.Info("Password not valid");
                         break;

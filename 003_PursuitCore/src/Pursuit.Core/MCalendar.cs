@@ -281,7 +281,7 @@ namespace Pursuit.Core
                    );
         }
 
-        public static string ToStringUserFriendly(System.DateTime date)
+        public static string ToStringUserFriendly(this System.DateTime date)
         {
             return ((date.Date == MCalendar.Today)
                     ? "Today, " + date.ToString("MMM-dd") 
@@ -303,7 +303,7 @@ namespace Pursuit.Core
 
 
 
-        public static string ToStringUserFriendlyShort(System.DateTime date)
+        public static string ToStringUserFriendlyShort(this System.DateTime date)
         {
             return ((date.Date == MCalendar.Today)
                     ? "Today "

@@ -592,7 +592,7 @@ namespace Pursuit.Core
       if (this.IsReminderTimeSet)
       {
         this.ReminderTime = MCalendar.Now.AddMinutes(minutes);
-        AppCore.MemStore.FlagWobForViewUpdate(this.Wob);
+        AppCore.MemStore.FlagWobForViewUpdate((WorkObject)this.Wob);
         AppCore.MemStore.OnAlertsChanged();
       }
     }
@@ -602,7 +602,7 @@ namespace Pursuit.Core
       {
         //We can't set to 0 as then it is null, so we set it to next day so the item stays filtered til them.
         this.ReminderTime = MCalendar.Now.AddDays(1);
-        AppCore.MemStore.FlagWobForViewUpdate(this.Wob);
+        AppCore.MemStore.FlagWobForViewUpdate((WorkObject)this.Wob);
         AppCore.MemStore.OnAlertsChanged();
       }
     }
@@ -942,6 +942,7 @@ namespace Pursuit.Core
         case WorkPlanItemStatus.Future:
         case WorkPlanItemStatus.SomedayMaybe:
           return StringLater;
+        case WorkPlanItemStatus.Completed:
         case WorkPlanItemStatus.None:
           return StringNone;
         default:

@@ -65,25 +65,25 @@ namespace Pursuit.XamForms
 
             switch (AppCore.State)
             {
-                case SessionState.Starting:
+                case SessionState.Launching:
                     switch (sessionEvent)
                     {
-                        case SessionEvent.Created:
+                        case SessionEvent.AccountSetupRequired:
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 App.UIManager.NotifySyncStatus();
-                                SummonUserOnboarding(BehaviorType.FirstTimeUse);
+                                SummonUserOnboarding(BehaviorType.NewInstall);
                             });  
                             break;
 
-                        case SessionEvent.AccountUpdated:
+                        case SessionEvent.CloudLinkStatusChanged:
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 App.UIManager.NotifySyncStatus();
                             });
                             break;
 
-                        case SessionEvent.SignInSucceeded:
+                        case SessionEvent.AccountSetupComplete:
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 App.UIManager.NotifySyncStatus();
@@ -97,10 +97,11 @@ namespace Pursuit.XamForms
                     }
                     break;
 
-                case SessionState.Starting2:
-                    if (sessionEvent == SessionEvent.SignInSucceededNextLocation)
+                case SessionState.Loading:
+                    if (sessionEvent == SessionEvent.FinishedLoadingData)
                     {
                         RestoreViewOnStartUp();
+                        goto case SessionState.Active;
                     }
                     else
                     {
@@ -108,13 +109,13 @@ namespace Pursuit.XamForms
                     }
                     break;
 
-                case SessionState.Terminating:
+                case SessionState.Active:
                     switch (sessionEvent)
                     {
-                        case SessionEvent.SignOutCompleted:
+                        case SessionEvent.AutoFlush:
                             break;
 
-                        case SessionEvent.SessionLoaded:
+                        case SessionEvent.FinishedLoadingData:
                             // Set the flag which prevents another session welcome message from appearing today
                             Settings.LastSessionDate = MCalendar.Today;
                             Device.BeginInvokeOnMainThread(() =>
@@ -123,14 +124,14 @@ namespace Pursuit.XamForms
                             });
                             break;
 
-                        case SessionEvent.LibraryUpdated:
+                        case SessionEvent.AssortmentsChanged:
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 VisibleListView?.RefreshView();
                             });
                             break;
 
-                        case SessionEvent.SyncStatusChanged:
+                        case SessionEvent.CloudLinkStatusChanged:
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 VisibleListView?.RefreshView();
@@ -138,10 +139,11 @@ namespace Pursuit.XamForms
                             });
                             break;
 
-                        case SessionEvent.AccountUpdated:
+                        case SessionEvent.AccountSetupComplete:
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 App.UIManager.NotifySyncStatus();
+                                UserOnboardingPage?.OnUserAccountSetupCompleted();
                             });
                             break;
                     }
@@ -174,10 +176,10 @@ namespace Pursuit.XamForms
 
             cardView.BeforeViewClose = delegate()
             {
-                if (cardView.Wob.State != WorkObjectState.Deleted)
+                if (cardView.Wob.State != WobState.New)
                     flashMessage = cardView.Wob.Title + " created "
-                        + (cardView.Wob.Type == WobType.Knowhow
-                            ? " in project " + cardView.Wob.GetContainerOfType(WobType.Project).Title
+                        + (cardView.Wob.Type == WobType.Card
+                            ? " in project " + cardView.Wob.GetContainerOfType(WobType.Pursuit).Title
                             : " as type " + cardView.Wob.Type.ToString());
                 else
                     flashMessage = "Card wasn't created";

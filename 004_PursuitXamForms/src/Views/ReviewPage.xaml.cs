@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using static Pursuit.Core.AppCore;
 using Pursuit.Core;
 
 namespace Pursuit.XamForms.Views
@@ -31,7 +30,7 @@ namespace Pursuit.XamForms.Views
             BeginingOfWeekDate = MCalendar.BeginingOfWeek(MCalendar.Today);
             ViewPeriodStartDate = BeginingOfWeekDate;
 
-            Assortment = MemStore.LoadAssortment(AssortmentType.Review, "ReviewPageView", singletonInstanse: true);
+            Assortment = AppCore.MemStore.LoadAssortment(AssortmentType.Journal, "ReviewPageView", true);
             Assortment.SetUserDate(ViewPeriodStartDate);
             Assortment.SetPeriodLength(periodLength);
             ShowBusyIndicator();

@@ -110,12 +110,12 @@ namespace Pursuit.XamForms.Views
                 case EventType.DateChanged:
                     switch(Value.Type)
                     {
-                        case WorkPlanItemType.Note:
+                        case WorkPlanItemType.JournalEntry:
                             break;
-                        case WorkPlanItemType.Due:
+                        case WorkPlanItemType.DueDate:
                             Value.SetDueDate( DatePicker.Date );
                             break;
-                        case WorkPlanItemType.Task:
+                        case WorkPlanItemType.TaskTime:
                             Value.SetTaskDate( DatePicker.Date );
                             break;
                     }
@@ -171,9 +171,9 @@ namespace Pursuit.XamForms.Views
             CurrentValueLabel.Text = Value.DisplayValueString;
             switch(Value.Type)
             {
-                case WorkPlanItemType.Note:
+                case WorkPlanItemType.JournalEntry:
                     return;
-                case WorkPlanItemType.Due:
+                case WorkPlanItemType.DueDate:
                     TimeAndDurationSettingsPanel.IsVisible = false;
                     if( Value.DueDate == null )
                     {
@@ -190,7 +190,7 @@ namespace Pursuit.XamForms.Views
                         Remove.IsEnabled = Value.IsDone == false;
                     }
                     break;
-                case WorkPlanItemType.Task:
+                case WorkPlanItemType.TaskTime:
                     TimeAndDurationSettingsPanel.IsVisible = true;
                     if( Value.TaskDate == null )
                     {

@@ -48,20 +48,20 @@ namespace Pursuit.macOS
             {
                 if (IdentityID != null)
                 {
-                    return AccountState.Online;
+                    return AccountState.LoggedIn;
                 }
 
                 if (AccountEmailAddress.Length > 0 && AccountPassword.Length == 0)
                 {
-                    return AccountState.Confirm;
+                    return AccountState.ConfirmAccount;
                 }
 
                 if (AccountEmailAddress.Length > 0 && AccountPassword == "PROMPT")
                 {
-                    return AccountState.AskPassword;
+                    return AccountState.PasswordPrompt;
                 }
 
-                return AccountState.None;
+                return AccountState.CreateAccount;
             }
         }
 
@@ -71,10 +71,10 @@ namespace Pursuit.macOS
             {
                 switch (AccountState)
                 {
-                    case AccountState.Online: return AccountEmailAddress;
-                    case AccountState.None: return "Create Account";
-                    case AccountState.Confirm: return "Confirm Account";
-                    case AccountState.AskPassword: return "Password required";
+                    case AccountState.LoggedIn: return AccountEmailAddress;
+                    case AccountState.CreateAccount: return "Create Account";
+                    case AccountState.ConfirmAccount: return "Confirm Account";
+                    case AccountState.PasswordPrompt: return "Password required";
                     default: return AccountState.ToString();
                 }
             }
@@ -112,17 +112,17 @@ namespace Pursuit.macOS
 
                     AccountEmailAddress = accountEmailAddress;
                     AccountPassword = accountPassword;
-                    return AuthResult.Success;
+                    return AuthResult.AuthenticationSuccessful;
                 }
-                return AuthResult.ServerError;
+                return AuthResult.AuthenticationErrorNullResponseReceived;
             }
             catch (Amazon.CognitoIdentityProvider.Model.UserNotFoundException)
             {
-                return AuthResult.Unknown;
+                return AuthResult.AuthenticationErrorUserNotFound;
             }
             catch (Amazon.CognitoIdentityProvider.Model.NotAuthorizedException)
             {
-                return AuthResult.Denied;
+                return AuthResult.AuthenticationErrorIncorrectUsernameOrPassword;
             }
         }
 
@@ -150,21 +150,21 @@ namespace Pursuit.macOS
         {
             if (AccountEmailAddress.Length == 0) 
             {
-                return AuthResult.NoUsername;
+                return AuthResult.LogInErrorEmailAddressNotSet;
             }
 
             if (AccountPassword.Length == 0)
             {
-                return AuthResult.NoPassword;
+                return AuthResult.LogInErrorPasswordNotSet;
             }
 
             if (AccountPassword == "PROMPT")
             {
-                return AuthResult.PasswordPrompt;
+                return AuthResult.AuthenticationErrorIncorrectUsernameOrPassword;
             }
 
             var authResult = await AuthenticateAccountAsync(AccountEmailAddress, AccountPassword);
-            if (authResult == AuthResult.PasswordPrompt)
+            if (authResult == AuthResult.AuthenticationErrorIncorrectUsernameOrPassword)
             {
                 AccountPassword = "PROMPT";
             }

@@ -28,6 +28,7 @@ namespace Pursuit.Cloud
             CloudClient = cloudClient;
 
             Amazon.AWSConfigsDynamoDB.Context.TableNamePrefix = "Gartevan_Dev.";
+            Amazon.AWSConfigs.InitializeCollections = true;
 
             DbClient = new AmazonDynamoDBClient(CloudClient.CognitoAWSCredentials, CloudClient.AWSRegionEndpoint);
             DB = new DynamoDBContext(DbClient);
@@ -396,7 +397,7 @@ namespace Pursuit.Cloud
                             ID = item["ID"].S,
                             Ty = int.Parse(item["Ty"].N),
                             Nd = item["Nd"].S,
-                            Dn = item["Dn"].BOOL,
+                            Dn = item["Dn"].BOOL ?? false,
                             WD = item["WD"].S.ToUtcDateTime(),
                             Mn = int.Parse(item["Mn"].N),
                             Tm = int.Parse(item["Tm"].N),
@@ -756,7 +757,7 @@ namespace Pursuit.Cloud
                     putItemRequest.Item["CTi"].S = "EMPTY";
 
                 var response = await DbClient.PutItemAsync(putItemRequest);
-                IncrementRequestMeter(response.ConsumedCapacity.CapacityUnits);
+                IncrementRequestMeter(response.ConsumedCapacity.CapacityUnits ?? 0);
             }
             else
             {
@@ -802,7 +803,7 @@ namespace Pursuit.Cloud
                 request.ReturnValues = "UPDATED_NEW"; // Give me the new Ver
 
                 var response2 = await DbClient.UpdateItemAsync(request);
-                IncrementRequestMeter(response2.ConsumedCapacity.CapacityUnits);
+                IncrementRequestMeter(response2.ConsumedCapacity.CapacityUnits ?? 0);
                 sendWob.Ver = long.Parse(response2.Attributes["Ver"].N);
             }
 
@@ -839,7 +840,7 @@ namespace Pursuit.Cloud
                 };
                 var response = await DbClient.PutItemAsync(putItemRequest);
 
-                IncrementRequestMeter(response.ConsumedCapacity.CapacityUnits);
+                IncrementRequestMeter(response.ConsumedCapacity.CapacityUnits ?? 0);
             }
             else
             {
@@ -874,7 +875,7 @@ namespace Pursuit.Cloud
                 request.ReturnValues = "UPDATED_NEW"; // Give me the new Ver
 
                 var response2 = await DbClient.UpdateItemAsync(request);
-                IncrementRequestMeter(response2.ConsumedCapacity.CapacityUnits);
+                IncrementRequestMeter(response2.ConsumedCapacity.CapacityUnits ?? 0);
                 sendRelation.Ver = long.Parse(response2.Attributes["Ver"].N);
             }
         }
@@ -911,7 +912,7 @@ namespace Pursuit.Cloud
                 };
                 var response = await DbClient.PutItemAsync(putItemRequest);
 
-                IncrementRequestMeter(response.ConsumedCapacity.CapacityUnits);
+                IncrementRequestMeter(response.ConsumedCapacity.CapacityUnits ?? 0);
             }
             else
             {
@@ -948,7 +949,7 @@ namespace Pursuit.Cloud
                 request.ReturnValues = "UPDATED_NEW"; // Give me the new Ver
 
                 var response2 = await DbClient.UpdateItemAsync(request);
-                IncrementRequestMeter(response2.ConsumedCapacity.CapacityUnits);
+                IncrementRequestMeter(response2.ConsumedCapacity.CapacityUnits ?? 0);
                 sendPlanItem.Ver = long.Parse(response2.Attributes["Ver"].N);
             }
         }
@@ -981,7 +982,7 @@ namespace Pursuit.Cloud
                 };
                 var response = await DbClient.PutItemAsync(putItemRequest);
 
-                IncrementRequestMeter(response.ConsumedCapacity.CapacityUnits);
+                IncrementRequestMeter(response.ConsumedCapacity.CapacityUnits ?? 0);
             }
             else
             {
@@ -1014,7 +1015,7 @@ namespace Pursuit.Cloud
                 request.ReturnValues = "UPDATED_NEW"; // Give me the new Ver
 
                 var response2 = await DbClient.UpdateItemAsync(request);
-                IncrementRequestMeter(response2.ConsumedCapacity.CapacityUnits);
+                IncrementRequestMeter(response2.ConsumedCapacity.CapacityUnits ?? 0);
                 sendClip.Ver = long.Parse(response2.Attributes["Ver"].N);
             }
         }
@@ -1026,11 +1027,11 @@ namespace Pursuit.Cloud
                                     Ty = int.Parse(item["Ty"].N),
                                     St = int.Parse(item["St"].N),
                                     SUp = item["SUp"].S.ToUtcDateTime(),
-                                    Ac = item["Ac"].BOOL,
-                                    Dn = item["Dn"].BOOL,
-                                    Df = item["Df"].BOOL,
-                                    Im = item["Im"].BOOL,
-                                    Hi = item["Hi"].BOOL,
+                                    Ac = item["Ac"].BOOL ?? false,
+                                    Dn = item["Dn"].BOOL ?? false,
+                                    Df = item["Df"].BOOL ?? false,
+                                    Im = item["Im"].BOOL ?? false,
+                                    Hi = item["Hi"].BOOL ?? false,
                                     CTi = item["CTi"].S,
                                     CHi = item.ContainsKey("CHi") ? item["CHi"].S : null,
                                     Cr = item["Cr"].S.ToUtcDateTime(),

@@ -281,7 +281,7 @@ namespace Pursuit.Core
                 {
                     // A Kind Of Common Case
                     if (this.DueDateItem == WobPlanItem.Null
-                        || ((int)this.DueDateItem.Status > (int)WorkPlanItemStatus.ThisWeek
+                        || ((int)this.DueDateItem.Status > (int)WorkPlanItemStatus.Upcoming
                             && (this.NextTaskItem == WobPlanItem.Null
                                 || this.NextTaskItem.IsDone
                                 || ((int)this.DueDateItem.Status > (int)this.NextTaskItem.Status)
@@ -648,7 +648,7 @@ namespace Pursuit.Core
         {
             if (this.NextTaskItem == WobPlanItem.Null)
             {
-                this.CreateOrRecycleWorkPlanItem(WorkPlanItemType.TaskTime, date: MCalendar.Today);
+                this.CreateOrRecycleWorkPlanItem(WorkPlanItemType.TaskTime, dateValue: MCalendar.Today);
             }
             else
             {
@@ -659,7 +659,7 @@ namespace Pursuit.Core
         {
             if (this.NextTaskItem == WobPlanItem.Null)
             {
-                this.CreateOrRecycleWorkPlanItem(WorkPlanItemType.TaskTime, date: MCalendar.Tomorrow);
+                this.CreateOrRecycleWorkPlanItem(WorkPlanItemType.TaskTime, dateValue: MCalendar.Tomorrow);
             }
             else
             {
@@ -671,7 +671,7 @@ namespace Pursuit.Core
             var date = MCalendar.Today.AddDays(byDays);
             if (this.NextTaskItem == WobPlanItem.Null)
             {
-                this.CreateOrRecycleWorkPlanItem(WorkPlanItemType.TaskTime, date: date);
+                this.CreateOrRecycleWorkPlanItem(WorkPlanItemType.TaskTime, dateValue: date);
             }
             else
             {
@@ -687,9 +687,9 @@ namespace Pursuit.Core
         public WobPlanItem SetJournalEntry(DateTime entryDate, JournalItemEffectiveness effectiveness)
         {
             WobPlanItem journalEntry = this.GetJournalEntryItem(entryDate);
-            if (journalEntry == null && effectiveness != JournalItemEffectiveness.None)
+            if (journalEntry == null && effectiveness != JournalItemEffectiveness.NoEntry)
             {
-                journalEntry = this.CreateOrRecycleWorkPlanItem(WorkPlanItemType.JournalEntry, date: entryDate);
+                journalEntry = this.CreateOrRecycleWorkPlanItem(WorkPlanItemType.JournalEntry, dateValue: entryDate);
             }
             this.SetJournalEntry(journalEntry, effectiveness);
             return journalEntry;
@@ -700,18 +700,18 @@ namespace Pursuit.Core
             {
                 throw (new Exception("JournalEntry parameter cannot be null."));
             }
-            else if (effectiveness != JournalItemEffectiveness.None)
+            else if (effectiveness != JournalItemEffectiveness.NoEntry)
             {
                 journalEntry.SetJournalEntry(effectiveness);
 
                 // Because workPlanItem.SetJournalEntry() persists a property change, see if the entry needs to be added to List
-                if (journalEntry.State == WorkPlanItemState.Original)
+                if (journalEntry.State == WorkPlanItemState.Ghost)
                 {
                     journalEntry.OnAdded();
                     this.AddWorkPlanItem(journalEntry);
                 }
             }
-            else if (journalEntry.State != WorkPlanItemState.Original)
+            else if (journalEntry.State != WorkPlanItemState.Ghost)
             {
                 journalEntry.OnRemoved();
             }
@@ -730,7 +730,7 @@ namespace Pursuit.Core
         /// <returns></returns>
         public JournalItemEffectiveness GetJournalEntry(DateTime entryDate)
         {
-            return this.GetJournalEntryItem(entryDate)?.JournalEntryEffectiveness ?? JournalItemEffectiveness.None;
+            return this.GetJournalEntryItem(entryDate)?.JournalEntryEffectiveness ?? JournalItemEffectiveness.NoEntry;
         }
         /// <summary>
         /// Returns the JournalEntry effectiveness code of the input journalEntryItem
@@ -762,7 +762,7 @@ namespace Pursuit.Core
                     if (!resetTodayTasks)
                     {
                         resetTodayTasks = (planItem.Type == WorkPlanItemType.TaskTime
-                            && planItem.Status != prevStatus && planItem.Status == WorkPlanItemStatus.Today
+                            && planItem.Status != prevStatus && planItem.Status == WorkPlanItemStatus.ScheduleUpcoming
                             && !planItem.IsDone);
                     }
                 }
@@ -865,7 +865,7 @@ namespace Pursuit.Core
             }
 
             workPlanItem.SetWob(this);
-            if (workPlanItem.Type == WorkPlanItemType.Default)
+            if (workPlanItem.PlanType == WorkPlanItemPlanType.Default)
                 workPlanItem.SetPlanType(this.GetWorkPlanItemPlanType());
 
             this.WorkPlan.Add(workPlanItem);
@@ -1005,7 +1005,7 @@ namespace Pursuit.Core
                 this.EvaluateAttentionNeedOnTimeChanged();
                 this.TrackAttentionNeedOnTimeChange = true;
             }
-            else if (this.NextTaskItem == WobPlanItem.Null && this.DueDateItem != WobPlanItem.Null && this.DueDateItem.Status <= WorkPlanItemStatus.Tomorrow)
+            else if (this.NextTaskItem == WobPlanItem.Null && this.DueDateItem != WobPlanItem.Null && this.DueDateItem.Status <= WorkPlanItemStatus.Due)
             {
                 markModified = true;
                 this.DueDateItem.ReminderTime = MCalendar.Now;

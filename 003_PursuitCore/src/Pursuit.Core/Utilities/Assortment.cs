@@ -796,7 +796,7 @@ namespace Pursuit.Core
                         {
 							foreach(WobPlanItem workPlanItem in node.WorkPlan)
 							{
-							    if (workPlanItem.Type == WorkPlanItemType.Planning) continue;
+							    if (workPlanItem.Type == WorkPlanItemType.PlanPeriod) continue;
                                 if (workPlanItem.State == WorkPlanItemState.Deleted)
                                     continue;
                                 if (workPlanItem.Date < this.UserPeriodStartDate || workPlanItem.Date > this.UserPeriodEndDate)
@@ -845,19 +845,20 @@ namespace Pursuit.Core
 				break;
 
             case AssortmentType.ToDoList:
+                {
                 var actionableNodes = new List<WorkObject>();
 
                 //  Get sorted list of actionables in the projects they are in.
                 foreach (WorkObject project in AppCore.MemStore.Projects)
                 {
                     if (project.State == WobState.Available && !project.IsDone)
-                        project.SelectWobsInTree(actionableNodes, (WorkObject wob) => (wob.Type != WobType.Target && wob.State == WobState.Available && wob.IsActionable && !wob.IsDeferred && !wob.IsDone && wob.NextTaskItem == WobPlanItem.Null), byPosition: false);
+                        project.SelectWobsInTree(actionableNodes, (WorkObject wob) => (wob.Type != WobType.Target && wob.State == WobState.Available && wob.IsActionable && !wob.IsDeferred && !wob.IsDone && wob.NextTaskItem == WobPlanItem.Null));
                 }
 
                 foreach (WorkObject node in actionableNodes)
                 {
                     AssortmentItem nodeItem = new AssortmentItem(node, AssortmentItemStyle.Card);
-                    nodeItem.Style = node.Type == WobType.Target ? AssortmentItemStyle.DrawerItem : AssortmentItemStyle.ProjectDrawerNext;
+                    nodeItem.Style = node.Type == WobType.Target ? AssortmentItemStyle.DrawerItem : AssortmentItemStyle.ProjectDrawerItem;
 
                     WorkObject areaNode = node.GetContainerOfType(WobType.Area);
                     WorkObject ambitionNode = node.GetContainerOfType(WobType.Ambition);
@@ -878,6 +879,7 @@ namespace Pursuit.Core
                             node.Type == WobType.Card ? (int)(node.WorkPlanStatus) * 10000000000L + node.PositionInContainer : LowestPosition);
                     }
                     fetchedItems.Add(nodeItem);
+                }
                 }
                 break;
 
@@ -1044,11 +1046,11 @@ namespace Pursuit.Core
                             return true;
                         });
 
-                        this.KeyWob!.SelectWobsInTree(actionableNodes, test, byPosition: true);
+                        this.KeyWob!.SelectWobsInTree(actionableNodes, test);
 
                         foreach (WorkObject node in actionableNodes)
                         {
-                            fetchedItems.Add(new AssortmentItem(node, node.Type == WobType.Target ? AssortmentItemStyle.Card : AssortmentItemStyle.ProjectDrawerNext));
+                            fetchedItems.Add(new AssortmentItem(node, node.Type == WobType.Target ? AssortmentItemStyle.Card : AssortmentItemStyle.ProjectDrawerItem));
                         }
                     }
                     break;
@@ -1082,11 +1084,11 @@ namespace Pursuit.Core
                                         return true;
                                     });
 
-                                    section.SelectWobsInTree(actionableNodes, test, byPosition: true);
+                                    section.SelectWobsInTree(actionableNodes, test);
 
                                     foreach (WorkObject subNode in actionableNodes)
                                     {
-                                        fetchedItems.Add(new AssortmentItem(subNode, subNode.Type == WobType.Target ? AssortmentItemStyle.Card : AssortmentItemStyle.ProjectDrawerNext));
+                                        fetchedItems.Add(new AssortmentItem(subNode, subNode.Type == WobType.Target ? AssortmentItemStyle.Card : AssortmentItemStyle.ProjectDrawerItem));
                                     }
                                 }
                             }
@@ -1154,11 +1156,11 @@ namespace Pursuit.Core
                                         return true;
                                     });
 
-                                    section.SelectWobsInTree(actionableNodes, test, byPosition: true);
+                                    section.SelectWobsInTree(actionableNodes, test);
 
                                     foreach (WorkObject subNode in actionableNodes)
                                     {
-                                        fetchedItems.Add(new AssortmentItem(subNode, subNode.Type == WobType.Target ? AssortmentItemStyle.Card : AssortmentItemStyle.ProjectDrawerNext));
+                                        fetchedItems.Add(new AssortmentItem(subNode, subNode.Type == WobType.Target ? AssortmentItemStyle.Card : AssortmentItemStyle.ProjectDrawerItem));
                                     }
                                 }
                             }
@@ -1206,7 +1208,7 @@ namespace Pursuit.Core
                                     if (project.State == WobState.Available)
                                     {
                                         candidates.Add(project);
-                                        project.SelectWobsInTree(candidates, test, byPosition: true);
+                                        project.SelectWobsInTree(candidates, test);
                                     }
                                 }
                                 foreach (var node in candidates)
@@ -1234,21 +1236,21 @@ namespace Pursuit.Core
                     {
                         foreach (var node in this.KeyWob.GetContainerOfType(WobType.Pursuit)!.Items.FindAll(n => n.IsMentionType()))
                         {
-                            AssortmentItem nodeItem = new AssortmentItem(node, AssortmentItemStyle.DrawerItem);
-                            nodeItem.SetGroupingTitleOrder();
+                            AssortmentItem nodeItem = new AssortmentItem((WorkObject)node, AssortmentItemStyle.DrawerItem);
+                            nodeItem.SetGroupingTitleOrder(null);
                             fetchedItems.Add(nodeItem);
                         }
                     }
 
                     var candidates = new List<WorkObject>();
                     var test = new WobSelectionTest((n) => { return n.IsMentionType() && n.Container!.Type != WobType.Pursuit && n.State == WobState.Available; });
-                    AppCore.MemStore.RootWob.SelectWobsInTree(candidates, test, byPosition: false);
+                    AppCore.MemStore.RootWob.SelectWobsInTree(candidates, test);
 
 
                     foreach (var node in candidates)
                     {
                         AssortmentItem nodeItem = new AssortmentItem(node, AssortmentItemStyle.DrawerItem);
-                        nodeItem.SetGroupingTitleOrder(sortOrder1: 1);
+                        nodeItem.SetGroupingTitleOrder(null, groupOrder1: 1);
                         fetchedItems.Add(nodeItem);
                     }
 				}

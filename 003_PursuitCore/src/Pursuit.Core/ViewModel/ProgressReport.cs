@@ -89,7 +89,7 @@ namespace Pursuit.Core.ViewModel
                                             wobStatsRow.TaskTimeDurationMinutes[i] += projectStats.TaskTimeDurationMinutes[i];
                                     }
                                 }
-                                if (wob.WorkPlanStatus >= WorkPlanStatus.Deferred && !atLeastOneProjectWithTaskTime)
+                                if (wob.WorkPlanStatus >= WorkPlanItemStatus.Future && !atLeastOneProjectWithTaskTime)
                                 {
                                     // This is a project without any progress that is deferred or is done:
                                     // We don't want to burden the report with a list of these projects.
@@ -170,7 +170,7 @@ namespace Pursuit.Core.ViewModel
                                     atLeastOneTargetWithTaskTime = true;
                                     projectStats.TaskTimeDurationMinutes[i] += wobTargetStats.TaskTimeDurationMinutes[i];
                                 }
-                            if (projectChild.WorkPlanStatus >= WorkPlanStatus.Deferred && !atLeastOneTargetWithTaskTime)
+                            if (projectChild.WorkPlanStatus >= WorkPlanItemStatus.Future && !atLeastOneTargetWithTaskTime)
                             {
                                 // This is a 'milestone' in a project that is deferred or is done and has no task time entries:
                                 // We don't want to burden the report with a list of these empty things...
@@ -183,7 +183,7 @@ namespace Pursuit.Core.ViewModel
             }
             --IndentLevel;
             bool atLeastOneTaskTime = false;
-            if (project.WorkPlanStatus < WorkPlanStatus.Deferred)
+            if (project.WorkPlanStatus < WorkPlanItemStatus.Future)
                 atLeastOneTaskTime = true;
             else
                 for (int i = 0; i < Columns.Length; ++i)

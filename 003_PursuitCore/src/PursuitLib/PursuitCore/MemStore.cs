@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Pursuit;
 using Pursuit.Core;
-using static Pursuit.Core.AppEnum;
 
 namespace Pursuit.Core
 {
@@ -104,7 +103,6 @@ namespace Pursuit.Core
 				{
 				case WobState.Archived:
 				case WobState.Purged:
-				case WobState.ToDelete:
 				case WobState.Deleted:
 					Remove(nodeAfterSync);
 					break;
@@ -164,7 +162,7 @@ namespace Pursuit.Core
           c => c.IsContainerType(), false);
       }
 
-      if (AppCore.State == SessionState.Starting)
+      if (AppCore.State == SessionState.Launching)
 			{
 				NodesNeedingViewUpdate.Clear();
 				return;
@@ -254,7 +252,7 @@ namespace Pursuit.Core
 
 		public WorkObject GetDefaultContainer(WobType nodeType)
 		{
-			if (nodeType == WobType.Life || nodeType == WobType.Context)
+			if (nodeType == WobType.Area || nodeType == WobType.Context)
 				return this.RootWob;
 
 			return this.Wobs.FindLast(n => n.CanContainType(nodeType));
@@ -269,21 +267,21 @@ namespace Pursuit.Core
 		{
 			Projects.Clear();
 			foreach (var wip in RootWob.Items)
-				if (wip.Type == WobType.Life)
+				if (wip.Type == WobType.Area)
 					foreach (var project in wip.Items)
 						if (project.Type == WobType.Pursuit)
-							Projects.Add(project);
+							Projects.Add((WorkObject)project);
 						else if (project.Type == WobType.Ambition)
               foreach (var pursuit in project.Items)
 								if (pursuit.Type == WobType.Pursuit)
-									Projects.Add(pursuit);
+									Projects.Add((WorkObject)pursuit);
 		}
 
     public List<string> GetContainerSelectionList(WobType childNodeType)
 		{
 			List<string> nodeNames = new List<string>();
 
-			if (childNodeType == WobType.Life || childNodeType == WobType.Unset)
+			if (childNodeType == WobType.Area || childNodeType == WobType.Unset)
 				return null;
 
 			// Create selection list from container nodes

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Pursuit.Core.LocalDBSchema;
-using static Pursuit.Core.AppEnum;
 
 namespace Pursuit.Core
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Pursuit;
 using Pursuit.Core;
 using Pursuit.Core.LocalDBSchema;
-using static Pursuit.Core.AppEnum;
 
 namespace Pursuit.Core
 {

@@ -117,7 +117,7 @@ namespace Pursuit.XamForms.Views
             {
                 if (!Wob.HasPlanPeriod)
                 {
-                    var planPeriod = new WobPlanItem(WorkPlanItemType.Period);
+                    var planPeriod = new WobPlanItem(WorkPlanItemType.PlanPeriod, true);
                     planPeriod.SetPlanStartDate(MCalendar.Today);
                     planPeriod.SetPlanEndDate(MCalendar.LastDayOfThisYear.AddYears(1));
 
@@ -213,7 +213,7 @@ namespace Pursuit.XamForms.Views
 
             ParentPage.OpenPopUp(ContainerPicker);
 
-            ContainerPicker.SetInitialSelection(Wob.Container);
+            ContainerPicker.SetInitialSelection((WorkObject)Wob.Container);
             ContainerPicker.SetFocusOnSearchEntry();
         }
 

@@ -23,12 +23,12 @@ namespace Pursuit.XamForms.Views
         {
             InitializeComponent();
             CanvasEditor.OnCompleted = CavasEditor_Completed;
-            DesireLabel.Text = Core.WobTypes.GetLabelForType(Core.WobType.prime_desire);
+            DesireLabel.Text = Core.WobTypes.GetLabelForType(Core.WobType.Desire);
         }
 
         public void StartNewWob()
         {
-            Wob = new Core.WorkObject(Core.WobType.prime_desire);
+            Wob = new Core.WorkObject(Core.WobType.Desire);
             OpenWob(Wob);
         }
 
@@ -87,7 +87,7 @@ namespace Pursuit.XamForms.Views
                 OnCanceled = ContainerPicker_Canceled
             };
             ParentPage.OpenPopUp(ContainerPicker);
-            ContainerPicker.SetInitialSelection(Wob.Container);
+            ContainerPicker.SetInitialSelection((Core.WorkObject)Wob.Container);
             ContainerPicker.SetFocusOnSearchEntry();
         }
 

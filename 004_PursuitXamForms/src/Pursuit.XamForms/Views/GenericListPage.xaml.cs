@@ -56,13 +56,13 @@ namespace Pursuit.XamForms.Views
         private void AssortmentView_ItemSelected(Core.AssortmentItem selectedWobItem)
         {
             switch (selectedWobItem.WobType) {
-                case Core.WobType.pursuit:
+                case Core.WobType.Pursuit:
                     var pursuitDetailsPage = new Pages.PursuitDetails();
                     pursuitDetailsPage.OpenWob(selectedWobItem.Wob);
                     pursuitDetailsPage.ShowViewInFullScreenPage();
                     break;
 
-                case Core.WobType.card:
+                case Core.WobType.Card:
                     App.UIManager.ShowCardPopup(selectedWobItem.Wob);
                     break;
             }
@@ -70,7 +70,7 @@ namespace Pursuit.XamForms.Views
 
         private void NewCardButton_Clicked(object sender, EventArgs e)
         {
-            App.UIManager.ShowNewCardPopup(Core.WobType.card, ListView.Assortment.KeyWob);
+            App.UIManager.ShowNewCardPopup(Core.WobType.Card, ListView.Assortment.KeyWob);
         }
 
         private void UpdateView()

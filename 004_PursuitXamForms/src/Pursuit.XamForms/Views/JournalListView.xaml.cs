@@ -32,7 +32,7 @@ namespace Pursuit.XamForms.Views
 
         internal void AttachAssortment()
         {
-            Assortment = AppCore.MemStore.LoadAssortment(AssortmentType.JournalListView, "JournalListView", true);
+            Assortment = AppCore.MemStore.LoadAssortment(AssortmentType.Journal, "JournalListView", true);
             Assortment.SetUserDate(MCalendar.Today);
             Assortment.SetPeriodLength(1);
 
@@ -71,26 +71,26 @@ namespace Pursuit.XamForms.Views
 
         void JournalEntryEffectivenessButton_Clicked(AssortmentItem journalAssortmentItem)
         {
-            JournalItemEffectiveness curEffectiveness = journalAssortmentItem.WobPlanItem == WobPlanItem.NullJournalEntry ? JournalItemEffectiveness.None :
+            JournalItemEffectiveness curEffectiveness = journalAssortmentItem.WobPlanItem == WobPlanItem.NullJournalEntry ? JournalItemEffectiveness.NoEntry :
                  ((WobPlan)journalAssortmentItem.Wob).GetJournalEntry(journalAssortmentItem.WobPlanItem);
 
             JournalItemEffectiveness newEffectiveness;
             switch (curEffectiveness)
             {
-                case JournalItemEffectiveness.None:
-                    newEffectiveness = JournalItemEffectiveness.Impact;
+                case JournalItemEffectiveness.NoEntry:
+                    newEffectiveness = JournalItemEffectiveness.Satisfied;
                     break;
-                case JournalItemEffectiveness.Impact:
-                    newEffectiveness = JournalItemEffectiveness.Positive;
+                case JournalItemEffectiveness.Satisfied:
+                    newEffectiveness = JournalItemEffectiveness.Proud;
                     break;
-                case JournalItemEffectiveness.Positive:
-                    newEffectiveness = JournalItemEffectiveness.Negative;
+                case JournalItemEffectiveness.Proud:
+                    newEffectiveness = JournalItemEffectiveness.Retrogressed;
                     break;
-                case JournalItemEffectiveness.Negative:
-                    newEffectiveness = JournalItemEffectiveness.None;
+                case JournalItemEffectiveness.Retrogressed:
+                    newEffectiveness = JournalItemEffectiveness.NoEntry;
                     break;
                 default:
-                    newEffectiveness = JournalItemEffectiveness.Impact;
+                    newEffectiveness = JournalItemEffectiveness.Satisfied;
                     break;
             }
 
@@ -156,16 +156,16 @@ namespace Pursuit.XamForms.Views
                     var curEffectiveness = ((WobPlan)item.Wob).GetJournalEntry(item.WobPlanItem);
                     switch (curEffectiveness)
                     {
-                        case JournalItemEffectiveness.None:
+                        case JournalItemEffectiveness.NoEntry:
                             item.JournalEntryEffectivenessColor = whiteColor;
                             break;
-                        case JournalItemEffectiveness.Impact:
+                        case JournalItemEffectiveness.Satisfied:
                             item.JournalEntryEffectivenessColor = lightGreenColor;
                             break;
-                        case JournalItemEffectiveness.Positive:
+                        case JournalItemEffectiveness.Proud:
                             item.JournalEntryEffectivenessColor = darkGreenColor;
                             break;
-                        case JournalItemEffectiveness.Negative:
+                        case JournalItemEffectiveness.Retrogressed:
                             item.JournalEntryEffectivenessColor = redColor;
                             break;
                     }

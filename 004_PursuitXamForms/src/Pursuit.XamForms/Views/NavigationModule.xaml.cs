@@ -16,10 +16,10 @@ namespace Pursuit.XamForms.Views
 
         internal void NotifySyncStatus()
         {
-            CloudAccount.Title = AppCore.CloudLinkState == CloudLinkState.NotLoggedIn ? "Cloud: Not Connected" :
-                AppCore.CloudLinkState == CloudLinkState.Error_Account ? "Cloud: Account Error" :
-                AppCore.CloudLinkState == CloudLinkState.Error_Network ? "Cloud: Network Error" :
-                AppCore.CloudLinkState == CloudLinkState.Synchronizing ? "Cloud: Synchronizing" :
+            CloudAccount.Title = AppCore.CloudLinkState == CloudLinkState.LoggedOut ? "Cloud: Not Connected" :
+                AppCore.CloudLinkState == CloudLinkState.AccountError ? "Cloud: Account Error" :
+                AppCore.CloudLinkState == CloudLinkState.NetworkError ? "Cloud: Network Error" :
+                AppCore.CloudLinkState == CloudLinkState.SyncInProgress ? "Cloud: Synchronizing" :
                 AppCore.UnsyncedChanges ? "Cloud: Sync Pending" :
                 "Cloud: Logged In";
         }

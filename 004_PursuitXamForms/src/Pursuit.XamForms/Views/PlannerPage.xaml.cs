@@ -30,7 +30,7 @@ namespace Pursuit.XamForms.Views
 
             if (!ViewInitialized)
             {
-                Assortment assortment = AppCore.MemStore.LoadAssortment(AssortmentType.PlannerView);
+                Assortment assortment = AppCore.MemStore.LoadAssortment(AssortmentType.ToDoList, null, false);
                 ListView.AttachAssortment(assortment);
                 ViewInitialized = true;
             }
@@ -49,7 +49,7 @@ namespace Pursuit.XamForms.Views
 
         private void NewCardButton_Clicked(object sender, EventArgs e)
         {
-            App.UIManager.ShowNewCardPopup(WobType.ptask, /*parent=*/null);
+            App.UIManager.ShowNewCardPopup(WobType.Card, /*parent=*/null);
         }
 
         // Update all visible elements

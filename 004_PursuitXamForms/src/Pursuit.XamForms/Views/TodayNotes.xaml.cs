@@ -49,13 +49,13 @@ namespace Pursuit.XamForms.Views {
 
     // Menu bar button collection
     void NewCardButton_Clicked(object sender, EventArgs e) {
-      App.UIManager.ShowNewCardPopup(WobType.Note, null);
+      App.UIManager.ShowNewCardPopup(WobType.Card, null);
     }
 
     protected override void OnAppearing() {
       base.OnAppearing();
       if (!ViewInitialized) {
-        var asmt = AppCore.MemStore.LoadAssortment(AssortmentType.DailyView, null, true);
+        var asmt = AppCore.MemStore.LoadAssortment(AssortmentType.Timeline, null, true);
         asmt.IncludeActive = true;
         asmt.IncludeDeferred = true;
         if (asmt.Items == null) {

@@ -57,8 +57,8 @@ namespace Pursuit.XamForms.Views
 
         private void OnUpdateView()
         {
-            MessageValue.TextColor = (ViewModel.MessageTone == MessageTone.Bad) ? Color.Red : 
-                                     (ViewModel.MessageTone == MessageTone.Good) ? Color.Green :
+            MessageValue.TextColor = (ViewModel.MessageTone == MessageTone.Error) ? Color.Red : 
+                                     (ViewModel.MessageTone == MessageTone.Success) ? Color.Green :
                                      Color.Black;
         }
 

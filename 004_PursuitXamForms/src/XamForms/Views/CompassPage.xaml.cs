@@ -53,7 +53,7 @@ namespace Pursuit.XamForms.Views
 
             view.BeforeViewClose = () =>
             {
-                bool wobCreated = view.Wob.State != WorkObjectState.NotCreated;
+                bool wobCreated = view.Wob.State != WobState.New;
                 flashMessage = wobCreated ? $"Area of desire '{view.Wob.Title}' created." : "Card wasn't created";
             };
 
@@ -78,7 +78,7 @@ namespace Pursuit.XamForms.Views
 
             view.BeforeViewClose = () =>
             {
-                bool wobCreated = view.Wob.State != WorkObjectState.NotCreated;
+                bool wobCreated = view.Wob.State != WobState.New;
                 flashMessage = wobCreated ? $"Desire '{view.Wob.Title}' created." : "Card wasn't created";
             };
 
@@ -104,7 +104,7 @@ namespace Pursuit.XamForms.Views
 
             view.BeforeViewClose = () =>
             {
-                bool wobCreated = view.Wob.State != WorkObjectState.NotCreated;
+                bool wobCreated = view.Wob.State != WobState.New;
                 flashMessage = wobCreated ? $"Ambition '{view.Wob.Title}' created." : "Card wasn't created";
             };
 
@@ -169,7 +169,7 @@ namespace Pursuit.XamForms.Views
 
             if (!ViewInitialized)
             {
-                Assortment assortment = AppCore.MemStore.LoadAssortment(AssortmentType.All, null, false);
+                Assortment assortment = AppCore.MemStore.LoadAssortment(AssortmentType.CompassDrawer, null, false);
                 assortment.IncludeActive = true;
                 assortment.IncludeDeferred = true;
                 assortment.IncludeArchived = true;

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Pursuit.XamForms.Views
 {
-    public delegate void ContainerPickerEventHandler();
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WobContainerPicker : ContentView
     {
@@ -102,7 +101,7 @@ namespace Pursuit.XamForms.Views
         internal void UpdateView()
         {
             IgnoreUIEvents = true;
-            ContainerAssortment = new Assortment(AssortmentType.ContainersByType, ((int)SeekingWobType).ToString());
+            ContainerAssortment = new Assortment(AssortmentType.ContainerSelector, ((int)SeekingWobType).ToString(), false);
             ContainerAssortment.Open();
             ContainersList.ItemsSource = ContainerAssortment.Items;
             ContainersList.SelectedItem = ContainerAssortment.Items.Find(n => n.Wob == SelectedWob);

@@ -162,7 +162,7 @@ namespace Pursuit.Core
             {
                 while (Items.Count > 0)
                 {
-                    Items[0].MoveToContainer(Container, RelativePosition.AfterWob, this);
+                    Items[0].MoveToContainer((WorkObject)Container, RelativePosition.AfterWob, this);
                 }
             }
 
@@ -174,7 +174,7 @@ namespace Pursuit.Core
                     validConversion = false;
                 else
                 {
-                    int nonContainableCard = Items.FindIndex(n => !this.CanContainType(newWobType, n.Type));
+                    int nonContainableCard = Items.FindIndex(n => !WobRelations.CanContainType(newWobType, n.Type));
                     if (nonContainableCard >= 0)
                         validConversion = false;
                 }
@@ -208,7 +208,7 @@ namespace Pursuit.Core
             base.ConvertType(newWobType);
 
             if (validContainer != this.Container)
-                MoveToContainer(validContainer);
+                MoveToContainer((WorkObject)validContainer);
         }
 
 
@@ -433,7 +433,7 @@ namespace Pursuit.Core
             }
             if (current == null || current.Type != wobType)
                 return null;
-            return current;
+            return (WorkObject)current;
         }
 
         private bool ValidRelationship(RelationType relType, WobRelations relTarget)

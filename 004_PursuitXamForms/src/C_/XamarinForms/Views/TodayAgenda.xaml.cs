@@ -64,14 +64,14 @@ namespace Pursuit.XamForms.Views {
     void NewCardButton_Clicked(System.Object sender, System.EventArgs e) {
       // WobType.Generic is sufficient here for the generic wob type and not the application
       // specific wob type.
-      App.UIManager.ShowNewCardPopup( WobType.Generic );
+      App.UIManager.ShowNewCardPopup( WobType.Card, null );
     }
 
     protected override void OnAppearing() {
       base.OnAppearing();
 
       if (!this.ViewInitialized) {
-        var assortment = AppCore.MemStore.LoadAssortment(AssortmentType.Agenda);
+        var assortment = AppCore.MemStore.LoadAssortment(AssortmentType.Calendar, null, false);
         assortment.IncludeActive = true;
         assortment.IncludeDeferred = true;
 

@@ -75,9 +75,9 @@ namespace Pursuit.XamForms.Views
 		{
 			var page = new GenericListPage ();
 
-			if (selectedWobItem.Wob.Type == WobType.Indeterminate)
+			if (selectedWobItem.Wob.Type == WobType.Pursuit)
 			{
-				page.OpenAssortment (AssortmentType.ToDosInQuest, selectedWobItem.Wob.ID.ToString());
+				page.OpenAssortment (AssortmentType.Project, selectedWobItem.Wob.ID.ToString());
 				Navigation.PushAsync (page);
 			}
 		}
@@ -103,7 +103,7 @@ namespace Pursuit.XamForms.Views
 
 			if (!ViewInitialized)
 			{
-				var assortment = AppCore.MemStore.LoadAssortment (AssortmentType.Quests);
+				var assortment = AppCore.MemStore.LoadAssortment (AssortmentType.ProjectsDrawer, null, false);
 				assortment.IncludeActive = true;
 				assortment.IncludeDeferred = true;
 				assortment.GroupByQuests = true;

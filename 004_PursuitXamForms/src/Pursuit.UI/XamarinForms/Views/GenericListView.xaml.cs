@@ -15,7 +15,7 @@ namespace Pursuit.XamForms.Views
         internal Assortment Assortment { get; private set; }
         internal bool IsAssortmentAttached { get { return this.Assortment != null; } }
         internal bool HasAssortmentChanged { get { return AssortmentLastChangeVersion != Assortment.ChangeVersion; } }
-        internal AssortmentType Type { get { return IsAssortmentAttached ? Assortment.AssortmentType : AssortmentType.Inbox;  } }
+        internal AssortmentType Type { get { return IsAssortmentAttached ? Assortment.AssortmentType : AssortmentType.None;  } }
         internal AssortmentItem SelectedWobItem;
         internal Views.ItemSelectedEventHandler OnItemSelected;
         internal bool IsDrawerAssortment;

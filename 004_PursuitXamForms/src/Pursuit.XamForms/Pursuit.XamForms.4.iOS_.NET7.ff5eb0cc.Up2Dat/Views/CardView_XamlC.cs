@@ -39,6 +39,11 @@ namespace Pursuit.XamForms.Views
             OpenWob(Wob);
         }
 
+        public void StartNewWob()
+        {
+            New(null);
+        }
+
         public void OpenWob(WorkObject wob)
         {
             Wob = wob;
@@ -83,7 +88,7 @@ namespace Pursuit.XamForms.Views
                 OnCanceled = ContainerPicker_Canceled
             };
             ParentPage.OpenPopUp(ContainerPicker);
-            ContainerPicker.SetInitialSelection(Wob.Container);
+            ContainerPicker.SetInitialSelection((WorkObject)Wob.Container);
             ContainerPicker.SetFocusOnSearchEntry();
         }
 
@@ -145,7 +150,7 @@ namespace Pursuit.XamForms.Views
         {
             // Container picker UI
             ContainerPickerButton.IsVisible = Wob.CanBeContained() &&
-                (Wob.Type != WobType.Folder || AppCore.FeatureMode != FeatureMode.Basic);
+                (Wob.Type != WobType.Pursuit || AppCore.FeatureMode != FeatureMode.Basic);
             if (ContainerPickerButton.IsVisible)
             {
                 if (Wob.Container != null)
@@ -184,7 +189,7 @@ namespace Pursuit.XamForms.Views
                 MCalendar.ToStringUserFriendly(Wob.Updated) +
                 "｜Created " + 
                 MCalendar.ToStringUserFriendly(Wob.Created) +
-                (Wob.State == WobState.Native ? "(not yet)" : "");
+                (Wob.State == WobState.New ? "(not yet)" : "");
         }
     }
 }

@@ -28,11 +28,11 @@ namespace Pursuit.XamForms.Views
 
         public void OnUserAccountSetupCompleted()
         {
-            if (AppCore.User.UserAccountSetupType == UserAccountSetupType.PasswordResetCompleted ||
-                AppCore.User.UserAccountSetupType == UserAccountSetupType.AccountCreatedWithNoEmailConfirmation ||
-                AppCore.User.UserAccountSetupType == UserAccountSetupType.AccountCreatedWithFirstOAuthLoginNoEmailConfirmation ||
-                AppCore.User.UserAccountSetupType == UserAccountSetupType.LinkedOAuthLoginLocatedEmailConfirmation ||
-                AppCore.User.UserAccountSetupType == UserAccountSetupType.UnlinkedOAuthLoginLocatedUsernameOrPasswordFoundReset)
+            if (AppCore.User.UserAccountSetupType == UserAccountSetupType.LogInExistingAccount ||
+                AppCore.User.UserAccountSetupType == UserAccountSetupType.ProceedWithoutCloudAccount ||
+                AppCore.User.UserAccountSetupType == UserAccountSetupType.SignUpNewAccount ||
+                AppCore.User.UserAccountSetupType == UserAccountSetupType.SpecifyExistingDataFile ||
+                AppCore.User.UserAccountSetupType == UserAccountSetupType.PreviouslyConfiguredAccount)
             {
                 this.AccountView.IsVisible = false;
                 OnboardingContent.IsVisible = true;

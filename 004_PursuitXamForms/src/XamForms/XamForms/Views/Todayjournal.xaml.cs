@@ -86,7 +86,7 @@ namespace Pursuit.XamForms.Views
         }
         private void NewCardButton_Clicked(object sender, EventArgs e)
         {
-            App.UIManager.ShowNewCardPopup(WobType.Entry, null);
+            App.UIManager.ShowNewCardPopup(WobType.Card, null);
         }
 
         // ----------------------------------------------------------------------------------------

@@ -1,4 +1,5 @@
 using Pursuit.Core;
+using Pursuit.Cloud;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -19,7 +20,7 @@ namespace Pursuit.XamForms.Views {
 
         internal void NotifySyncStatus () {
             AccountSettingsButton.Text = AppCore.CloudLink.AccountStateText;
-            SyncActionButton.IsVisible = AppCore.CloudLink.AccountState != AccountState.None;
+            SyncActionButton.IsVisible = AppCore.CloudLink.AccountState != AccountState.CreateAccount;
             SyncActionButton.Text = AppCore.CloudLinkStateText;
         }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using Pursuit.Core;
+using AssortmentItem = Pursuit.Core.SampleAssortmentItem;
 
 namespace Pursuit.XamForms.DesignTimeViewModels
 {

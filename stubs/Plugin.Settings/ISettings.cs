@@ -1,0 +1,22 @@
+// Stand-in for Plugin.Settings (not served here): the settings interface the app's Helpers.Settings calls.
+using System;
+
+namespace Plugin.Settings.Abstractions
+{
+    public interface ISettings
+    {
+        string GetValueOrDefault(string key, string defaultValue);
+        bool GetValueOrDefault(string key, bool defaultValue);
+        int GetValueOrDefault(string key, int defaultValue);
+        long GetValueOrDefault(string key, long defaultValue);
+        double GetValueOrDefault(string key, double defaultValue);
+        DateTime GetValueOrDefault(string key, DateTime defaultValue);
+
+        bool AddOrUpdateValue(string key, string value);
+        bool AddOrUpdateValue(string key, bool value);
+        bool AddOrUpdateValue(string key, int value);
+        bool AddOrUpdateValue(string key, long value);
+        bool AddOrUpdateValue(string key, double value);
+        bool AddOrUpdateValue(string key, DateTime value);
+    }
+}

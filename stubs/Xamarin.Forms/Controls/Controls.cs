@@ -1,0 +1,312 @@
+// Stand-in for the Xamarin.Forms controls the project uses (Label, Button, Entry, Editor, Switch, CheckBox,
+// DatePicker, TimePicker, Picker, ActivityIndicator, BoxView): their values and events, and the
+// Send... calls that fire an event as a user would. Nothing is drawn.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Windows.Input;
+
+namespace Xamarin.Forms
+{
+    [ContentProperty("Text")]
+    public class Label : View
+    {
+        string text;
+        Color textColor = Color.Default;
+        double fontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label));
+        FontAttributes fontAttributes;
+        string fontFamily;
+        TextAlignment horizontalTextAlignment;
+        TextAlignment verticalTextAlignment;
+        LineBreakMode lineBreakMode = LineBreakMode.WordWrap;
+        int maxLines = -1;
+        Thickness padding;
+
+        public string Text { get { return text; } set { Set(ref text, value); } }
+        public Color TextColor { get { return textColor; } set { Set(ref textColor, value); } }
+        public double FontSize { get { return fontSize; } set { Set(ref fontSize, value); } }
+        public FontAttributes FontAttributes { get { return fontAttributes; } set { Set(ref fontAttributes, value); } }
+        public string FontFamily { get { return fontFamily; } set { Set(ref fontFamily, value); } }
+        public TextAlignment HorizontalTextAlignment { get { return horizontalTextAlignment; } set { Set(ref horizontalTextAlignment, value); } }
+        public TextAlignment VerticalTextAlignment { get { return verticalTextAlignment; } set { Set(ref verticalTextAlignment, value); } }
+        public LineBreakMode LineBreakMode { get { return lineBreakMode; } set { Set(ref lineBreakMode, value); } }
+        public int MaxLines { get { return maxLines; } set { Set(ref maxLines, value); } }
+        public Thickness Padding { get { return padding; } set { Set(ref padding, value); } }
+    }
+
+    public class Button : View
+    {
+        string text;
+        Color textColor = Color.Default;
+        Color borderColor = Color.Default;
+        double borderWidth = -1;
+        int cornerRadius = -1;
+        double fontSize = Device.GetNamedSize(NamedSize.Default, typeof(Button));
+        FontAttributes fontAttributes;
+        Thickness padding;
+        ImageSource imageSource;
+        ICommand command;
+        object commandParameter;
+
+        public string Text { get { return text; } set { Set(ref text, value); } }
+        public Color TextColor { get { return textColor; } set { Set(ref textColor, value); } }
+        public Color BorderColor { get { return borderColor; } set { Set(ref borderColor, value); } }
+        public double BorderWidth { get { return borderWidth; } set { Set(ref borderWidth, value); } }
+        public int CornerRadius { get { return cornerRadius; } set { Set(ref cornerRadius, value); } }
+        public double FontSize { get { return fontSize; } set { Set(ref fontSize, value); } }
+        public FontAttributes FontAttributes { get { return fontAttributes; } set { Set(ref fontAttributes, value); } }
+        public Thickness Padding { get { return padding; } set { Set(ref padding, value); } }
+        public ImageSource ImageSource { get { return imageSource; } set { Set(ref imageSource, value); } }
+        public ICommand Command { get { return command; } set { Set(ref command, value); } }
+        public object CommandParameter { get { return commandParameter; } set { Set(ref commandParameter, value); } }
+
+        public event EventHandler Clicked;
+
+        // A click as the user makes it: nothing happens on a disabled button.
+        public void SendClicked()
+        {
+            if (!IsEnabled)
+                return;
+            if (Command != null && Command.CanExecute(CommandParameter))
+                Command.Execute(CommandParameter);
+            Clicked?.Invoke(this, EventArgs.Empty);
+        }
+    }
+
+    public abstract class InputView : View
+    {
+        string text;
+        string placeholder;
+        Color textColor = Color.Default;
+        Color placeholderColor = Color.Default;
+        double fontSize = Device.GetNamedSize(NamedSize.Default, typeof(Entry));
+        Keyboard keyboard = Keyboard.Default;
+        bool isReadOnly;
+
+        // Setting the text (from code or as typing) raises TextChanged and updates a two-way binding.
+        public string Text
+        {
+            get { return text; }
+            set
+            {
+                string old = text;
+                if (Set(ref text, value))
+                    TextChanged?.Invoke(this, new TextChangedEventArgs(old, value));
+            }
+        }
+
+        public string Placeholder { get { return placeholder; } set { Set(ref placeholder, value); } }
+        public Color TextColor { get { return textColor; } set { Set(ref textColor, value); } }
+        public Color PlaceholderColor { get { return placeholderColor; } set { Set(ref placeholderColor, value); } }
+        public double FontSize { get { return fontSize; } set { Set(ref fontSize, value); } }
+        public Keyboard Keyboard { get { return keyboard; } set { Set(ref keyboard, value); } }
+        public bool IsReadOnly { get { return isReadOnly; } set { Set(ref isReadOnly, value); } }
+
+        public event EventHandler<TextChangedEventArgs> TextChanged;
+        public event EventHandler Completed;
+
+        // The user, editing the field, ends the edit: it has the focus, Completed, then the focus leaves.
+        public void SendCompleted()
+        {
+            Focus();
+            Completed?.Invoke(this, EventArgs.Empty);
+            Unfocus();
+        }
+    }
+
+    public class Entry : InputView
+    {
+        bool isPassword;
+        TextAlignment horizontalTextAlignment;
+
+        public bool IsPassword { get { return isPassword; } set { Set(ref isPassword, value); } }
+        public TextAlignment HorizontalTextAlignment { get { return horizontalTextAlignment; } set { Set(ref horizontalTextAlignment, value); } }
+    }
+
+    public class Editor : InputView
+    {
+    }
+
+    public class Switch : View
+    {
+        bool isToggled;
+        Color onColor = Color.Default;
+
+        public bool IsToggled
+        {
+            get { return isToggled; }
+            set
+            {
+                if (Set(ref isToggled, value))
+                    Toggled?.Invoke(this, new ToggledEventArgs(value));
+            }
+        }
+
+        public Color OnColor { get { return onColor; } set { Set(ref onColor, value); } }
+
+        public event EventHandler<ToggledEventArgs> Toggled;
+    }
+
+    public class CheckBox : View
+    {
+        bool isChecked;
+        Color color = Color.Default;
+
+        public bool IsChecked
+        {
+            get { return isChecked; }
+            set
+            {
+                if (Set(ref isChecked, value))
+                    CheckedChanged?.Invoke(this, new CheckedChangedEventArgs(value));
+            }
+        }
+
+        public Color Color { get { return color; } set { Set(ref color, value); } }
+
+        public event EventHandler<CheckedChangedEventArgs> CheckedChanged;
+    }
+
+    public class DatePicker : View
+    {
+        DateTime date = DateTime.Today;
+        DateTime minimumDate = new DateTime(1900, 1, 1);
+        DateTime maximumDate = new DateTime(2100, 12, 31);
+        string format = "d";
+        Color textColor = Color.Default;
+        double fontSize = Device.GetNamedSize(NamedSize.Default, typeof(DatePicker));
+
+        // The date part only, kept between MinimumDate and MaximumDate; a change raises DateSelected.
+        public DateTime Date
+        {
+            get { return date; }
+            set
+            {
+                var old = date;
+                if (Set(ref date, Clamp(value.Date)))
+                    DateSelected?.Invoke(this, new DateChangedEventArgs(old, date));
+            }
+        }
+
+        public DateTime MinimumDate
+        {
+            get { return minimumDate; }
+            set
+            {
+                Set(ref minimumDate, value.Date);
+                Date = date;
+            }
+        }
+
+        public DateTime MaximumDate
+        {
+            get { return maximumDate; }
+            set
+            {
+                Set(ref maximumDate, value.Date);
+                Date = date;
+            }
+        }
+
+        public string Format { get { return format; } set { Set(ref format, value); } }
+        public Color TextColor { get { return textColor; } set { Set(ref textColor, value); } }
+        public double FontSize { get { return fontSize; } set { Set(ref fontSize, value); } }
+
+        public event EventHandler<DateChangedEventArgs> DateSelected;
+
+        DateTime Clamp(DateTime value) => value < minimumDate ? minimumDate : value > maximumDate ? maximumDate : value;
+    }
+
+    public class TimePicker : View
+    {
+        TimeSpan time;
+        string format = "t";
+        Color textColor = Color.Default;
+        double fontSize = Device.GetNamedSize(NamedSize.Default, typeof(TimePicker));
+
+        // A change raises PropertyChanged("Time").
+        public TimeSpan Time { get { return time; } set { Set(ref time, value); } }
+        public string Format { get { return format; } set { Set(ref format, value); } }
+        public Color TextColor { get { return textColor; } set { Set(ref textColor, value); } }
+        public double FontSize { get { return fontSize; } set { Set(ref fontSize, value); } }
+    }
+
+    public class Picker : View
+    {
+        string title;
+        IList itemsSource;
+        int selectedIndex = -1;
+        object selectedItem;
+        Color textColor = Color.Default;
+        double fontSize = Device.GetNamedSize(NamedSize.Default, typeof(Picker));
+
+        public Picker()
+        {
+            var items = new ObservableCollection<string>();
+            items.CollectionChanged += (s, e) => SelectedIndex = Math.Min(selectedIndex, items.Count - 1);
+            Items = items;
+        }
+
+        public string Title { get { return title; } set { Set(ref title, value); } }
+        public Color TextColor { get { return textColor; } set { Set(ref textColor, value); } }
+        public double FontSize { get { return fontSize; } set { Set(ref fontSize, value); } }
+
+        // The texts shown; filled from ItemsSource when that is set.
+        public IList<string> Items { get; }
+
+        public IList ItemsSource
+        {
+            get { return itemsSource; }
+            set
+            {
+                itemsSource = value;
+                Items.Clear();
+                if (value != null)
+                    foreach (var item in value)
+                        Items.Add(item?.ToString());
+                SelectedIndex = -1;
+                OnPropertyChanged();
+            }
+        }
+
+        // A change raises SelectedIndexChanged and updates SelectedItem.
+        public int SelectedIndex
+        {
+            get { return selectedIndex; }
+            set
+            {
+                int index = Math.Max(-1, Math.Min(value, Items.Count - 1));
+                if (!Set(ref selectedIndex, index))
+                    return;
+                selectedItem = index < 0 ? null : itemsSource != null ? itemsSource[index] : Items[index];
+                OnPropertyChanged(nameof(SelectedItem));
+                SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public object SelectedItem
+        {
+            get { return selectedItem; }
+            set { SelectedIndex = value == null ? -1 : itemsSource != null ? itemsSource.IndexOf(value) : Items.IndexOf(value.ToString()); }
+        }
+
+        public event EventHandler SelectedIndexChanged;
+    }
+
+    public class ActivityIndicator : View
+    {
+        bool isRunning;
+        Color color = Color.Default;
+
+        public bool IsRunning { get { return isRunning; } set { Set(ref isRunning, value); } }
+        public Color Color { get { return color; } set { Set(ref color, value); } }
+    }
+
+    public class BoxView : View
+    {
+        Color color = Color.Default;
+
+        public Color Color { get { return color; } set { Set(ref color, value); } }
+    }
+}

@@ -1,0 +1,251 @@
+// Stand-in for Xamarin.Forms ListView and its cells: items, grouping, selection and tapping, and rows made
+// from the ItemTemplate with the item as BindingContext. The host reads rows through GetGroupHeading,
+// GetItemText and GetItemView, and taps a row with SendItemTapped.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Windows.Input;
+
+namespace Xamarin.Forms
+{
+    public abstract class Cell : Element
+    {
+        bool isEnabled = true;
+
+        public bool IsEnabled { get { return isEnabled; } set { Set(ref isEnabled, value); } }
+    }
+
+    [ContentProperty("View")]
+    public class ViewCell : Cell
+    {
+        View view;
+
+        public View View
+        {
+            get { return view; }
+            set
+            {
+                if (view != null)
+                    view.Parent = null;
+                view = value;
+                if (value != null)
+                    value.Parent = this;
+                OnPropertyChanged();
+            }
+        }
+
+        internal override IEnumerable<Element> LogicalChildren
+        {
+            get { if (view != null) yield return view; }
+        }
+    }
+
+    public class TextCell : Cell
+    {
+        string text;
+        string detail;
+        Color textColor = Color.Default;
+        Color detailColor = Color.Default;
+
+        public string Text { get { return text; } set { Set(ref text, value); } }
+        public string Detail { get { return detail; } set { Set(ref detail, value); } }
+        public Color TextColor { get { return textColor; } set { Set(ref textColor, value); } }
+        public Color DetailColor { get { return detailColor; } set { Set(ref detailColor, value); } }
+    }
+
+    public class ListView : View
+    {
+        IEnumerable itemsSource;
+        DataTemplate itemTemplate;
+        DataTemplate groupHeaderTemplate;
+        BindingBase groupDisplayBinding;
+        bool isGroupingEnabled;
+        object selectedItem;
+        bool hasUnevenRows;
+        int rowHeight = -1;
+        SeparatorVisibility separatorVisibility;
+        Color separatorColor = Color.Default;
+        ListViewSelectionMode selectionMode = ListViewSelectionMode.Single;
+        readonly Dictionary<object, Cell> cells = new Dictionary<object, Cell>(ReferenceEqualityComparer.Instance);
+
+        public IEnumerable ItemsSource
+        {
+            get { return itemsSource; }
+            set
+            {
+                itemsSource = value;
+                ClearCells();
+                OnPropertyChanged();
+            }
+        }
+
+        public DataTemplate ItemTemplate
+        {
+            get { return itemTemplate; }
+            set
+            {
+                itemTemplate = value;
+                ClearCells();
+                OnPropertyChanged();
+            }
+        }
+
+        public DataTemplate GroupHeaderTemplate { get { return groupHeaderTemplate; } set { Set(ref groupHeaderTemplate, value); } }
+        public BindingBase GroupDisplayBinding { get { return groupDisplayBinding; } set { Set(ref groupDisplayBinding, value); } }
+        public bool IsGroupingEnabled { get { return isGroupingEnabled; } set { Set(ref isGroupingEnabled, value); } }
+        public bool HasUnevenRows { get { return hasUnevenRows; } set { Set(ref hasUnevenRows, value); } }
+        public int RowHeight { get { return rowHeight; } set { Set(ref rowHeight, value); } }
+        public SeparatorVisibility SeparatorVisibility { get { return separatorVisibility; } set { Set(ref separatorVisibility, value); } }
+        public Color SeparatorColor { get { return separatorColor; } set { Set(ref separatorColor, value); } }
+        public ListViewSelectionMode SelectionMode { get { return selectionMode; } set { Set(ref selectionMode, value); } }
+
+        // A change raises ItemSelected.
+        public object SelectedItem
+        {
+            get { return selectedItem; }
+            set
+            {
+                if (ReferenceEquals(selectedItem, value))
+                    return;
+                selectedItem = value;
+                OnPropertyChanged();
+                ItemSelected?.Invoke(this, new SelectedItemChangedEventArgs(value, IndexOf(value).Index));
+            }
+        }
+
+        public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
+        public event EventHandler<ItemTappedEventArgs> ItemTapped;
+        public event EventHandler<ScrollToRequestedEventArgs> ScrollToRequested;
+
+        public void ScrollTo(object item, ScrollToPosition position, bool animated)
+        {
+            ScrollToRequested?.Invoke(this, new ScrollToRequestedEventArgs(item, position, animated));
+        }
+
+        // The user taps the row of item: it becomes the selection, then ItemTapped.
+        public void SendItemTapped(object item)
+        {
+            if (SelectionMode != ListViewSelectionMode.None)
+                SelectedItem = item;
+            var place = IndexOf(item);
+            ItemTapped?.Invoke(this, new ItemTappedEventArgs(place.Group, item, place.Index));
+        }
+
+        // A group's heading: GroupDisplayBinding, else the GroupHeaderTemplate's texts, else its Heading, else ToString().
+        public string GetGroupHeading(object group)
+        {
+            if (group == null)
+                return null;
+            if (groupDisplayBinding is Binding binding)
+                return binding.Evaluate(group)?.ToString();
+            if (groupHeaderTemplate != null)
+            {
+                var header = CreateCell(groupHeaderTemplate, group);
+                string text = TextOf(header);
+                if (!string.IsNullOrEmpty(text))
+                    return text;
+            }
+            var heading = group.GetType().GetProperty("Heading");
+            if (heading != null)
+                return heading.GetValue(group)?.ToString();
+            return group.ToString();
+        }
+
+        // A row's text: the visible texts of its cell joined with " | ", else the item's Title, else ToString().
+        public string GetItemText(object item)
+        {
+            if (item == null)
+                return null;
+            string text = TextOf(GetCell(item));
+            if (!string.IsNullOrEmpty(text))
+                return text;
+            var title = item.GetType().GetProperty("Title");
+            if (title != null)
+                return title.GetValue(item)?.ToString();
+            return item.ToString();
+        }
+
+        // The view of item's row (made once from the ItemTemplate), or null.
+        public View GetItemView(object item) => (GetCell(item) as ViewCell)?.View;
+
+        Cell GetCell(object item)
+        {
+            if (item == null || itemTemplate == null)
+                return null;
+            if (!cells.TryGetValue(item, out var cell))
+            {
+                cell = CreateCell(itemTemplate, item);
+                cells[item] = cell;
+            }
+            return cell;
+        }
+
+        Cell CreateCell(DataTemplate template, object context)
+        {
+            var content = template.CreateContent();
+            var cell = content as Cell ?? new ViewCell { View = (View)content };
+            cell.BindingContext = context;
+            cell.Parent = this;
+            return cell;
+        }
+
+        void ClearCells()
+        {
+            foreach (var cell in cells.Values)
+                cell.Parent = null;
+            cells.Clear();
+        }
+
+        static string TextOf(Cell cell)
+        {
+            if (cell is TextCell textCell)
+                return string.IsNullOrEmpty(textCell.Detail) ? textCell.Text : textCell.Text + " | " + textCell.Detail;
+            if (cell is ViewCell viewCell && viewCell.View != null)
+            {
+                var texts = new List<string>();
+                CollectTexts(viewCell.View, texts);
+                return string.Join(" | ", texts);
+            }
+            return null;
+        }
+
+        static void CollectTexts(Element element, List<string> texts)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+                return;
+            string text = element is Label label ? label.Text : element is Button button ? button.Text : null;
+            if (!string.IsNullOrEmpty(text))
+                texts.Add(text);
+            foreach (var child in Internals.ElementTree.Children(element))
+                CollectTexts(child, texts);
+        }
+
+        (object Group, int Index) IndexOf(object item)
+        {
+            if (item == null || itemsSource == null)
+                return (null, -1);
+            if (!isGroupingEnabled)
+                return (null, Find(itemsSource, item));
+            foreach (var group in itemsSource)
+                if (group is IEnumerable items)
+                {
+                    int index = Find(items, item);
+                    if (index >= 0)
+                        return (group, index);
+                }
+            return (null, -1);
+        }
+
+        static int Find(IEnumerable items, object item)
+        {
+            int i = 0;
+            foreach (var candidate in items)
+            {
+                if (Equals(candidate, item))
+                    return i;
+                i++;
+            }
+            return -1;
+        }
+    }
+}

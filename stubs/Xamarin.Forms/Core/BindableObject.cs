@@ -1,0 +1,378 @@
+// Stand-in for Xamarin.Forms (BindableObject, Element, bindings): plain C# properties that report their
+// changes, a BindingContext inherited by children, and {Binding} kept up to date through INotifyPropertyChanged.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Xamarin.Forms.Internals;
+
+namespace Xamarin.Forms
+{
+    public abstract class BindableObject : INotifyPropertyChanged
+    {
+        object bindingContext;
+        bool bindingContextSetExplicitly;
+        internal Dictionary<string, BindingExpression> Bindings;
+        internal readonly Dictionary<string, object> AttachedValues = new Dictionary<string, object>();
+
+        public event PropertyChangedEventHandler PropertyChanged;
+        public event EventHandler BindingContextChanged;
+
+        public object BindingContext
+        {
+            get { return bindingContext; }
+            set
+            {
+                bindingContextSetExplicitly = true;
+                SetBindingContext(value);
+            }
+        }
+
+        internal void InheritBindingContext(object context)
+        {
+            if (!bindingContextSetExplicitly)
+                SetBindingContext(context);
+        }
+
+        void SetBindingContext(object context)
+        {
+            bool changed = !ReferenceEquals(bindingContext, context);
+            bindingContext = context;
+            if (Bindings != null)
+                foreach (var expression in new List<BindingExpression>(Bindings.Values))
+                    expression.Apply(context);
+            OnBindingContextChanged();
+            if (changed)
+            {
+                BindingContextChanged?.Invoke(this, EventArgs.Empty);
+                OnPropertyChanged(nameof(BindingContext));
+            }
+        }
+
+        protected virtual void OnBindingContextChanged()
+        {
+        }
+
+        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            if (Bindings != null && propertyName != null && Bindings.TryGetValue(propertyName, out var expression))
+                expression.TargetChanged();
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        // Sets a backing field and reports the change; false when the value was already there.
+        internal bool Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value))
+                return false;
+            field = value;
+            OnPropertyChanged(propertyName);
+            return true;
+        }
+
+        internal void SetBinding(PropertyInfo property, BindingBase binding)
+        {
+            if (Bindings == null)
+                Bindings = new Dictionary<string, BindingExpression>();
+            var expression = new BindingExpression(this, property, (Binding)binding);
+            Bindings[property.Name] = expression;
+            expression.Apply(bindingContext);
+        }
+    }
+
+    public enum BindingMode
+    {
+        Default,
+        TwoWay,
+        OneWay,
+        OneWayToSource,
+        OneTime
+    }
+
+    public interface IValueConverter
+    {
+        object Convert(object value, Type targetType, object parameter, CultureInfo culture);
+        object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
+    }
+
+    public abstract class BindingBase
+    {
+        public BindingMode Mode { get; set; }
+        public string StringFormat { get; set; }
+    }
+
+    public sealed class Binding : BindingBase
+    {
+        public const string SelfPath = ".";
+
+        public Binding()
+        {
+        }
+
+        public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null,
+            object converterParameter = null, string stringFormat = null, object source = null)
+        {
+            Path = path;
+            Mode = mode;
+            Converter = converter;
+            ConverterParameter = converterParameter;
+            StringFormat = stringFormat;
+            Source = source;
+        }
+
+        public string Path { get; set; }
+        public IValueConverter Converter { get; set; }
+        public object ConverterParameter { get; set; }
+        public object Source { get; set; }
+
+        // The value at the end of Path, starting from source.
+        internal object Evaluate(object source)
+        {
+            object value = source;
+            foreach (var part in PathParts)
+            {
+                if (value == null)
+                    return null;
+                var property = value.GetType().GetProperty(part, BindingFlags.Public | BindingFlags.Instance);
+                if (property == null)
+                    return null;
+                value = property.GetValue(value);
+            }
+            return value;
+        }
+
+        internal string[] PathParts
+        {
+            get
+            {
+                if (string.IsNullOrWhiteSpace(Path) || Path.Trim() == SelfPath)
+                    return new string[0];
+                return Path.Trim().Split('.');
+            }
+        }
+    }
+
+    // x:Reference inside a binding: the element is looked up when the binding is applied.
+    internal sealed class ReferenceSource
+    {
+        public string Name;
+        public NameScope Scope;
+        public object Resolve() => Scope?.FindByName(Name);
+    }
+
+    // One binding of one target property: source -> target, and target -> source when two-way.
+    internal sealed class BindingExpression
+    {
+        static readonly HashSet<string> TwoWayByDefault = new HashSet<string>
+        {
+            "Entry.Text", "Editor.Text", "Switch.IsToggled", "CheckBox.IsChecked", "Picker.SelectedItem",
+            "Picker.SelectedIndex", "DatePicker.Date", "TimePicker.Time", "ListView.SelectedItem"
+        };
+
+        readonly BindableObject target;
+        readonly PropertyInfo property;
+        readonly Binding binding;
+        readonly List<INotifyPropertyChanged> listened = new List<INotifyPropertyChanged>();
+        object context;
+        bool updatingTarget;
+
+        public BindingExpression(BindableObject target, PropertyInfo property, Binding binding)
+        {
+            this.target = target;
+            this.property = property;
+            this.binding = binding;
+        }
+
+        BindingMode Mode
+        {
+            get
+            {
+                if (binding.Mode != BindingMode.Default)
+                    return binding.Mode;
+                return TwoWayByDefault.Contains(property.DeclaringType.Name + "." + property.Name) ? BindingMode.TwoWay : BindingMode.OneWay;
+            }
+        }
+
+        object Source
+        {
+            get
+            {
+                if (binding.Source is ReferenceSource reference)
+                    return reference.Resolve();
+                return binding.Source ?? context;
+            }
+        }
+
+        public void Apply(object bindingContext)
+        {
+            context = bindingContext;
+            Listen();
+            if (Mode == BindingMode.OneWayToSource)
+                TargetChanged();
+            else
+                UpdateTarget();
+        }
+
+        void Listen()
+        {
+            foreach (var source in listened)
+                source.PropertyChanged -= SourcePropertyChanged;
+            listened.Clear();
+            if (Mode == BindingMode.OneTime || Mode == BindingMode.OneWayToSource)
+                return;
+            object value = Source;
+            foreach (var part in binding.PathParts)
+            {
+                if (value == null)
+                    break;
+                if (value is INotifyPropertyChanged notifying)
+                {
+                    notifying.PropertyChanged += SourcePropertyChanged;
+                    listened.Add(notifying);
+                }
+                var p = value.GetType().GetProperty(part, BindingFlags.Public | BindingFlags.Instance);
+                value = p?.GetValue(value);
+            }
+        }
+
+        void SourcePropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            int index = listened.IndexOf(sender as INotifyPropertyChanged);
+            var parts = binding.PathParts;
+            if (index < 0 || index >= parts.Length)
+                return;
+            if (!string.IsNullOrEmpty(e.PropertyName) && e.PropertyName != parts[index])
+                return;
+            Action update = () =>
+            {
+                Listen();
+                UpdateTarget();
+            };
+            if (MainThread.IsInvokeRequired)
+                MainThread.Post(update);
+            else
+                update();
+        }
+
+        void UpdateTarget()
+        {
+            object value = binding.Evaluate(Source);
+            if (binding.Converter != null)
+                value = binding.Converter.Convert(value, property.PropertyType, binding.ConverterParameter, CultureInfo.CurrentUICulture);
+            if (binding.StringFormat != null && value != null)
+                value = string.Format(CultureInfo.CurrentCulture, binding.StringFormat, value);
+            value = XamlConverters.ConvertValue(value, property.PropertyType);
+            updatingTarget = true;
+            try
+            {
+                property.SetValue(target, value);
+            }
+            finally
+            {
+                updatingTarget = false;
+            }
+        }
+
+        // The target property changed: push it back to the source when the mode asks for it.
+        public void TargetChanged()
+        {
+            if (updatingTarget || (Mode != BindingMode.TwoWay && Mode != BindingMode.OneWayToSource))
+                return;
+            var parts = binding.PathParts;
+            if (parts.Length == 0)
+                return;
+            object owner = Source;
+            for (int i = 0; i < parts.Length - 1 && owner != null; i++)
+                owner = owner.GetType().GetProperty(parts[i], BindingFlags.Public | BindingFlags.Instance)?.GetValue(owner);
+            var sourceProperty = owner?.GetType().GetProperty(parts[parts.Length - 1], BindingFlags.Public | BindingFlags.Instance);
+            if (sourceProperty == null || !sourceProperty.CanWrite)
+                return;
+            object value = property.GetValue(target);
+            if (binding.Converter != null)
+                value = binding.Converter.ConvertBack(value, sourceProperty.PropertyType, binding.ConverterParameter, CultureInfo.CurrentUICulture);
+            sourceProperty.SetValue(owner, XamlConverters.ConvertValue(value, sourceProperty.PropertyType));
+        }
+    }
+
+    public abstract class Element : BindableObject
+    {
+        Element parent;
+        string styleId;
+
+        public string StyleId
+        {
+            get { return styleId; }
+            set { Set(ref styleId, value); }
+        }
+
+        public Element Parent
+        {
+            get { return parent; }
+            set
+            {
+                if (ReferenceEquals(parent, value))
+                    return;
+                parent = value;
+                if (value != null)
+                    InheritBindingContext(value.BindingContext);
+                OnPropertyChanged();
+            }
+        }
+
+        // The names the XAML loader recorded for this element's document (x:Name).
+        internal NameScope NameScope { get; set; }
+
+        // Children that share this element's BindingContext.
+        internal virtual IEnumerable<Element> LogicalChildren
+        {
+            get { yield break; }
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            foreach (var child in new List<Element>(LogicalChildren))
+                child?.InheritBindingContext(BindingContext);
+        }
+    }
+
+    internal sealed class NameScope
+    {
+        readonly Dictionary<string, object> names = new Dictionary<string, object>();
+        readonly NameScope parent;
+
+        public NameScope(NameScope parent = null)
+        {
+            this.parent = parent;
+        }
+
+        public void Register(string name, object value)
+        {
+            names[name] = value;
+        }
+
+        public object FindByName(string name)
+        {
+            if (names.TryGetValue(name, out var value))
+                return value;
+            return parent?.FindByName(name);
+        }
+    }
+
+    public static class NameScopeExtensions
+    {
+        public static T FindByName<T>(this Element element, string name)
+        {
+            for (var e = element; e != null; e = e.Parent)
+                if (e.NameScope != null)
+                {
+                    var found = e.NameScope.FindByName(name);
+                    if (found != null)
+                        return (T)found;
+                }
+            return default(T);
+        }
+    }
+}

@@ -1,0 +1,426 @@
+// Stand-in for Xamarin.Forms value types (Color, Thickness, LayoutOptions, GridLength, Keyboard, ImageSource)
+// and the enums and event arguments the project uses. Values only: nothing is drawn.
+using System;
+using System.Globalization;
+using System.Reflection;
+
+namespace Xamarin.Forms
+{
+    public struct Color : IEquatable<Color>
+    {
+        public Color(double r, double g, double b, double a)
+        {
+            R = r;
+            G = g;
+            B = b;
+            A = a;
+        }
+
+        public Color(double r, double g, double b) : this(r, g, b, 1)
+        {
+        }
+
+        public double R { get; }
+        public double G { get; }
+        public double B { get; }
+        public double A { get; }
+
+        public static readonly Color Default = new Color(-1, -1, -1, -1);
+        public static readonly Color Transparent = new Color(1, 1, 1, 0);
+        public static readonly Color Black = FromHex("#000000");
+        public static readonly Color White = FromHex("#FFFFFF");
+        public static readonly Color Red = FromHex("#FF0000");
+        public static readonly Color Green = FromHex("#008000");
+        public static readonly Color Blue = FromHex("#0000FF");
+        public static readonly Color Gray = FromHex("#808080");
+        public static readonly Color LightGray = FromHex("#D3D3D3");
+        public static readonly Color DarkGray = FromHex("#A9A9A9");
+        public static readonly Color Orange = FromHex("#FFA500");
+        public static readonly Color Gold = FromHex("#FFD700");
+        public static readonly Color Yellow = FromHex("#FFFF00");
+        public static readonly Color AliceBlue = FromHex("#F0F8FF");
+        public static readonly Color LightGreen = FromHex("#90EE90");
+        public static readonly Color DarkGreen = FromHex("#006400");
+
+        public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
+
+        public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
+
+        // "#RGB", "#ARGB", "#RRGGBB" or "#AARRGGBB".
+        public static Color FromHex(string hex)
+        {
+            string h = hex.Trim().TrimStart('#');
+            if (h.Length == 3 || h.Length == 4)
+            {
+                var expanded = "";
+                foreach (char c in h)
+                    expanded += new string(c, 2);
+                h = expanded;
+            }
+            if (h.Length == 6)
+                h = "FF" + h;
+            if (h.Length != 8)
+                throw new FormatException("Not a colour: " + hex);
+            int argb = int.Parse(h, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+            return FromRgba((argb >> 16) & 0xFF, (argb >> 8) & 0xFF, argb & 0xFF, (argb >> 24) & 0xFF);
+        }
+
+        public string ToHex()
+        {
+            int Part(double v) => (int)Math.Round(Math.Max(0, Math.Min(1, v)) * 255);
+            return string.Format(CultureInfo.InvariantCulture, "#{0:X2}{1:X2}{2:X2}{3:X2}", Part(A), Part(R), Part(G), Part(B));
+        }
+
+        public bool Equals(Color other) => R == other.R && G == other.G && B == other.B && A == other.A;
+        public override bool Equals(object obj) => obj is Color c && Equals(c);
+        public override int GetHashCode() => (R, G, B, A).GetHashCode();
+        public static bool operator ==(Color a, Color b) => a.Equals(b);
+        public static bool operator !=(Color a, Color b) => !a.Equals(b);
+        public override string ToString() => this == Default ? "Default" : ToHex();
+    }
+
+    public class ColorTypeConverter
+    {
+        // A colour name of Color ("White", "AliceBlue") or a hex string ("#B9C4DB").
+        public object ConvertFromInvariantString(string value)
+        {
+            string v = value.Trim();
+            if (v.StartsWith("#"))
+                return Color.FromHex(v);
+            if (v.StartsWith("Color."))
+                v = v.Substring(6);
+            var field = typeof(Color).GetField(v, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+            if (field == null)
+                throw new InvalidOperationException("Cannot convert \"" + value + "\" into Xamarin.Forms.Color");
+            return field.GetValue(null);
+        }
+    }
+
+    public struct Thickness
+    {
+        public Thickness(double uniformSize) : this(uniformSize, uniformSize, uniformSize, uniformSize)
+        {
+        }
+
+        public Thickness(double horizontalSize, double verticalSize) : this(horizontalSize, verticalSize, horizontalSize, verticalSize)
+        {
+        }
+
+        public Thickness(double left, double top, double right, double bottom)
+        {
+            Left = left;
+            Top = top;
+            Right = right;
+            Bottom = bottom;
+        }
+
+        public double Left { get; set; }
+        public double Top { get; set; }
+        public double Right { get; set; }
+        public double Bottom { get; set; }
+
+        public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
+
+        // "5", "5,0" or "0,10,0,0".
+        internal static Thickness Parse(string value)
+        {
+            var parts = value.Split(',');
+            var n = Array.ConvertAll(parts, p => double.Parse(p.Trim(), CultureInfo.InvariantCulture));
+            switch (n.Length)
+            {
+                case 1: return new Thickness(n[0]);
+                case 2: return new Thickness(n[0], n[1]);
+                case 4: return new Thickness(n[0], n[1], n[2], n[3]);
+            }
+            throw new FormatException("Not a thickness: " + value);
+        }
+    }
+
+    public enum LayoutAlignment
+    {
+        Start,
+        Center,
+        End,
+        Fill
+    }
+
+    public struct LayoutOptions
+    {
+        public LayoutOptions(LayoutAlignment alignment, bool expands)
+        {
+            Alignment = alignment;
+            Expands = expands;
+        }
+
+        public LayoutAlignment Alignment { get; set; }
+        public bool Expands { get; set; }
+
+        public static readonly LayoutOptions Start = new LayoutOptions(LayoutAlignment.Start, false);
+        public static readonly LayoutOptions Center = new LayoutOptions(LayoutAlignment.Center, false);
+        public static readonly LayoutOptions End = new LayoutOptions(LayoutAlignment.End, false);
+        public static readonly LayoutOptions Fill = new LayoutOptions(LayoutAlignment.Fill, false);
+        public static readonly LayoutOptions StartAndExpand = new LayoutOptions(LayoutAlignment.Start, true);
+        public static readonly LayoutOptions CenterAndExpand = new LayoutOptions(LayoutAlignment.Center, true);
+        public static readonly LayoutOptions EndAndExpand = new LayoutOptions(LayoutAlignment.End, true);
+        public static readonly LayoutOptions FillAndExpand = new LayoutOptions(LayoutAlignment.Fill, true);
+    }
+
+    public enum GridUnitType
+    {
+        Absolute,
+        Star,
+        Auto
+    }
+
+    public struct GridLength
+    {
+        public GridLength(double value) : this(value, GridUnitType.Absolute)
+        {
+        }
+
+        public GridLength(double value, GridUnitType type)
+        {
+            Value = value;
+            GridUnitType = type;
+        }
+
+        public double Value { get; }
+        public GridUnitType GridUnitType { get; }
+        public bool IsAuto => GridUnitType == GridUnitType.Auto;
+        public bool IsStar => GridUnitType == GridUnitType.Star;
+
+        public static readonly GridLength Auto = new GridLength(1, GridUnitType.Auto);
+        public static readonly GridLength Star = new GridLength(1, GridUnitType.Star);
+
+        public static implicit operator GridLength(double absoluteValue) => new GridLength(absoluteValue);
+
+        // "Auto", "*", "4.5*" or "30".
+        internal static GridLength Parse(string value)
+        {
+            string v = value.Trim();
+            if (v.Equals("Auto", StringComparison.OrdinalIgnoreCase))
+                return Auto;
+            if (v.EndsWith("*"))
+            {
+                string factor = v.Substring(0, v.Length - 1);
+                return new GridLength(factor.Length == 0 ? 1 : double.Parse(factor, CultureInfo.InvariantCulture), GridUnitType.Star);
+            }
+            return new GridLength(double.Parse(v, CultureInfo.InvariantCulture));
+        }
+
+        public override string ToString() => IsAuto ? "Auto" : IsStar ? Value.ToString(CultureInfo.InvariantCulture) + "*" : Value.ToString(CultureInfo.InvariantCulture);
+    }
+
+    public class Keyboard
+    {
+        readonly string name;
+
+        Keyboard(string name)
+        {
+            this.name = name;
+        }
+
+        public static Keyboard Default { get; } = new Keyboard(nameof(Default));
+        public static Keyboard Plain { get; } = new Keyboard(nameof(Plain));
+        public static Keyboard Text { get; } = new Keyboard(nameof(Text));
+        public static Keyboard Chat { get; } = new Keyboard(nameof(Chat));
+        public static Keyboard Email { get; } = new Keyboard(nameof(Email));
+        public static Keyboard Numeric { get; } = new Keyboard(nameof(Numeric));
+        public static Keyboard Telephone { get; } = new Keyboard(nameof(Telephone));
+        public static Keyboard Url { get; } = new Keyboard(nameof(Url));
+
+        public override string ToString() => name;
+    }
+
+    public abstract class ImageSource
+    {
+        public static ImageSource FromFile(string file) => new FileImageSource { File = file };
+
+        public static implicit operator ImageSource(string source) => FromFile(source);
+    }
+
+    public sealed class FileImageSource : ImageSource
+    {
+        public string File { get; set; }
+
+        public static implicit operator FileImageSource(string file) => new FileImageSource { File = file };
+
+        public override string ToString() => File;
+    }
+
+    public enum NamedSize
+    {
+        Default,
+        Micro,
+        Small,
+        Medium,
+        Large,
+        Body,
+        Header,
+        Title,
+        Subtitle,
+        Caption
+    }
+
+    [Flags]
+    public enum FontAttributes
+    {
+        None = 0,
+        Bold = 1,
+        Italic = 2
+    }
+
+    public enum TextAlignment
+    {
+        Start,
+        Center,
+        End
+    }
+
+    public enum LineBreakMode
+    {
+        NoWrap,
+        WordWrap,
+        CharacterWrap,
+        HeadTruncation,
+        TailTruncation,
+        MiddleTruncation
+    }
+
+    public enum StackOrientation
+    {
+        Vertical,
+        Horizontal
+    }
+
+    public enum ScrollOrientation
+    {
+        Vertical,
+        Horizontal,
+        Both,
+        Neither
+    }
+
+    public enum ScrollToPosition
+    {
+        MakeVisible,
+        Start,
+        Center,
+        End
+    }
+
+    public enum ToolbarItemOrder
+    {
+        Default,
+        Primary,
+        Secondary
+    }
+
+    public enum SeparatorVisibility
+    {
+        Default,
+        None
+    }
+
+    public enum ListViewSelectionMode
+    {
+        None,
+        Single
+    }
+
+    public class DateChangedEventArgs : EventArgs
+    {
+        public DateChangedEventArgs(DateTime oldDate, DateTime newDate)
+        {
+            OldDate = oldDate;
+            NewDate = newDate;
+        }
+
+        public DateTime OldDate { get; }
+        public DateTime NewDate { get; }
+    }
+
+    public class ToggledEventArgs : EventArgs
+    {
+        public ToggledEventArgs(bool value)
+        {
+            Value = value;
+        }
+
+        public bool Value { get; }
+    }
+
+    public class CheckedChangedEventArgs : EventArgs
+    {
+        public CheckedChangedEventArgs(bool value)
+        {
+            Value = value;
+        }
+
+        public bool Value { get; }
+    }
+
+    public class TextChangedEventArgs : EventArgs
+    {
+        public TextChangedEventArgs(string oldTextValue, string newTextValue)
+        {
+            OldTextValue = oldTextValue;
+            NewTextValue = newTextValue;
+        }
+
+        public string OldTextValue { get; }
+        public string NewTextValue { get; }
+    }
+
+    public class FocusEventArgs : EventArgs
+    {
+        public FocusEventArgs(VisualElement visualElement, bool isFocused)
+        {
+            VisualElement = visualElement;
+            IsFocused = isFocused;
+        }
+
+        public VisualElement VisualElement { get; }
+        public bool IsFocused { get; }
+    }
+
+    public class SelectedItemChangedEventArgs : EventArgs
+    {
+        public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex)
+        {
+            SelectedItem = selectedItem;
+            SelectedItemIndex = selectedItemIndex;
+        }
+
+        public object SelectedItem { get; }
+        public int SelectedItemIndex { get; }
+    }
+
+    public class ItemTappedEventArgs : EventArgs
+    {
+        public ItemTappedEventArgs(object group, object item, int itemIndex)
+        {
+            Group = group;
+            Item = item;
+            ItemIndex = itemIndex;
+        }
+
+        public object Group { get; }
+        public object Item { get; }
+        public int ItemIndex { get; }
+    }
+
+    public class ScrollToRequestedEventArgs : EventArgs
+    {
+        public ScrollToRequestedEventArgs(object item, ScrollToPosition position, bool shouldAnimate)
+        {
+            Item = item;
+            Position = position;
+            ShouldAnimate = shouldAnimate;
+        }
+
+        public object Item { get; }
+        public ScrollToPosition Position { get; }
+        public bool ShouldAnimate { get; }
+    }
+}
