@@ -190,10 +190,9 @@ namespace Pursuit.Core
 
         internal void LoadCanvas(WobCanvas wob)
         {
-            LocalWobClip dbWobCanvas = DB.Find<LocalWobClip>(wobClip => wobClip.WobID == wob.ID);
-            if (dbWobCanvas != null)
+            List<LocalWobClip> dbCanvas = DB.Table<LocalWobClip>().Where(wobClip => wobClip.WobID == wob.ID).ToList();
+            if (dbCanvas.Count > 0)
             {
-                List<LocalWobClip> dbCanvas = new List<LocalWobClip> { dbWobCanvas };
                 wob.LoadCanvasFromDB(dbCanvas);
             }
         }

@@ -317,7 +317,7 @@ namespace Pursuit.Core
 
       Type = dbWobPlanItem.Type;
       State = dbWobPlanItem.State;
-      Date = dbWobPlanItem.Date;
+      Date = dbWobPlanItem.Date.ToLocalTime();
       TaskStartHHMM = dbWobPlanItem.TimeHHMM;
       Duration = dbWobPlanItem.Duration;
       IsDone = dbWobPlanItem.IsDone;

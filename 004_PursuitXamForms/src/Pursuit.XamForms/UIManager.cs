@@ -176,7 +176,7 @@ namespace Pursuit.XamForms
 
             cardView.BeforeViewClose = delegate()
             {
-                if (cardView.Wob.State != WobState.New)
+                if (cardView.Wob.State != WobState.Ghost)
                     flashMessage = cardView.Wob.Title + " created "
                         + (cardView.Wob.Type == WobType.Card
                             ? " in project " + cardView.Wob.GetContainerOfType(WobType.Pursuit).Title

@@ -255,7 +255,7 @@ namespace Pursuit.Core
 			if (nodeType == WobType.Area || nodeType == WobType.Context)
 				return this.RootWob;
 
-			return this.Wobs.FindLast(n => n.CanContainType(nodeType));
+			return this.Wobs.FindLast(n => n.CanContainType(nodeType)) ?? (this.RootWob.CanContainType(nodeType) ? this.RootWob : null);
 		}
 
 		public WorkObject GetContainerByDisplayLabel(string nodeLabel)

@@ -101,6 +101,7 @@ namespace Pursuit.Core
 				this.ID = dbRelation.ID;
 				this.State = RelationState.Available;
 			}
+			this.UnsavedChanges = false;
 		}
 
 		public bool IsTagType()

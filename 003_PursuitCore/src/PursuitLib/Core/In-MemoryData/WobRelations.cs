@@ -446,7 +446,7 @@ namespace Pursuit.Core
             && (relType != RelationType.Container ||
                 (
                 // setting container to null is allowed for deleted items
-                ((relTarget == null && this.State == WobState.Deleted) ||
+                ((relTarget == null && (this.State == WobState.Deleted || this.State == WobState.Ghost)) ||
                 // setting container to container itself is not allowed
                 (relTarget != null &&
                  relTarget != this.Container &&

@@ -189,7 +189,7 @@ namespace Pursuit.XamForms.Views
                 MCalendar.ToStringUserFriendly(Wob.Updated) +
                 "｜Created " + 
                 MCalendar.ToStringUserFriendly(Wob.Created) +
-                (Wob.State == WobState.New ? "(not yet)" : "");
+                (Wob.State == WobState.Ghost ? "(not yet)" : "");
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Pursuit.Core {
 					((this.State == WobState.Archived) ? "Archived " :
 						((this.State == WobState.Deleted) ? "Deleted " : "Updated "))
 					+ this.Updated.ToStringUserFriendly());
-				summary += $" • Created {this.Created.ToStringUserFriendly()}{((this.State == WobState.New) ? "(not yet)":"")}";
+				summary += $" • Created {this.Created.ToStringUserFriendly()}{((this.State == WobState.Ghost) ? "(not yet)":"")}";
 				summary += $" • ID {ID.ToString()}";
 				return summary;
 			}

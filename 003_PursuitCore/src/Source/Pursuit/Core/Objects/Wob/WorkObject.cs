@@ -45,7 +45,7 @@ namespace Pursuit.Core {
 		public void SaveChangesRetainingGhost() { SaveChanges(); }
 		public void SaveChanges( bool retainGhost = true )
 		{
-			if (State == WobState.New) {
+			if (State == WobState.Ghost) {
 				if (Title.Length > 0) {
 					AppCore.MemStore.Add(this);
 					AppCore.MemStore.SaveWob(this);
@@ -306,7 +306,7 @@ namespace Pursuit.Core {
 			var dateString = regEx.Match(raw).Groups["date"].Value.Trim();
 			raw = regEx.Replace(raw, "");
 			if (!dateString.IsNullOrEmpty()) {
-				DueDateItem.SetDueDate(DateTime.ParseExact(dateString, "yyyy-MM-dd", null));
+				SetDueDate(DateTime.ParseExact(dateString, "yyyy-MM-dd", null));
 			}
 
 			this.SetTitle(raw.Trim());
