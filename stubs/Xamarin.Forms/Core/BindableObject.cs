@@ -191,7 +191,10 @@ namespace Xamarin.Forms
             {
                 if (binding.Mode != BindingMode.Default)
                     return binding.Mode;
-                return TwoWayByDefault.Contains(property.DeclaringType.Name + "." + property.Name) ? BindingMode.TwoWay : BindingMode.OneWay;
+                for (var type = target.GetType(); type != null; type = type.BaseType)
+                    if (TwoWayByDefault.Contains(type.Name + "." + property.Name))
+                        return BindingMode.TwoWay;
+                return BindingMode.OneWay;
             }
         }
 
