@@ -126,16 +126,16 @@ namespace AppKit
                     Tap(rest);
                     break;
                 case "type":
-                    switch (Find(name))
+                    switch (FindInput(name))
                     {
-                        case Entry entry: entry.Text = value; break;
-                        case Editor editor: editor.Text = value; break;
+                        case Entry entry: entry.Focus(); entry.Text = value; break;
+                        case Editor editor: editor.Focus(); editor.Text = value; break;
                         case null: NotFound(name); break;
                         default: Console.WriteLine(name + " is not an Entry or Editor"); break;
                     }
                     break;
                 case "done":
-                    switch (Find(name))
+                    switch (FindInput(name))
                     {
                         case Entry entry: entry.SendCompleted(); break;
                         case Editor editor: editor.SendCompleted(); break;
@@ -206,7 +206,9 @@ namespace AppKit
         private static void Pick(string name, string value)
         {
             var on = value == "on" || value == "true";
-            switch (Find(name))
+            var element = Find(name);
+            (element as VisualElement)?.Focus();
+            switch (element)
             {
                 case Picker picker:
                     var index = picker.Items.ToList().FindIndex(t => string.Equals(t, value, StringComparison.OrdinalIgnoreCase));
@@ -234,6 +236,7 @@ namespace AppKit
                     Console.WriteLine(name + " is not a Picker, DatePicker, TimePicker, Switch or CheckBox");
                     break;
             }
+            (element as VisualElement)?.Unfocus();
         }
 
         #endregion
@@ -277,6 +280,10 @@ namespace AppKit
                     foreach (var e in Visible(listView.GetItemView(row.item)))
                         yield return e;
         }
+
+        // an Entry or Editor first where a view and the editor inside it share the name
+        private static Element FindInput(string name) =>
+            Visible(ScreenPage()).FirstOrDefault(e => e.StyleId == name && (e is Entry || e is Editor)) ?? Find(name);
 
         private static Element Find(string name) => name.Length == 0 ? null : Visible(ScreenPage()).FirstOrDefault(e => e.StyleId == name);
 
