@@ -129,7 +129,7 @@ namespace AppKit
                     switch (FindInput(name))
                     {
                         case Entry entry: entry.Focus(); entry.Text = value; break;
-                        case Editor editor: editor.Focus(); editor.Text = value; break;
+                        case Editor editor: editor.Focus(); editor.Text = value.Replace("\\n", "\n"); break;
                         case null: NotFound(name); break;
                         default: Console.WriteLine(name + " is not an Entry or Editor"); break;
                     }
