@@ -66,9 +66,9 @@ namespace Pursuit.Core
             try
             {
                 Device.OpenDataFile();
-                RaiseEvent(SessionEvent.AccountSetupComplete);
 
                 LoadDataFile();
+                RaiseEvent(SessionEvent.AccountSetupComplete);
                 StartCloudSyncInBackground();
             }
             catch (Exception ex)

@@ -29,7 +29,8 @@ namespace Pursuit.Core
         public void OpenAndUpgrade()
         {
             DB = AppCore.Device.GetDataFileConnection();
-            GetSchemaVersion();
+            if (GetSchemaVersion() < 0)
+                InitializeNewDataStore();
         }
 
         public void InitializeNewDataStore()
@@ -62,7 +63,6 @@ namespace Pursuit.Core
                     Title = "UserRoot"
                 });
             }
-            DB = null;
         }
 
         /// <summary>

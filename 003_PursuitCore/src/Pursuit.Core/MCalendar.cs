@@ -103,7 +103,7 @@ namespace Pursuit.Core
 
         internal static void Initialize(System.DateTime initialSessionDate)
         {
-            Today = (initialSessionDate == Unset) ? BeginingOfTime.AddDays(1).Date : initialSessionDate.Date;
+            Today = (initialSessionDate == Unset) ? System.DateTime.Today : initialSessionDate.Date;
             UpdateInstanceAttributes();
         }
 

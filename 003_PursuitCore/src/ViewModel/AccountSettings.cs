@@ -144,6 +144,7 @@ namespace Pursuit.Core.ViewModel
         public Task StartWithoutAccountCommand()
         {
             OpenOrCreateDataFile();
+            AppCore.DeviceStore.SeedNewDataStore();
             AppCore.AccountSetupCompleted(UserAccountSetupType.ProceedWithoutCloudAccount);
             RefreshView();
             return Task.CompletedTask;

@@ -52,6 +52,7 @@ namespace Pursuit.XamForms
 
         public void CloseAndSaveViewOnShutDown()
         {
+            AppCore.MemStore.SaveNodesBatchChanges();
         }
 
         internal void SwitchToModule()
@@ -113,6 +114,10 @@ namespace Pursuit.XamForms
                     switch (sessionEvent)
                     {
                         case SessionEvent.AutoFlush:
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                AppCore.MemStore.SaveNodesBatchChanges();
+                            });
                             break;
 
                         case SessionEvent.FinishedLoadingData:

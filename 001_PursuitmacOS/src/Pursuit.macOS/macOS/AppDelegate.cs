@@ -35,6 +35,7 @@ namespace Pursuit.macOS
 
         public override void WillTerminate(NSNotification notification)
         {
+            AppClient.Close();
         }
     }
 }

@@ -41,6 +41,7 @@ namespace Pursuit.macOS
 
         private void FlashMessage(string message, double seconds)
         {
+            new NSAlert() { AlertStyle = NSAlertStyle.Informational, MessageText = message }.RunModal();
         }
 
         public string OpenDataFilePathName { get; private set; } = null;
@@ -71,7 +72,7 @@ namespace Pursuit.macOS
         /// <returns></returns>
         public string GetApplicationDataPath()
         {
-            return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
         }
 
 
@@ -96,9 +97,9 @@ namespace Pursuit.macOS
         /// <param name="dataFileName"></param>
         public void OpenDataFile(string dataFilePath = null, string dataFileName = null)
         {
-            var pathName = Path.Combine(this.DataFilePath, this.DataFileName);
+            var pathName = Path.Combine(dataFilePath ?? this.DataFilePath, dataFileName ?? this.DataFileName);
 
-            var conn = new SQLiteConnection(pathName, SQLiteOpenFlags.ReadOnly, true);
+            var conn = new SQLiteConnection(pathName, SQLiteOpenFlags.ReadWrite, true);
             conn.Close();
 
             this.OpenDataFilePathName = pathName;
@@ -111,6 +112,7 @@ namespace Pursuit.macOS
 
         public void ClearDataFileNameSetting()
         {
+            this.OpenDataFilePathName = null;
         }
 
 
