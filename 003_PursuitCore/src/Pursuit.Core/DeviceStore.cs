@@ -278,7 +278,7 @@ namespace Pursuit.Core
                     foreach (LocalWobPlanItem dbPlanItem in dbPlanItems)
                     {
                         dbPlanItem.Updated = MCalendar.UtcNow;
-                        if (dbPlanItem.State == WorkPlanItemState.New)
+                        if (dbPlanItem.State == WorkPlanItemState.New || dbPlanItem.ID == 0)
                         {
                             dbPlanItem.Created = MCalendar.UtcNow;
                             dbPlanItem.LocalVersion = 1;

@@ -359,7 +359,8 @@ namespace Pursuit.Core
       if (this.ID == 0 && dbWorkPlanItem.ID != 0)
       {
         this.ID = dbWorkPlanItem.ID;
-        this.State = WorkPlanItemState.Available;
+        if (this.State == WorkPlanItemState.New)
+          this.State = WorkPlanItemState.Available;
       }
       this.UnsavedChanges = false;
     }

@@ -126,11 +126,6 @@ namespace Pursuit.Core
     public void LoadCanvas()
     {
       AppCore.MemStore.LoadCanvas(this);
-      if (Canvas.Count == 0)
-      {
-        CreateClip();
-        this.Canvas[0].SetContent(Title.Length > 0 ? Title + System.Environment.NewLine : "");
-      }
       IsCanvasLoaded = true;
     }
 

@@ -142,7 +142,7 @@ namespace Pursuit.XamForms.Views
 			IgnoreUIEvents = true;
 
 			CanvasEditor.Text = Wob.Canvas.Count == 0 ?
-				null : 				
+				Wob.Title : 				
 				Wob.Canvas[0].GetContentPlainText();
 
 			CanvasContentChanged = false;
