@@ -275,7 +275,7 @@ namespace Pursuit.Core
             else
             {// Task Time has a duration
              // Set some values relative to Hours: beginning & end
-                hourStart = plannedItem.TaskStartMinute / 60;
+                hourStart = Math.Min(plannedItem.TaskStartMinute / 60, 23);
                 hourEnd = (plannedItem.TaskEndMinute / 60) + (plannedItem.TaskEndMinute % 60 == 0 ? -1 : 0);
                 gridRowIndex = RowIndex(hourStart);
 

@@ -15,7 +15,7 @@ namespace Pursuit.XamForms
         internal static readonly Color NormalBackground = Color.White;
         internal static readonly Color HighlightedBackground = Color.Gold;
 
-        internal GenericListView VisibleListView;
+        internal dynamic VisibleListView;
         internal Page MainPage { get; private set; }
 
         internal WorkObject LastAssortmentKeyWob;

@@ -691,7 +691,8 @@ namespace Pursuit.Core
             {
                 journalEntry = this.CreateOrRecycleWorkPlanItem(WorkPlanItemType.JournalEntry, dateValue: entryDate);
             }
-            this.SetJournalEntry(journalEntry, effectiveness);
+            if (journalEntry != null)
+                this.SetJournalEntry(journalEntry, effectiveness);
             return journalEntry;
         }
         public void SetJournalEntry(WobPlanItem journalEntry, JournalItemEffectiveness effectiveness)

@@ -600,6 +600,7 @@ namespace Pursuit.Core
                     break;
 
                 case AssortmentType.Journal:
+                    SetPeriodLength(1);
                     GhostLastRemovedItems = true;
 
                     DefaultGroupType = GroupType.FetchSpecifies;

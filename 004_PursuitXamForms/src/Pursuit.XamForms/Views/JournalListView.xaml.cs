@@ -19,10 +19,12 @@ namespace Pursuit.XamForms.Views
         int AssortmentLastChangeVersion;
 
         public ICommand OnJournalEffectivenessClicked { get; private set; }
+        internal Views.ItemSelectedEventHandler OnItemSelected;
 
         public JournalListView()
         {
             InitializeComponent();
+            ListView.ItemTapped += (sender, e) => OnItemSelected?.Invoke((AssortmentItem)e.Item);
 
             OnJournalEffectivenessClicked = new Xamarin.Forms.Command<AssortmentItem>((item) =>
             {

@@ -14,6 +14,7 @@ namespace Pursuit.XamForms.Views
         public TodayJournal()
         {
             InitializeComponent();
+            JournalListView.OnItemSelected = ListView_ItemSelected;
         }
 
 
@@ -103,6 +104,7 @@ namespace Pursuit.XamForms.Views
             }
 
             UpdateView();
+            App.UIManager.VisibleListView = JournalListView;
         }
 
         protected override void OnDisappearing()
