@@ -1,0 +1,80 @@
+using System;
+using System.Linq;
+using Pursuit.Core;
+using Pursuit.Core.LocalDBSchema;
+using Xunit;
+
+namespace Pursuit.Tests
+{
+    /// <summary>Jobs 4, 5, 6: the Agenda (Calendar), Notes (Timeline) and Journal tabs and the rules they rest on.</summary>
+    public class TodayTabsTests
+    {
+        // A day of its own, far from today, so that other tests' wobs in the shared MemStore don't show in it.
+        static readonly DateTime Day = new DateTime(2031, 3, 5);
+
+        static WorkObject Wob(WobType type, string title, DateTime created)
+        {
+            var wob = new WorkObject(new LocalWob { ID = 0, Title = title, Type = type, State = WobState.Available, Created = created, Updated = created });
+            AppCore.MemStore.LoadWob(wob);
+            return wob;
+        }
+
+        static string[] Items(Assortment assortment) =>
+            assortment.Items.Select(i => i.GroupHeading + ": " + i.Title).ToArray();
+
+        [Fact]
+        public void Calendar_day_holds_its_due_dates_and_task_times_grouped()
+        {
+            MCalendar.Initialize(DateTime.Today);
+            var due = Wob(WobType.Card, "Calendar due", Day);
+            due.SetDueDate(Day);
+            var task = Wob(WobType.Card, "Calendar task", Day);
+            task.AddTaskTime(Day, 9 * 60, 60);
+            var midnight = Wob(WobType.Card, "Calendar midnight", Day);
+            midnight.AddTaskTime(Day, 1440, 30); // the last hour row, not out of range
+            Wob(WobType.Card, "Calendar next day", Day).SetDueDate(Day.AddDays(1));
+
+            var calendar = new Assortment(AssortmentType.Calendar, null, false);
+            calendar.ApplyDate(Day);
+            Assert.Equal(new[] { "Due: Calendar due", "Tasks: Calendar task", "Tasks: Calendar midnight" }, Items(calendar));
+            Assert.Contains(calendar.CalendarLayout.Rows[2 + 23].Columns[0].PlannedItems, p => p.NodeItem.Wob == midnight);
+
+            calendar.ApplyPeriodShift(1);
+            Assert.Equal(new[] { "Due: Calendar next day" }, Items(calendar));
+        }
+
+        [Fact]
+        public void Timeline_day_holds_the_cards_created_or_edited_that_day()
+        {
+            MCalendar.Initialize(DateTime.Today);
+            var day = Day.AddDays(10); // not the calendar test's day
+            Wob(WobType.Card, "Timeline created", day.AddHours(10));
+            var edited = new WorkObject(new LocalWob { Title = "Timeline edited", Type = WobType.Card, State = WobState.Available, Created = day.AddDays(-3), Updated = day.AddHours(11) });
+            AppCore.MemStore.LoadWob(edited);
+
+            var timeline = new Assortment(AssortmentType.Timeline, null, true);
+            timeline.ApplyDate(day);
+            Assert.Equal(new[] { "Created: Timeline created", "Edited: Timeline edited" }, Items(timeline));
+            timeline.ApplyPeriodShift(-3);
+            Assert.Equal(new[] { "Created: Timeline edited" }, Items(timeline));
+        }
+
+        [Fact]
+        public void Journal_holds_one_day_from_its_creation_and_keeps_the_day_entry()
+        {
+            MCalendar.Initialize(DateTime.Today);
+            var journal = new Assortment(AssortmentType.Journal, "TodayTabsTests", true);
+            Assert.Equal((MCalendar.Today, MCalendar.Today), (journal.UserPeriodStartDate, journal.UserPeriodEndDate));
+
+            var area = Wob(WobType.Area, "Journal area", Day);
+            Assert.Null(area.SetJournalEntry(Day, JournalItemEffectiveness.NoEntry)); // no entry yet: nothing to clear
+            area.SetJournalEntry(Day, JournalItemEffectiveness.Proud);
+
+            journal.ApplyDate(Day);
+            var item = journal.Items.Single(i => i.Wob == area);
+            Assert.Equal(JournalItemEffectiveness.Proud, item.JournalItemEffectiveness);
+            journal.ApplyPeriodShift(1);
+            Assert.Equal(JournalItemEffectiveness.NoEntry, journal.Items.Single(i => i.Wob == area).JournalItemEffectiveness);
+        }
+    }
+}
