@@ -29,7 +29,8 @@ namespace Pursuit.Core
         public void OpenAndUpgrade()
         {
             DB = AppCore.Device.GetDataFileConnection();
-            GetSchemaVersion();
+            if (GetSchemaVersion() < 0)
+                InitializeNewDataStore();
         }
 
         public void InitializeNewDataStore()
@@ -62,7 +63,6 @@ namespace Pursuit.Core
                     Title = "UserRoot"
                 });
             }
-            DB = null;
         }
 
         /// <summary>
@@ -190,10 +190,9 @@ namespace Pursuit.Core
 
         internal void LoadCanvas(WobCanvas wob)
         {
-            LocalWobClip dbWobCanvas = DB.Find<LocalWobClip>(wobClip => wobClip.WobID == wob.ID);
-            if (dbWobCanvas != null)
+            List<LocalWobClip> dbCanvas = DB.Table<LocalWobClip>().Where(wobClip => wobClip.WobID == wob.ID).ToList();
+            if (dbCanvas.Count > 0)
             {
-                List<LocalWobClip> dbCanvas = new List<LocalWobClip> { dbWobCanvas };
                 wob.LoadCanvasFromDB(dbCanvas);
             }
         }

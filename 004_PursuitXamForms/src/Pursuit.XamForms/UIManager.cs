@@ -52,6 +52,7 @@ namespace Pursuit.XamForms
 
         public void CloseAndSaveViewOnShutDown()
         {
+            AppCore.MemStore.SaveNodesBatchChanges();
         }
 
         internal void SwitchToModule()
@@ -113,6 +114,10 @@ namespace Pursuit.XamForms
                     switch (sessionEvent)
                     {
                         case SessionEvent.AutoFlush:
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                AppCore.MemStore.SaveNodesBatchChanges();
+                            });
                             break;
 
                         case SessionEvent.FinishedLoadingData:
@@ -176,7 +181,7 @@ namespace Pursuit.XamForms
 
             cardView.BeforeViewClose = delegate()
             {
-                if (cardView.Wob.State != WobState.New)
+                if (cardView.Wob.State != WobState.Ghost)
                     flashMessage = cardView.Wob.Title + " created "
                         + (cardView.Wob.Type == WobType.Card
                             ? " in project " + cardView.Wob.GetContainerOfType(WobType.Pursuit).Title
