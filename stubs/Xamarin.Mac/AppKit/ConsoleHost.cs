@@ -206,7 +206,7 @@ namespace AppKit
         private static void Pick(string name, string value)
         {
             var on = value == "on" || value == "true";
-            var element = Find(name);
+            var element = Find(name) ?? Focused(name, ScreenPage());
             (element as VisualElement)?.Focus();
             switch (element)
             {
@@ -284,6 +284,10 @@ namespace AppKit
         // an Entry or Editor first where a view and the editor inside it share the name
         private static Element FindInput(string name) =>
             Visible(ScreenPage()).FirstOrDefault(e => e.StyleId == name && (e is Entry || e is Editor)) ?? Find(name);
+
+        // a hidden picker that a button has opened (focused), as the Mac shows its pop-up
+        private static Element Focused(string name, Element root) => root == null ? null : root.StyleId == name && root is VisualElement { IsFocused: true } ? root
+            : ElementTree.Children(root).Select(c => Focused(name, c)).FirstOrDefault(e => e != null);
 
         private static Element Find(string name) => name.Length == 0 ? null : Visible(ScreenPage()).FirstOrDefault(e => e.StyleId == name);
 
