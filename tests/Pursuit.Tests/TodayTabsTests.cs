@@ -22,6 +22,69 @@ namespace Pursuit.Tests
         static string[] Items(Assortment assortment) =>
             assortment.Items.Select(i => i.GroupHeading + ": " + i.Title).ToArray();
 
+        static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd"), InTwoDays = DateTime.Today.AddDays(2).ToString("yyyy-MM-dd");
+
+        // A new card through the UI, planned first, then its canvas typed (title from the first line).
+        static string[] NewCard(string title, params string[] plan) =>
+            new[] { "tap New Card" }.Concat(plan).Concat(new[] { "type CanvasEditor " + title, "tap Close" }).ToArray();
+
+        static string[] Start(params string[][] steps) =>
+            new[] { "tap Start without an account", "tap Start Pursuit!" }.Concat(steps.SelectMany(s => s)).ToArray();
+
+        [Fact]
+        public void Agenda_shows_the_day_due_dates_and_task_times_moves_a_day_opens_and_ticks_a_card()
+        {
+            var app = new ConsoleApp();
+            var output = app.Run(Start(
+                NewCard("Buy milk", "tap DueDateButton", "pick DatePicker " + Today, "tap Done"),
+                NewCard("Call Bob", "tap AddTaskTimeButton", "pick DatePicker " + InTwoDays, "tap SetTimeButton", "pick TimePicker 09:30", "tap Done"),
+                new[] { "show", "tap NextDayButton", "tap NextDayButton", "tap DayDatePickerButton", "pick DayDatePicker " + Today, "tap ✔", "select listAssortment 1" }));
+            var screens = output.Split("----\n");
+            var today = screens[screens.Length - 7];
+            Assert.Contains("Today, ", today);
+            Assert.Contains("GoToTodayButton \"☉\" (disabled)", today);
+            Assert.Contains("Item 1 \"✔ | 📝 | Buy milk | Today \"", today);
+            Assert.DoesNotContain("Call Bob", today);
+            Assert.Contains("Tomorrow, ", screens[screens.Length - 6]);
+            Assert.DoesNotContain("Item 1", screens[screens.Length - 6]);
+            var inTwoDays = screens[screens.Length - 5];
+            Assert.Contains("Item 1 \"✔ | 📝 | Call Bob", inTwoDays);
+            Assert.DoesNotContain("Buy milk", inTwoDays);
+            Assert.Contains("Item 1 \"✔ | 📝 | Buy milk | Today \"", screens[screens.Length - 3]); // the date picker's jump
+            Assert.Contains("Item 1 \"✔ | 📝 | Buy milk\"", screens[screens.Length - 2]); // ticked: done, no due text
+            Assert.Contains("Editor CanvasEditor \"Buy milk", ConsoleApp.LastScreen(output));
+            Assert.DoesNotContain("error", output);
+
+            Assert.Contains("Item 1 \"✔ | 📝 | Buy milk\"", ConsoleApp.LastScreen(app.Run())); // the tick was saved
+        }
+
+        [Fact]
+        public void Notes_shows_the_cards_created_that_day_moves_a_day_and_opens_a_card()
+        {
+            var output = new ConsoleApp().Run(Start(NewCard("First note"), NewCard("Second note"),
+                new[] { "tab Notes", "tap PreviousDayButton", "tap GoToTodayButton", "select listAssortment 2" }));
+            var screens = output.Split("----\n");
+            Assert.Contains("Group \"Created\"\n          Item 1 \"📝 | Second note\"\n          Item 2 \"📝 | First note\"", screens[screens.Length - 4]);
+            Assert.Contains("Yesterday, ", screens[screens.Length - 3]);
+            Assert.DoesNotContain("Item 1", screens[screens.Length - 3]);
+            Assert.Contains("Editor CanvasEditor \"First note", ConsoleApp.LastScreen(output));
+            Assert.DoesNotContain("error", output);
+        }
+
+        [Fact]
+        public void Journal_cycles_an_item_effectiveness_per_day_and_saves_it()
+        {
+            var app = new ConsoleApp();
+            var output = app.Run(Start(new[] { "tab Journal", "tap ❔", "tap 👍", "tap ✌", "tap 👎", "tap ❔", "tap PreviousDayButton", "select ListView 1" }));
+            var effects = output.Split("----\n").Select(s => s.Split('\n').FirstOrDefault(l => l.Contains("| Unnamed Area\""))).Where(l => l != null)
+                .Select(l => l.Trim().Split(' ')[2].Trim('"')).ToArray();
+            Assert.Equal(new[] { "❔", "👍", "✌", "👎", "❔", "👍", "❔" }, effects);
+            Assert.Contains("Editor CanvasEditor \"Unnamed Area", ConsoleApp.LastScreen(output));
+            Assert.DoesNotContain("error", output);
+
+            Assert.Contains("Item 1 \"👍 | ☸ | Unnamed Area\"", ConsoleApp.LastScreen(app.Run("tab Journal")));
+        }
+
         [Fact]
         public void Calendar_day_holds_its_due_dates_and_task_times_grouped()
         {
