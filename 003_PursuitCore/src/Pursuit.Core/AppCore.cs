@@ -240,7 +240,7 @@ namespace Pursuit.Core
                 }
                 catch (Exception ex)
                 {
-                    if (ex.Message.StartsWith("Invalid login token. Token expired:", StringComparison.CurrentCultureIgnoreCase))
+                    if ((ex.InnerException ?? ex).Message.StartsWith("Invalid login token. Token expired:", StringComparison.CurrentCultureIgnoreCase))
                     {
                         Logger.Info("Cloud link token expired." + Environment.NewLine + ex.ToString());
                         await RestoreCloudLinkAsync();

@@ -476,7 +476,7 @@ namespace Pursuit.Core
         {
             return localID == 1
                 ? "1"
-                : DB.Find<LocalWob>(wob => wob.ID == localID).CloudID;
+                : DB.Find<LocalWob>(wob => wob.ID == localID)?.CloudID;
         }
 
         internal long? GetLocalWobID(string cloudID)

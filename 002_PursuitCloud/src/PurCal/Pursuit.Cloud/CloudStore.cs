@@ -577,7 +577,7 @@ namespace Pursuit.Cloud
                         relation.CsN = tokenChangeset.ID;
 
                         relation.SNd = CloudClient.GetCloudWobID(relation.LocalSourceNodeID);
-                        relation.TNd = relation.LocalTargetNodeID == 0 ? "0" : CloudClient.GetCloudWobID((long)relation.LocalTargetNodeID);
+                        relation.TNd = relation.LocalTargetNodeID == 0 ? "0" : CloudClient.GetCloudWobID(relation.LocalTargetNodeID ?? 0);
                         if (relation.SNd != null && relation.TNd != null)
                         {
                             try
@@ -611,7 +611,7 @@ namespace Pursuit.Cloud
                     {
                         planItem.CsN = tokenChangeset.ID;
 
-                        planItem.Nd = CloudClient.GetCloudWobID(planItem.LocalNodeID.Value);
+                        planItem.Nd = CloudClient.GetCloudWobID(planItem.LocalNodeID ?? 0);
 
                         if (planItem.Nd != null)
                         {
@@ -646,7 +646,7 @@ namespace Pursuit.Cloud
                     {
                         clip.CsN = tokenChangeset.ID;
 
-                        clip.Nd = CloudClient.GetCloudWobID(clip.LocalNodeID.Value);
+                        clip.Nd = CloudClient.GetCloudWobID(clip.LocalNodeID ?? 0);
 
                         if (clip.Nd != null)
                         {

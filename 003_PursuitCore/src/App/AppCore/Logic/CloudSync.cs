@@ -329,7 +329,7 @@ namespace Pursuit.Core
                     }
                     
                     Logger.Trace("Local changes synced");
-                    changes = true;
+                    changes = changeset.Nd > 0 || changeset.Re > 0 || changeset.Ep > 0 || changeset.Cl > 0; // records that can't be sent yet wait for the next sync
                 }
                 else
                 {
