@@ -57,6 +57,85 @@ namespace Pursuit.Tests
 
         static string LastCode(string output) => Regex.Matches(output, @"confirmation code for \S+: (\d+)").Last().Groups[1].Value;
 
+        static string[] Messages(string output) =>
+            Regex.Matches(output, "Label MessageValue \"(.*)\"").Select(m => m.Groups[1].Value).Where(m => m.Length > 0).Distinct().ToArray();
+
+        // Job 2 from the Account tab: sign up (empty email, short password), a wrong code, resend; on the next start confirm
+        // (logs in, registers, syncs), log out, a wrong password, log in again, an email already used, cancel.
+        [Fact]
+        public void Account_tab_signs_up_confirms_logs_in_and_out_with_a_message_for_each_mistake()
+        {
+            var app = new ConsoleApp();
+            var email = NewEmail();
+            var first = app.Run("tap Start without an account", "tap Start Pursuit!", "wait 1", "tab Offline",
+                "tap Create Account", "type EmailAddressInput " + email, "type PasswordInput short", "tap Create Account", "wait 1",
+                "type PasswordInput password1", "tap Create Account", "wait 1",
+                "type ConfirmationCodeInput 12345", "tap Confirm Account", "wait 1", "tap Resend Code", "wait 1");
+            Assert.Equal(new[] { "Enter your email address.",
+                "This email address or password is not acceptable. Use a valid email address and a longer password.",
+                "Account created. Enter the confirmation code sent to your email address.",
+                "The confirmation code doesn't match. Check it and try again.",
+                "A new confirmation code was sent to your email address." }, Messages(first));
+            Assert.Equal(2, Regex.Matches(first, "confirmation code for ").Count);
+
+            var output = app.Run("wait 1", "tab Offline", "type ConfirmationCodeInput " + LastCode(first), "type PasswordInput password1",
+                "tap Confirm Account", "wait 4", "show", "tap Log Out",
+                "type EmailAddressInput " + email, "type PasswordInput password2", "tap Log In", "wait 1",
+                "type PasswordInput password1", "tap Log In", "wait 4", "show", "tap Log Out",
+                "type EmailAddressInput " + email, "type PasswordInput password1", "tap Create Account", "wait 1",
+                "type EmailAddressInput " + NewEmail(), "tap Create Account", "wait 1", "tap Cancel");
+            var screens = output.Split("----\n");
+            Assert.Equal(new[] { "Logged in.", "Logged out.", "Incorrect email address or password.",
+                "An account already exists for this email address. Log in instead.",
+                "Account created. Enter the confirmation code sent to your email address." }, Messages(output));
+            foreach (var loggedIn in new[] { screens[8], screens[17] })
+            {
+                Assert.Contains("[Online]", loggedIn);
+                Assert.Contains("Label \"Status: Online\"", loggedIn);
+                Assert.Contains("Label \"Last sync: Today, ", loggedIn);
+            }
+            Assert.Contains("[Offline]", screens[9]);
+            Assert.Contains("Button \"Cancel\"", screens[25]);
+            Assert.DoesNotContain("Button \"Confirm Account\"", screens[26]);
+            Assert.Contains("Label MessageValue \"\"", screens[26]);
+            Assert.DoesNotContain("error", output);
+        }
+
+        // Job 3: install A logs in in onboarding (the data file made and seeded by the first sync) and makes a card with a
+        // due date; its next start logs in in the background and sends it; install B logs in, receives and shows it,
+        // edits it; A's next sync shows the edit.
+        [Fact]
+        public async Task Two_installs_of_one_account_send_and_receive_each_others_cards()
+        {
+            var email = NewEmail();
+            var link = new Pursuit.macOS.CloudLinkAdapter();
+            var console = Console.Out;
+            var printed = new StringWriter();
+            Console.SetOut(printed);
+            try { await link.SignUpAccountAsync(email, "password1"); } finally { Console.SetOut(console); }
+            await link.ConfirmAccountAsync(email, LastCode(printed.ToString()));
+            var due = DateTime.Today.AddDays(3);
+            string[] logIn = { "type EmailAddressInput " + email, "type PasswordInput password1", "tap Log In", "wait 4", "tap Start Pursuit!" };
+
+            var a = new ConsoleApp();
+            a.Run(logIn.Concat(new[] { "tab Notes", "tap New Card", "type CanvasEditor Seeds to buy\\ntomatoes", "done CanvasEditor",
+                "tap DueDateButton", "pick DatePicker " + due.ToString("yyyy-MM-dd"), "tap Done", "tap Close" }).ToArray());
+            Assert.Contains("[Online]", ConsoleApp.LastScreen(a.Run("wait 4", "tab Online")));
+
+            var b = new ConsoleApp();
+            var received = b.Run(logIn.Concat(new[] { "tab Notes", "select listAssortment 1",
+                "type CanvasEditor Seeds to buy now\\ntomatoes and beans", "done CanvasEditor", "tap Close" }).ToArray()).Split("----\n");
+            Assert.Contains("Item 1 \"📝 | Seeds to buy | " + due.ToString("ddd") + "\"", received[received.Length - 5]);
+            var card = received[received.Length - 4];
+            Assert.Contains("Editor CanvasEditor \"Seeds to buy\\ntomatoes", card);
+            Assert.Contains("Button ContainerPickerButton \"Unnamed Folder\"", card);
+            Assert.Contains("Button DueDateButton \"" + due.ToString("ddd") + "\"", card);
+            b.Run("wait 4");
+
+            var screen = ConsoleApp.LastScreen(a.Run("wait 4", "tab Notes", "select listAssortment 1"));
+            Assert.Contains("Editor CanvasEditor \"Seeds to buy now\\ntomatoes and beans", screen);
+        }
+
         // The sync rules: records that can't be sent yet (an end with no cloud id, no wob) wait and the sync ends;
         // an expired login token logs in again and the sync goes on.
         [Fact]
@@ -113,8 +192,9 @@ namespace Pursuit.Tests
             finally
             {
                 Console.SetOut(console);
-                Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
                 AppCore.CloudLink.ClearAccountCredentials();
+                AppCore.SetCloudLinkState(CloudLinkState.Unknown);
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
             }
         }
     }
