@@ -501,6 +501,7 @@ namespace Pursuit.Core
                 {
                     // Create and set Episodic record - it will be published when user leaves the page.
                     var workPlanitem = new WobPlanItem(WorkPlanItemType.PlanPeriod, true);
+                    workPlanitem.SetPlanStartDate(null);
                     workPlanitem.SetPlanEndDate(targetEndDate);
                     this.SetPlanPeriod(workPlanitem);
                 }

@@ -857,7 +857,7 @@ namespace Pursuit.Core
 
                 foreach (WorkObject node in actionableNodes)
                 {
-                    AssortmentItem nodeItem = new AssortmentItem(node, AssortmentItemStyle.Card);
+                    AssortmentItem nodeItem = new AssortmentItem(node, node.DueDateItem);
                     nodeItem.Style = node.Type == WobType.Target ? AssortmentItemStyle.DrawerItem : AssortmentItemStyle.ProjectDrawerItem;
 
                     WorkObject areaNode = node.GetContainerOfType(WobType.Area);
@@ -932,7 +932,7 @@ namespace Pursuit.Core
                                     break;
                                 case WobType.Ambition:
                                     if (node.PlanPeriodItem.PlanEndDate.HasValue)
-                                        newItem.SetGroupingTitleOrder(ambitionTitle + node.PlanPeriodItem.PlanEndDate.Value.Year.ToString(), node.PlanPeriodItem.PlanEndDate.Value.Year, node.PlanPeriodItem.PlanStartDate!.Value.Year, node.Created.Ticks);
+                                        newItem.SetGroupingTitleOrder(ambitionTitle + node.PlanPeriodItem.PlanEndDate.Value.Year.ToString(), node.PlanPeriodItem.PlanEndDate.Value.Year, (node.PlanPeriodItem.PlanStartDate ?? MCalendar.BeginingOfTime).Year, node.Created.Ticks);
                                     else
                                         newItem.SetGroupingTitleOrder(ambitionTitle + "Someday", 9990 + (int)node.Status, 0, node.Created.Ticks);
                                     break;
@@ -978,7 +978,7 @@ namespace Pursuit.Core
                                     else 
                                     {
                                         if (node.PlanPeriodItem.PlanEndDate.HasValue)
-                                            newItem.SetGroupingTitleOrder(ambitionTitle + node.PlanPeriodItem.PlanEndDate.Value.Year.ToString(), node.PlanPeriodItem.PlanEndDate.Value.Year, node.PlanPeriodItem.PlanStartDate!.Value.Year, node.Created.Ticks);
+                                            newItem.SetGroupingTitleOrder(ambitionTitle + node.PlanPeriodItem.PlanEndDate.Value.Year.ToString(), node.PlanPeriodItem.PlanEndDate.Value.Year, (node.PlanPeriodItem.PlanStartDate ?? MCalendar.BeginingOfTime).Year, node.Created.Ticks);
                                         else
                                             newItem.SetGroupingTitleOrder(ambitionTitle + "Someday", 9990 + (int)node.Status, 0, node.Created.Ticks);
                                     }

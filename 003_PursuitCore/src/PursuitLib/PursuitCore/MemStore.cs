@@ -271,7 +271,7 @@ namespace Pursuit.Core
 					foreach (var project in wip.Items)
 						if (project.Type == WobType.Pursuit)
 							Projects.Add((WorkObject)project);
-						else if (project.Type == WobType.Ambition)
+						else if (project.Type == WobType.Ambition || project.Type == WobType.Desire)
               foreach (var pursuit in project.Items)
 								if (pursuit.Type == WobType.Pursuit)
 									Projects.Add((WorkObject)pursuit);

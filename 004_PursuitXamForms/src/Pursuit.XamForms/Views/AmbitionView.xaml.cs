@@ -28,6 +28,7 @@ namespace Pursuit.XamForms.Views
         {
             InitializeComponent();
 
+            StatusPicker.ItemsSource = WobTypes.GetStatusStringValues(WobType.Ambition);
             CanvasEditor.OnCompleted = CavasEditor_Completed;
         }
 
