@@ -15,7 +15,7 @@ namespace Pursuit.XamForms
         internal static readonly Color NormalBackground = Color.White;
         internal static readonly Color HighlightedBackground = Color.Gold;
 
-        internal GenericListView VisibleListView;
+        internal dynamic VisibleListView;
         internal Page MainPage { get; private set; }
 
         internal WorkObject LastAssortmentKeyWob;
@@ -181,7 +181,7 @@ namespace Pursuit.XamForms
 
             cardView.BeforeViewClose = delegate()
             {
-                if (cardView.Wob.State != WobState.New)
+                if (cardView.Wob.State != WobState.Ghost)
                     flashMessage = cardView.Wob.Title + " created "
                         + (cardView.Wob.Type == WobType.Card
                             ? " in project " + cardView.Wob.GetContainerOfType(WobType.Pursuit).Title
