@@ -31,8 +31,8 @@ namespace Pursuit.XamForms.Views
             ViewPeriodStartDate = BeginingOfWeekDate;
 
             Assortment = AppCore.MemStore.LoadAssortment(AssortmentType.Journal, "ReviewPageView", true);
-            Assortment.SetUserDate(ViewPeriodStartDate);
             Assortment.SetPeriodLength(periodLength);
+            Assortment.SetUserDate(ViewPeriodStartDate);
             ShowBusyIndicator();
             if (Assortment.Items == null)
             {
@@ -178,7 +178,7 @@ namespace Pursuit.XamForms.Views
                         FontSize = targetGridFontSize,
                         BackgroundColor = targetBackgroundColor,
                         HorizontalTextAlignment = TextAlignment.Center
-                    }, 2 + (int)(assortmentItem.WobPlanItem.JournalEntryDate - ViewPeriodStartDate).TotalDays, gridRowNo);
+                    }, 2 + assortmentItem.GridColumn, gridRowNo);
                 }
             }
             #endregion

@@ -965,6 +965,7 @@ namespace Pursuit.Core
                                             node.PlanPeriodItem.IsPlanDuring(date, date)))))
                                 {
                                     var newItem = new AssortmentItem(node, journalEntryItem ?? WobPlanItem.NullJournalEntry);
+                                    newItem.GridColumn = (date - UserPeriodStartDate).Days;
 
                                     fetchedItems.Add(newItem);
 
