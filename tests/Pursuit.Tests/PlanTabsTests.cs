@@ -134,7 +134,7 @@ namespace Pursuit.Tests
         static string[] Listed(Assortment assortment) => assortment.Items.Select(i => i.GroupHeading + ": " + i.Title).ToArray();
 
         [Fact]
-        public void ToDoList_groups_the_due_cards_by_status_leaves_out_tasks_done_and_deferred_and_a_tick_marks_done()
+        public void ToDoList_groups_the_due_cards_by_status_leaves_out_tasked_and_done_and_a_tick_marks_done()
         {
             var area = Open();
             var desire = New(area, WobType.Desire, "Be fit");
