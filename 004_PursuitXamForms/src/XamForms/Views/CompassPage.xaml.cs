@@ -53,7 +53,7 @@ namespace Pursuit.XamForms.Views
 
             view.BeforeViewClose = () =>
             {
-                bool wobCreated = view.Wob.State != WobState.New;
+                bool wobCreated = view.Wob.State != WobState.Ghost;
                 flashMessage = wobCreated ? $"Area of desire '{view.Wob.Title}' created." : "Card wasn't created";
             };
 
@@ -78,7 +78,7 @@ namespace Pursuit.XamForms.Views
 
             view.BeforeViewClose = () =>
             {
-                bool wobCreated = view.Wob.State != WobState.New;
+                bool wobCreated = view.Wob.State != WobState.Ghost;
                 flashMessage = wobCreated ? $"Desire '{view.Wob.Title}' created." : "Card wasn't created";
             };
 
@@ -104,7 +104,7 @@ namespace Pursuit.XamForms.Views
 
             view.BeforeViewClose = () =>
             {
-                bool wobCreated = view.Wob.State != WobState.New;
+                bool wobCreated = view.Wob.State != WobState.Ghost;
                 flashMessage = wobCreated ? $"Ambition '{view.Wob.Title}' created." : "Card wasn't created";
             };
 

@@ -53,7 +53,7 @@ namespace Pursuit.XamForms.Views
 
 			page.BeforeViewClose = () =>
 			{
-				if (page.Wob.State != WobState.New)
+				if (page.Wob.State != WobState.Ghost)
 					flashMessage = $"Project '{page.Wob.Title}' created.";
 				else
 					flashMessage = $"Project wasn't created";
