@@ -10,7 +10,7 @@ namespace Pursuit.Tests
     public class TodayTabsTests
     {
         // A day of its own, far from today, so that other tests' wobs in the shared MemStore don't show in it.
-        static readonly DateTime Day = new DateTime(2031, 3, 5);
+        static readonly DateTime Day = new DateTime(2033, 3, 9);
 
         static WorkObject Wob(WobType type, string title, DateTime created)
         {
