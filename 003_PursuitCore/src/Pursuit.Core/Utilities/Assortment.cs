@@ -858,7 +858,7 @@ namespace Pursuit.Core
 
                 foreach (WorkObject node in actionableNodes)
                 {
-                    AssortmentItem nodeItem = new AssortmentItem(node, AssortmentItemStyle.Card);
+                    AssortmentItem nodeItem = new AssortmentItem(node, node.DueDateItem);
                     nodeItem.Style = node.Type == WobType.Target ? AssortmentItemStyle.DrawerItem : AssortmentItemStyle.ProjectDrawerItem;
 
                     WorkObject areaNode = node.GetContainerOfType(WobType.Area);
@@ -933,7 +933,7 @@ namespace Pursuit.Core
                                     break;
                                 case WobType.Ambition:
                                     if (node.PlanPeriodItem.PlanEndDate.HasValue)
-                                        newItem.SetGroupingTitleOrder(ambitionTitle + node.PlanPeriodItem.PlanEndDate.Value.Year.ToString(), node.PlanPeriodItem.PlanEndDate.Value.Year, node.PlanPeriodItem.PlanStartDate!.Value.Year, node.Created.Ticks);
+                                        newItem.SetGroupingTitleOrder(ambitionTitle + node.PlanPeriodItem.PlanEndDate.Value.Year.ToString(), node.PlanPeriodItem.PlanEndDate.Value.Year, (node.PlanPeriodItem.PlanStartDate ?? MCalendar.BeginingOfTime).Year, node.Created.Ticks);
                                     else
                                         newItem.SetGroupingTitleOrder(ambitionTitle + "Someday", 9990 + (int)node.Status, 0, node.Created.Ticks);
                                     break;
@@ -965,6 +965,7 @@ namespace Pursuit.Core
                                             node.PlanPeriodItem.IsPlanDuring(date, date)))))
                                 {
                                     var newItem = new AssortmentItem(node, journalEntryItem ?? WobPlanItem.NullJournalEntry);
+                                    newItem.GridColumn = (date - UserPeriodStartDate).Days;
 
                                     fetchedItems.Add(newItem);
 
@@ -979,7 +980,7 @@ namespace Pursuit.Core
                                     else 
                                     {
                                         if (node.PlanPeriodItem.PlanEndDate.HasValue)
-                                            newItem.SetGroupingTitleOrder(ambitionTitle + node.PlanPeriodItem.PlanEndDate.Value.Year.ToString(), node.PlanPeriodItem.PlanEndDate.Value.Year, node.PlanPeriodItem.PlanStartDate!.Value.Year, node.Created.Ticks);
+                                            newItem.SetGroupingTitleOrder(ambitionTitle + node.PlanPeriodItem.PlanEndDate.Value.Year.ToString(), node.PlanPeriodItem.PlanEndDate.Value.Year, (node.PlanPeriodItem.PlanStartDate ?? MCalendar.BeginingOfTime).Year, node.Created.Ticks);
                                         else
                                             newItem.SetGroupingTitleOrder(ambitionTitle + "Someday", 9990 + (int)node.Status, 0, node.Created.Ticks);
                                     }
