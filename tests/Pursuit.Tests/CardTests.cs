@@ -73,21 +73,11 @@ namespace Pursuit.Tests
             }
         }
 
-        class NoScreen : IUIManager { public void OnSessionEvent(SessionEvent sessionEvent) { } }
-
         // The save/load rules: Ghost -> New -> Available, the container relation, clips, the to-do string's due date.
         [Fact]
         public void A_new_wob_is_saved_once_with_its_folder_and_clips_and_loads_back()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "pursuit-card-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            new SQLiteConnection(Path.Combine(folder, "card.db")).Close();
-            var device = new Pursuit.macOS.DeviceAdapter();
-            device.OpenDataFile(folder, "card.db");
-            AppCore.Initialize(DateTime.Today, device, new NoScreen(), null);
-            AppCore.DeviceStore.InitializeNewDataStore();
-            AppCore.DeviceStore.SeedNewDataStore();
-            AppCore.LoadDataFile();
+            SeededDataFile.Load();
             var unnamedFolder = AppCore.MemStore.Wobs.Single(w => w.Title == "Unnamed Folder");
 
             var ghost = new WorkObject(WobType.Card);

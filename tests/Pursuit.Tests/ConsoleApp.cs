@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using Pursuit.Core;
+using SQLite;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -38,6 +40,25 @@ namespace Pursuit.Tests
         {
             var screens = output.Split("----\n");
             return screens.Length > 1 ? screens[screens.Length - 1] : output;
+        }
+    }
+
+    /// <summary>In-process: a data file of its own, set up and seeded as "start without an account" does, and loaded.</summary>
+    public static class SeededDataFile
+    {
+        class NoScreen : IUIManager { public void OnSessionEvent(SessionEvent sessionEvent) { } }
+
+        public static void Load()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "pursuit-data-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            new SQLiteConnection(Path.Combine(folder, "test.db")).Close();
+            var device = new Pursuit.macOS.DeviceAdapter();
+            device.OpenDataFile(folder, "test.db");
+            AppCore.Initialize(DateTime.Today, device, new NoScreen(), null);
+            AppCore.DeviceStore.InitializeNewDataStore();
+            AppCore.DeviceStore.SeedNewDataStore();
+            AppCore.LoadDataFile();
         }
     }
 }

@@ -106,15 +106,7 @@ namespace Pursuit.Tests
         // The rules, in-process on a seeded data file of its own (Unnamed Area > Unnamed Folder).
         static WorkObject Open()
         {
-            var folder = Path.Combine(Path.GetTempPath(), "pursuit-plan-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            new SQLiteConnection(Path.Combine(folder, "plan.db")).Close();
-            var device = new Pursuit.macOS.DeviceAdapter();
-            device.OpenDataFile(folder, "plan.db");
-            AppCore.Initialize(DateTime.Today, device, new NoScreen(), null);
-            AppCore.DeviceStore.InitializeNewDataStore();
-            AppCore.DeviceStore.SeedNewDataStore();
-            AppCore.LoadDataFile();
+            SeededDataFile.Load();
             return AppCore.MemStore.Wobs.Single(w => w.Title == "Unnamed Area");
         }
 
@@ -128,8 +120,6 @@ namespace Pursuit.Tests
             wob.SaveChangesRetainingGhost();
             return wob;
         }
-
-        class NoScreen : IUIManager { public void OnSessionEvent(SessionEvent sessionEvent) { } }
 
         static string[] Listed(Assortment assortment) => assortment.Items.Select(i => i.GroupHeading + ": " + i.Title).ToArray();
 
