@@ -158,15 +158,7 @@ namespace Xamarin.Forms
         public View Content
         {
             get { return content; }
-            set
-            {
-                if (content != null)
-                    content.Parent = null;
-                content = value;
-                if (value != null)
-                    value.Parent = this;
-                OnPropertyChanged();
-            }
+            set { SetChild(ref content, value); }
         }
 
         internal override IEnumerable<Element> LogicalChildren
@@ -200,15 +192,7 @@ namespace Xamarin.Forms
         public View Content
         {
             get { return content; }
-            set
-            {
-                if (content != null)
-                    content.Parent = null;
-                content = value;
-                if (value != null)
-                    value.Parent = this;
-                OnPropertyChanged();
-            }
+            set { SetChild(ref content, value); }
         }
 
         public ScrollOrientation Orientation { get { return orientation; } set { Set(ref orientation, value); } }

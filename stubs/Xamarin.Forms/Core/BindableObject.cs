@@ -324,6 +324,17 @@ namespace Xamarin.Forms
             }
         }
 
+        // Sets a single child (a Content), moving it under this element.
+        internal void SetChild(ref View child, View value, [CallerMemberName] string propertyName = null)
+        {
+            if (child != null)
+                child.Parent = null;
+            child = value;
+            if (value != null)
+                value.Parent = this;
+            OnPropertyChanged(propertyName);
+        }
+
         // The names the XAML loader recorded for this element's document (x:Name).
         internal NameScope NameScope { get; set; }
 

@@ -79,15 +79,7 @@ namespace Xamarin.Forms
         public View Content
         {
             get { return content; }
-            set
-            {
-                if (content != null)
-                    content.Parent = null;
-                content = value;
-                if (value != null)
-                    value.Parent = this;
-                OnPropertyChanged();
-            }
+            set { SetChild(ref content, value); }
         }
 
         internal override IEnumerable<Element> LogicalChildren
