@@ -26,7 +26,7 @@ namespace Pursuit.Tests
             {
                 var app = new ConsoleApp();
                 DateTime today = DateTime.Today, due = today.AddDays(3), task = today.AddDays(2);
-                var evening = due.ToString("ddd") + " 6:00 pm 2h";
+                var evening = due.ToStringUserFriendlyShort() + " 6:00 pm 2h";
                 var output = app.Run("tap Start without an account", "tap Start Pursuit!",
                     "tab Pursuits", "tap New Project", "type TitleEntry Garden", "done TitleEntry", "tap Close",
                     "tab Notes", "tap New Card", "tap Close",
@@ -44,7 +44,7 @@ namespace Pursuit.Tests
                 var screens = output.Split("----\n");
                 Assert.Contains("alert (Informational): Card wasn't created", screens[10]);
                 Assert.Contains("Editor CanvasEditor \"Seeds to buy\\ntomatoes and beans", screens[14]);
-                Assert.Contains("FooterLabel \"Updated Today, " + today.ToString("MMM-dd") + "｜Created Today, " + today.ToString("MMM-dd") + "\"", screens[14]);
+                Assert.Contains("FooterLabel \"Updated " + today.ToStringUserFriendly() + "｜Created " + today.ToStringUserFriendly() + "\"", screens[14]);
                 Assert.Contains("ContainerPickerButton \"Garden\"", screens[14]);
                 Assert.Equal(new[] { "Item 1 \"➢ | Unnamed Folder\"", "Item 2 \"➢ | Garden\"" }, Lines(screens[15].Substring(screens[15].IndexOf("ContainersList")), "Item "));
                 Assert.Equal(new[] { "Item 1 \"➢ | Unnamed Folder\"" }, Lines(screens[16].Substring(screens[16].IndexOf("ContainersList")), "Item "));
@@ -59,9 +59,9 @@ namespace Pursuit.Tests
                 // After a restart, opening it from the Notes list shows the same card.
                 var screen = ConsoleApp.LastScreen(app.Run("tab Notes", "select listAssortment 1"));
                 foreach (var part in new[] { "Button ContainerPickerButton", "Button DueDateButton", "Editor CanvasEditor", "Label FooterLabel" })
-                    Assert.Equal(Line(closed, part), Line(screen, part));
+                    Assert.Equal(Assert.IsType<string>(Line(closed, part)), Line(screen, part));
                 Assert.DoesNotContain("Set Due Date", screen);
-                Assert.Equal(new[] { "Button \"" + task.ToString("ddd") + " 9:30 am 1h\"", "Button AddTaskTimeButton \"Add Task Time\"" },
+                Assert.Equal(new[] { "Button \"" + task.ToStringUserFriendlyShort() + " 9:30 am 1h\"", "Button AddTaskTimeButton \"Add Task Time\"" },
                     Lines(screen.Substring(screen.IndexOf("TaskTimesLayout")), "Button "));
                 using var db = new SQLiteConnection(Path.Combine(app.Home, ".local", "share", "Pursuit_app_db.db"));
                 Assert.True(db.Table<LocalWob>().Where(w => w.Title == "Seeds to buy").Single().IsHighlighted);

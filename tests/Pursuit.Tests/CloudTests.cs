@@ -125,11 +125,11 @@ namespace Pursuit.Tests
             var b = new ConsoleApp();
             var received = b.Run(logIn.Concat(new[] { "tab Notes", "select listAssortment 1",
                 "type CanvasEditor Seeds to buy now\\ntomatoes and beans", "done CanvasEditor", "tap Close" }).ToArray()).Split("----\n");
-            Assert.Contains("Item 1 \"📝 | Seeds to buy | " + due.ToString("ddd") + "\"", received[received.Length - 5]);
+            Assert.Contains("Item 1 \"📝 | Seeds to buy | " + due.ToStringUserFriendlyShort() + "\"", received[received.Length - 5]);
             var card = received[received.Length - 4];
             Assert.Contains("Editor CanvasEditor \"Seeds to buy\\ntomatoes", card);
             Assert.Contains("Button ContainerPickerButton \"Unnamed Folder\"", card);
-            Assert.Contains("Button DueDateButton \"" + due.ToString("ddd") + "\"", card);
+            Assert.Contains("Button DueDateButton \"" + due.ToStringUserFriendlyShort() + "\"", card);
             b.Run("wait 4");
 
             var screen = ConsoleApp.LastScreen(a.Run("wait 4", "tab Notes", "select listAssortment 1"));

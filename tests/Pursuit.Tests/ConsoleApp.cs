@@ -14,6 +14,9 @@ namespace Pursuit.Tests
     {
         public readonly string Home = Path.Combine(Path.GetTempPath(), "pursuit-test-" + Guid.NewGuid().ToString("N"));
 
+        /// <summary>The tests' expected dates and labels come from the program's own calendar, set to the day the program runs on.</summary>
+        public ConsoleApp() => MCalendar.Initialize(DateTime.Today);
+
         /// <summary>Starts the program, types the commands (then quit) and returns all it printed.</summary>
         public string Run(params string[] commands)
         {

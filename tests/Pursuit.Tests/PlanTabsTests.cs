@@ -23,11 +23,11 @@ namespace Pursuit.Tests
             var app = new ConsoleApp();
             var output = app.Run(Start, Started, "tab Planner",
                 "tap New Card", "type CanvasEditor Buy seeds", "done CanvasEditor",
-                "tap DueDateButton", "pick DatePicker " + DateTime.Today.AddDays(2).ToString("yyyy-MM-dd"), "tap Done", "tap Close",
+                "tap DueDateButton", "pick DatePicker " + DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), "tap Done", "tap Close",
                 "tap New Card", "type CanvasEditor Call mum", "done CanvasEditor", "tap Close",
                 "tap ✔", "select listAssortment 1");
             var screens = Screens(output);
-            Assert.Equal("Group \"To Do\" / Item 1 \"📝 | Call mum\" / Group \"Upcoming\" / Item 2 \"✔ | 📝 | Buy seeds | " + DateTime.Today.AddDays(2).ToString("ddd") + "\"",
+            Assert.Equal("Group \"To Do\" / Item 1 \"📝 | Call mum\" / Group \"Overdue\" / Item 2 \"✔ | 📝 | Buy seeds | " + MCalendar.Yesterday.ToStringUserFriendlyShort() + "\"",
                 Items(screens[screens.Length - 3]));
             Assert.Equal("Group \"To Do\" / Item 1 \"📝 | Call mum\"", Items(screens[screens.Length - 2]));
             Assert.Contains("Editor CanvasEditor \"Call mum", screens[screens.Length - 1]);
@@ -40,13 +40,14 @@ namespace Pursuit.Tests
         public void Pursuits_new_project_saved_on_close_opens_its_list_where_a_new_card_goes_into_it()
         {
             var app = new ConsoleApp();
+            var end = DateTime.Today.AddDays(100);
             var output = app.Run(Start, Started, "tab Pursuits",
                 "tap New Project", "type TitleEntry Garden", "done TitleEntry", "pick StatusPicker On Hold",
-                "pick TargetDatesSwitch on", "pick EndDatePicker 2031-03-01", "tap Close",
+                "pick TargetDatesSwitch on", "pick EndDatePicker " + end.ToString("yyyy-MM-dd"), "tap Close",
                 "select listAssortment 2", "tap New Card", "type CanvasEditor Dig beds", "done CanvasEditor", "tap Close",
                 "select listAssortment 2", "tap Close", "select listAssortment 1");
             var screens = Screens(output);
-            var garden = "Item 2 \"➢ | Garden | " + DateTime.Today.ToString("MMM-dd") + " to Mar-01, 2031\"";
+            var garden = "Item 2 \"➢ | Garden | " + MCalendar.ToStringShort(MCalendar.Today) + " to " + MCalendar.ToStringShort(end) + "\"";
             Assert.Contains("Project 'Garden' created.", output);
             Assert.Equal("Item 1 \"➢ | Unnamed Folder\" / " + garden, Items(screens[screens.Length - 9]));
             Assert.StartsWith("Tabs: Agenda | Notes | Journal | Planner | [Pursuits]", screens[screens.Length - 8]);
@@ -55,7 +56,7 @@ namespace Pursuit.Tests
             Assert.Equal(garden.Replace("Item 2", "Item 1") + " / Item 2 \"📝 | Dig beds\"", Items(screens[screens.Length - 4]));
             Assert.Contains("Editor CanvasEditor \"Dig beds", screens[screens.Length - 3]);
             var details = screens[screens.Length - 1];
-            foreach (var line in new[] { "PursuitDetails", "Entry TitleEntry \"Garden\"", "Picker StatusPicker \"On Hold\"", "DatePicker EndDatePicker \"2031-03-01\"" })
+            foreach (var line in new[] { "PursuitDetails", "Entry TitleEntry \"Garden\"", "Picker StatusPicker \"On Hold\"", "DatePicker EndDatePicker \"" + end.ToString("yyyy-MM-dd") + "\"" })
                 Assert.Contains(line, details);
             Assert.DoesNotContain("error", output);
         }
@@ -64,10 +65,11 @@ namespace Pursuit.Tests
         public void Compass_new_area_desire_and_ambition_edited_grouped_and_reopened_and_a_pursuit_under_the_desire_listed()
         {
             var app = new ConsoleApp();
+            var fulfill = DateTime.Today.AddDays(300);
             var output = app.Run(Start, Started, "tab Compass",
                 "tap New Area", "type TitleEntry Health", "done TitleEntry", "tap Close",
                 "tap New Ambition", "type TitleEntry Run a marathon", "done TitleEntry", "pick StatusPicker Planning",
-                "pick TargetDatesSwitch on", "pick FulfillDatePicker 2031-10-01", "tap ContainerPickerButton", "select ContainersList 2", "tap Close",
+                "pick TargetDatesSwitch on", "pick FulfillDatePicker " + fulfill.ToString("yyyy-MM-dd"), "tap ContainerPickerButton", "select ContainersList 2", "tap Close",
                 "tap New Desire", "type TitleEntry Be fit", "done TitleEntry", "tap ContainerPickerButton", "select ContainersList 2", "tap Close",
                 "tab Pursuits", "tap New Project", "type TitleEntry Training", "done TitleEntry", "tap Close");
             Assert.Contains("Ambition 'Run a marathon' created.", output);
@@ -75,11 +77,11 @@ namespace Pursuit.Tests
             Assert.DoesNotContain("error", output);
 
             var screen = ConsoleApp.LastScreen(app.Run("tab Compass", "select listAssortment 4"));
-            foreach (var line in new[] { "Entry TitleEntry \"Run a marathon\"", "Picker StatusPicker \"Planning\"", "DatePicker FulfillDatePicker \"2031-10-01\"", "Button ContainerPickerButton \"Health\"" })
+            foreach (var line in new[] { "Entry TitleEntry \"Run a marathon\"", "Picker StatusPicker \"Planning\"", "DatePicker FulfillDatePicker \"" + fulfill.ToString("yyyy-MM-dd") + "\"", "Button ContainerPickerButton \"Health\"" })
                 Assert.Contains(line, screen);
             screen = ConsoleApp.LastScreen(app.Run("tab Compass"));
-            Assert.Equal("Group \"Area of Desires\" / Item 1 \"☸ | Unnamed Area\" / Item 2 \"☸ | Health\" / Item 3 \"❤️‍ | Be fit\" / Group \"Ambitions - 2031\" / Item 4 \"🏆 | Run a marathon | "
-                + DateTime.Today.ToString("MMM-dd") + " to Oct-01, 2031\"", Items(screen));
+            Assert.Equal("Group \"Area of Desires\" / Item 1 \"☸ | Unnamed Area\" / Item 2 \"☸ | Health\" / Item 3 \"❤️‍ | Be fit\" / Group \"Ambitions - " + fulfill.Year + "\" / Item 4 \"🏆 | Run a marathon | "
+                + MCalendar.ToStringShort(MCalendar.Today) + " to " + MCalendar.ToStringShort(fulfill) + "\"", Items(screen));
         }
 
         [Fact]
@@ -88,7 +90,7 @@ namespace Pursuit.Tests
             var week = MCalendar.BeginingOfWeek(DateTime.Today);
             var output = new ConsoleApp().Run(Start, Started, "tab Journal", "tap ❔", "tab Review", "tap ◀", "tap ▶", "tap ▶", "tap ☉", "tap ▼",
                 "pick WeekPicker " + week.AddDays(-14).ToString("yyyy-MM-dd"));
-            string Week(DateTime d) => "Label WeekLabel \"" + d.ToString("ddd, MMM-dd") + " - " + d.AddDays(6).ToString("ddd, MMM-dd") + "\"";
+            string Week(DateTime d) => "Label WeekLabel \"" + d.ToStringUserFriendly() + " - " + d.AddDays(6).ToStringUserFriendly() + "\"";
             var screens = Screens(output);
             var cells = string.Join(" ", Enumerable.Range(0, 7).Select(i => i == (DateTime.Today - week).Days ? "👍" : "❔"));
             string Row(string screen) => string.Join(" ", screen.Split('\n').Select(l => l.Trim()).SkipWhile(l => l != "Label \"Unnamed Area\"").Skip(2).Take(7).Select(l => l.Substring(7, l.Length - 8)));
@@ -131,7 +133,7 @@ namespace Pursuit.Tests
             var pursuit = New(desire, WobType.Pursuit, "Training");
             New(pursuit, WobType.Card, "Late", DateTime.Today.AddDays(-1));
             New(pursuit, WobType.Card, "Today", DateTime.Today);
-            New(pursuit, WobType.Card, "Soon", DateTime.Today.AddDays(2));
+            New(pursuit, WobType.Card, "Soon", MCalendar.SevenDaysLater); // after this week: To Do on any day
             New(pursuit, WobType.Card, "Anytime");
             var task = New(pursuit, WobType.Card, "Tasked");
             task.AddTaskTime(DateTime.Today.AddDays(1), 600, 30);
@@ -142,14 +144,14 @@ namespace Pursuit.Tests
 
             var toDo = new Assortment(AssortmentType.ToDoList, null, false);
             toDo.Open();
-            Assert.Equal(new[] { "To Do: Anytime", "Overdue: Late", "Due: Today", "Upcoming: Soon" }, Listed(toDo));
+            Assert.Equal(new[] { "To Do: Soon", "To Do: Anytime", "Overdue: Late", "Due: Today" }, Listed(toDo));
 
             var soon = toDo.Items.Single(i => i.Title == "Soon");
             Assert.True(soon.HasWorkPlanItem);
             AppCore.MemStore.ApplyWobItemAction(soon, item => item.ToggleDone());
             Assert.True(soon.Wob.IsDone);
             toDo.LoadFresh();
-            Assert.DoesNotContain("Upcoming: Soon", Listed(toDo));
+            Assert.DoesNotContain("To Do: Soon", Listed(toDo));
         }
 
         [Fact]
@@ -164,20 +166,21 @@ namespace Pursuit.Tests
             Assert.Equal(new[] { "Garden", "Dig beds" }, list.Items.Select(i => i.Title));
             Assert.Equal(AssortmentItemStyle.TitleCard, list.Items[0].Style);
 
-            garden.SetPursuitEndDate(new DateTime(2031, 3, 1));
-            Assert.Equal((null, new DateTime(2031, 3, 1)), (garden.PlanStartDate, garden.PlanEndDate));
+            var end = DateTime.Today.AddDays(100);
+            garden.SetPursuitEndDate(end);
+            Assert.Equal((null, end), (garden.PlanStartDate, garden.PlanEndDate));
             var ambition = New(area, WobType.Ambition, "Marathon");
-            ambition.SetPursuitEndDate(new DateTime(2031, 10, 1));
+            ambition.SetPursuitEndDate(end);
             var compass = new Assortment(AssortmentType.CompassDrawer, null, true);
             compass.Open();
-            Assert.Contains("Ambitions - 2031: Marathon", Listed(compass));
+            Assert.Contains("Ambitions - " + end.Year + ": Marathon", Listed(compass));
         }
 
         [Fact]
         public void The_week_grid_has_a_row_per_goal_with_each_day_in_its_column()
         {
             var area = Open();
-            var week = new DateTime(2031, 3, 2); // a Sunday
+            var week = MCalendar.BeginingOfWeek(DateTime.Today).AddDays(14); // a week of its own
             var ambition = New(area, WobType.Ambition, "Marathon");
             ambition.SetPursuitStartDate(week.AddDays(3));
             ambition.SetJournalEntry(week.AddDays(4), JournalItemEffectiveness.Satisfied);

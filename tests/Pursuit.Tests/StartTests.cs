@@ -28,7 +28,7 @@ namespace Pursuit.Tests
             var output = new ConsoleApp().Run("tap Start without an account", "tap Start Pursuit!", "tab Compass");
             Assert.Contains("Welcome to Pursuit App", output);
             Assert.Contains("Tabs: [Agenda]", output);
-            Assert.Contains("DayDateLabel \"Today, " + DateTime.Today.ToString("MMM-dd") + "\"", output);
+            Assert.Contains("DayDateLabel \"" + MCalendar.Today.ToStringUserFriendly() + "\"", output);
             Assert.Contains("Unnamed Area", ConsoleApp.LastScreen(output));
             Assert.DoesNotContain("error", output);
         }
