@@ -61,14 +61,17 @@ namespace Pursuit.Tests
         [Fact]
         public void Notes_shows_the_cards_created_that_day_moves_a_day_and_opens_a_card()
         {
-            var output = new ConsoleApp().Run(Start(NewCard("First note"), NewCard("Second note"),
-                new[] { "tab Notes", "tap PreviousDayButton", "tap GoToTodayButton", "select listAssortment 2" }));
+            var app = new ConsoleApp();
+            var output = app.Run(Start(NewCard("First note"), NewCard("Second note"),
+                new[] { "tab Notes", "tap PreviousDayButton", "tap GoToTodayButton", "select listAssortment 2", "tap Close", "tap New Card", "type CanvasEditor Third note" }));
             var screens = output.Split("----\n");
-            Assert.Contains("Group \"Created\"\n          Item 1 \"📝 | Second note\"\n          Item 2 \"📝 | First note\"", screens[screens.Length - 4]);
-            Assert.Contains("Yesterday, ", screens[screens.Length - 3]);
-            Assert.DoesNotContain("Item 1", screens[screens.Length - 3]);
-            Assert.Contains("Editor CanvasEditor \"First note", ConsoleApp.LastScreen(output));
+            Assert.Contains("Group \"Created\"\n          Item 1 \"📝 | Second note\"\n          Item 2 \"📝 | First note\"", screens[screens.Length - 7]);
+            Assert.Contains("Yesterday, ", screens[screens.Length - 6]);
+            Assert.DoesNotContain("Item 1", screens[screens.Length - 6]);
+            Assert.Contains("Editor CanvasEditor \"First note", screens[screens.Length - 4]);
             Assert.DoesNotContain("error", output);
+
+            Assert.Contains("Item 1 \"📝 | Third note\"", ConsoleApp.LastScreen(app.Run("tab Notes"))); // the card open at quit was closed and saved
         }
 
         [Fact]

@@ -52,6 +52,9 @@ namespace Pursuit.XamForms
 
         public void CloseAndSaveViewOnShutDown()
         {
+            var modalStack = MainPage?.Navigation.ModalStack;
+            if (modalStack?.Count > 0 && modalStack[modalStack.Count - 1] is FullScreenPage fullScreenPage)
+                fullScreenPage.Close();
             AppCore.MemStore.SaveNodesBatchChanges();
         }
 
