@@ -61,7 +61,8 @@ namespace Pursuit.Tests
         [Fact]
         public void Notes_shows_the_cards_created_that_day_moves_a_day_and_opens_a_card()
         {
-            var output = new ConsoleApp().Run(Start(NewCard("First note"), NewCard("Second note"),
+            var output = new ConsoleApp().Run(Start(NewCard("First note"), // the second typed first: its Editor completes as it loses the focus
+                new[] { "tap New Card", "type CanvasEditor Second note", "tap DueDateButton", "pick DatePicker " + Today, "tap Cancel", "tap Close" },
                 new[] { "tab Notes", "tap PreviousDayButton", "tap GoToTodayButton", "select listAssortment 2" }));
             var screens = output.Split("----\n");
             Assert.Contains("Group \"Created\"\n          Item 1 \"📝 | Second note\"\n          Item 2 \"📝 | First note\"", screens[screens.Length - 4]);

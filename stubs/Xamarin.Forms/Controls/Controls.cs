@@ -106,13 +106,17 @@ namespace Xamarin.Forms
         public event EventHandler<TextChangedEventArgs> TextChanged;
         public event EventHandler Completed;
 
-        // The user, editing the field, ends the edit: it has the focus, Completed, then the focus leaves.
+        // The user, editing the field, ends the edit: it has the focus, Completed, then the focus leaves
+        // (an Editor's Completed comes as the focus leaves).
         public void SendCompleted()
         {
             Focus();
-            Completed?.Invoke(this, EventArgs.Empty);
+            if (!(this is Editor))
+                RaiseCompleted();
             Unfocus();
         }
+
+        internal void RaiseCompleted() => Completed?.Invoke(this, EventArgs.Empty);
     }
 
     public class Entry : InputView
@@ -126,6 +130,8 @@ namespace Xamarin.Forms
 
     public class Editor : InputView
     {
+        // As in Xamarin.Forms, an Editor completes when it loses the focus, not only at the end of an edit.
+        internal override void OnUnfocused() => RaiseCompleted();
     }
 
     public class Switch : View

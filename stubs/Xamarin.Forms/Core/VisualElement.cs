@@ -78,6 +78,12 @@ namespace Xamarin.Forms
                 focusedElement = null;
             IsFocused = false;
             Unfocused?.Invoke(this, new FocusEventArgs(this, false));
+            OnUnfocused();
+        }
+
+        // After the focus has left (an Editor completes then).
+        internal virtual void OnUnfocused()
+        {
         }
     }
 
