@@ -25,7 +25,8 @@ namespace Pursuit.Tests
         [Fact]
         public void Start_without_an_account_seeds_the_data_file_and_shows_the_tabs_dated_today()
         {
-            var output = new ConsoleApp().Run("tap Start without an account", "tap Start Pursuit!", "tab Compass");
+            var output = new ConsoleApp().Run("tap Start without an account", "tap Start Pursuit!", "tab Compass",
+                "tap New Area", "type TitleEntry Health", "tap Close", "tap New Desire", "tap Close"); // a closed page's Entry raises no Unfocused
             Assert.Contains("Welcome to Pursuit App", output);
             Assert.Contains("Tabs: [Agenda]", output);
             Assert.Contains("DayDateLabel \"Today, " + DateTime.Today.ToString("MMM-dd") + "\"", output);

@@ -81,6 +81,19 @@ namespace Xamarin.Forms
             OnUnfocused();
         }
 
+        // A page is popped: a control of it that has the focus lets it go without events, as a closed
+        // page raises no more events.
+        internal static void ReleaseFocusWithin(Page page)
+        {
+            for (Element e = focusedElement; e != null; e = e.Parent)
+                if (e == page)
+                {
+                    focusedElement.isFocused = false;
+                    focusedElement = null;
+                    return;
+                }
+        }
+
         // After the focus has left (an Editor completes then).
         internal virtual void OnUnfocused()
         {

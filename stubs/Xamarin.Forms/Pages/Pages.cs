@@ -334,6 +334,7 @@ namespace Xamarin.Forms
             var page = Modals[Modals.Count - 1];
             Modals.RemoveAt(Modals.Count - 1);
             page.SendDisappearing();
+            VisualElement.ReleaseFocusWithin(page);
             page.Parent = null;
             TopPage?.SendAppearing();
             return Task.FromResult(page);
