@@ -1,4 +1,4 @@
-// Stand-in for the Xamarin.Forms controls the project uses (Label, Button, Entry, Editor, Switch, CheckBox,
+// Stand-in for the Xamarin.Forms controls the project uses (Label, Button, Entry, Editor, Switch,
 // DatePicker, TimePicker, Picker, ActivityIndicator, BoxView): their values and events, and the
 // Send... calls that fire an event as a user would. Nothing is drawn.
 using System;
@@ -16,22 +16,16 @@ namespace Xamarin.Forms
         Color textColor = Color.Default;
         double fontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label));
         FontAttributes fontAttributes;
-        string fontFamily;
         TextAlignment horizontalTextAlignment;
         TextAlignment verticalTextAlignment;
-        LineBreakMode lineBreakMode = LineBreakMode.WordWrap;
-        int maxLines = -1;
         Thickness padding;
 
         public string Text { get { return text; } set { Set(ref text, value); } }
         public Color TextColor { get { return textColor; } set { Set(ref textColor, value); } }
         public double FontSize { get { return fontSize; } set { Set(ref fontSize, value); } }
         public FontAttributes FontAttributes { get { return fontAttributes; } set { Set(ref fontAttributes, value); } }
-        public string FontFamily { get { return fontFamily; } set { Set(ref fontFamily, value); } }
         public TextAlignment HorizontalTextAlignment { get { return horizontalTextAlignment; } set { Set(ref horizontalTextAlignment, value); } }
         public TextAlignment VerticalTextAlignment { get { return verticalTextAlignment; } set { Set(ref verticalTextAlignment, value); } }
-        public LineBreakMode LineBreakMode { get { return lineBreakMode; } set { Set(ref lineBreakMode, value); } }
-        public int MaxLines { get { return maxLines; } set { Set(ref maxLines, value); } }
         public Thickness Padding { get { return padding; } set { Set(ref padding, value); } }
     }
 
@@ -41,7 +35,6 @@ namespace Xamarin.Forms
         Color textColor = Color.Default;
         Color borderColor = Color.Default;
         double borderWidth = -1;
-        int cornerRadius = -1;
         double fontSize = Device.GetNamedSize(NamedSize.Default, typeof(Button));
         FontAttributes fontAttributes;
         Thickness padding;
@@ -53,7 +46,6 @@ namespace Xamarin.Forms
         public Color TextColor { get { return textColor; } set { Set(ref textColor, value); } }
         public Color BorderColor { get { return borderColor; } set { Set(ref borderColor, value); } }
         public double BorderWidth { get { return borderWidth; } set { Set(ref borderWidth, value); } }
-        public int CornerRadius { get { return cornerRadius; } set { Set(ref cornerRadius, value); } }
         public double FontSize { get { return fontSize; } set { Set(ref fontSize, value); } }
         public FontAttributes FontAttributes { get { return fontAttributes; } set { Set(ref fontAttributes, value); } }
         public Thickness Padding { get { return padding; } set { Set(ref padding, value); } }
@@ -78,11 +70,7 @@ namespace Xamarin.Forms
     {
         string text;
         string placeholder;
-        Color textColor = Color.Default;
-        Color placeholderColor = Color.Default;
-        double fontSize = Device.GetNamedSize(NamedSize.Default, typeof(Entry));
         Keyboard keyboard = Keyboard.Default;
-        bool isReadOnly;
 
         // Setting the text (from code or as typing) raises TextChanged and updates a two-way binding.
         public string Text
@@ -97,11 +85,7 @@ namespace Xamarin.Forms
         }
 
         public string Placeholder { get { return placeholder; } set { Set(ref placeholder, value); } }
-        public Color TextColor { get { return textColor; } set { Set(ref textColor, value); } }
-        public Color PlaceholderColor { get { return placeholderColor; } set { Set(ref placeholderColor, value); } }
-        public double FontSize { get { return fontSize; } set { Set(ref fontSize, value); } }
         public Keyboard Keyboard { get { return keyboard; } set { Set(ref keyboard, value); } }
-        public bool IsReadOnly { get { return isReadOnly; } set { Set(ref isReadOnly, value); } }
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
         public event EventHandler Completed;
@@ -122,10 +106,8 @@ namespace Xamarin.Forms
     public class Entry : InputView
     {
         bool isPassword;
-        TextAlignment horizontalTextAlignment;
 
         public bool IsPassword { get { return isPassword; } set { Set(ref isPassword, value); } }
-        public TextAlignment HorizontalTextAlignment { get { return horizontalTextAlignment; } set { Set(ref horizontalTextAlignment, value); } }
     }
 
     public class Editor : InputView
@@ -137,7 +119,6 @@ namespace Xamarin.Forms
     public class Switch : View
     {
         bool isToggled;
-        Color onColor = Color.Default;
 
         public bool IsToggled
         {
@@ -149,29 +130,7 @@ namespace Xamarin.Forms
             }
         }
 
-        public Color OnColor { get { return onColor; } set { Set(ref onColor, value); } }
-
         public event EventHandler<ToggledEventArgs> Toggled;
-    }
-
-    public class CheckBox : View
-    {
-        bool isChecked;
-        Color color = Color.Default;
-
-        public bool IsChecked
-        {
-            get { return isChecked; }
-            set
-            {
-                if (Set(ref isChecked, value))
-                    CheckedChanged?.Invoke(this, new CheckedChangedEventArgs(value));
-            }
-        }
-
-        public Color Color { get { return color; } set { Set(ref color, value); } }
-
-        public event EventHandler<CheckedChangedEventArgs> CheckedChanged;
     }
 
     public class DatePicker : View
@@ -179,11 +138,8 @@ namespace Xamarin.Forms
         DateTime date = DateTime.Today;
         DateTime minimumDate = new DateTime(1900, 1, 1);
         DateTime maximumDate = new DateTime(2100, 12, 31);
-        string format = "d";
-        Color textColor = Color.Default;
-        double fontSize = Device.GetNamedSize(NamedSize.Default, typeof(DatePicker));
 
-        // The date part only, kept between MinimumDate and MaximumDate; a change raises DateSelected.
+        // The date part only, kept between the minimum date (1900-01-01) and MaximumDate; a change raises DateSelected.
         public DateTime Date
         {
             get { return date; }
@@ -192,16 +148,6 @@ namespace Xamarin.Forms
                 var old = date;
                 if (Set(ref date, Clamp(value.Date)))
                     DateSelected?.Invoke(this, new DateChangedEventArgs(old, date));
-            }
-        }
-
-        public DateTime MinimumDate
-        {
-            get { return minimumDate; }
-            set
-            {
-                Set(ref minimumDate, value.Date);
-                Date = date;
             }
         }
 
@@ -215,10 +161,6 @@ namespace Xamarin.Forms
             }
         }
 
-        public string Format { get { return format; } set { Set(ref format, value); } }
-        public Color TextColor { get { return textColor; } set { Set(ref textColor, value); } }
-        public double FontSize { get { return fontSize; } set { Set(ref fontSize, value); } }
-
         public event EventHandler<DateChangedEventArgs> DateSelected;
 
         DateTime Clamp(DateTime value) => value < minimumDate ? minimumDate : value > maximumDate ? maximumDate : value;
@@ -227,15 +169,9 @@ namespace Xamarin.Forms
     public class TimePicker : View
     {
         TimeSpan time;
-        string format = "t";
-        Color textColor = Color.Default;
-        double fontSize = Device.GetNamedSize(NamedSize.Default, typeof(TimePicker));
 
         // A change raises PropertyChanged("Time").
         public TimeSpan Time { get { return time; } set { Set(ref time, value); } }
-        public string Format { get { return format; } set { Set(ref format, value); } }
-        public Color TextColor { get { return textColor; } set { Set(ref textColor, value); } }
-        public double FontSize { get { return fontSize; } set { Set(ref fontSize, value); } }
     }
 
     public class Picker : View
@@ -244,8 +180,6 @@ namespace Xamarin.Forms
         IList itemsSource;
         int selectedIndex = -1;
         object selectedItem;
-        Color textColor = Color.Default;
-        double fontSize = Device.GetNamedSize(NamedSize.Default, typeof(Picker));
 
         public Picker()
         {
@@ -255,8 +189,6 @@ namespace Xamarin.Forms
         }
 
         public string Title { get { return title; } set { Set(ref title, value); } }
-        public Color TextColor { get { return textColor; } set { Set(ref textColor, value); } }
-        public double FontSize { get { return fontSize; } set { Set(ref fontSize, value); } }
 
         // The texts shown; filled from ItemsSource when that is set.
         public IList<string> Items { get; }

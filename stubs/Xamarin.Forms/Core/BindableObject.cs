@@ -167,7 +167,7 @@ namespace Xamarin.Forms
     {
         static readonly HashSet<string> TwoWayByDefault = new HashSet<string>
         {
-            "Entry.Text", "Editor.Text", "Switch.IsToggled", "CheckBox.IsChecked", "Picker.SelectedItem",
+            "Entry.Text", "Editor.Text", "Switch.IsToggled", "Picker.SelectedItem",
             "Picker.SelectedIndex", "DatePicker.Date", "TimePicker.Time", "ListView.SelectedItem"
         };
 

@@ -277,16 +277,6 @@ namespace Xamarin.Forms
         End
     }
 
-    public enum LineBreakMode
-    {
-        NoWrap,
-        WordWrap,
-        CharacterWrap,
-        HeadTruncation,
-        TailTruncation,
-        MiddleTruncation
-    }
-
     public enum StackOrientation
     {
         Vertical,
@@ -343,16 +333,6 @@ namespace Xamarin.Forms
     public class ToggledEventArgs : EventArgs
     {
         public ToggledEventArgs(bool value)
-        {
-            Value = value;
-        }
-
-        public bool Value { get; }
-    }
-
-    public class CheckedChangedEventArgs : EventArgs
-    {
-        public CheckedChangedEventArgs(bool value)
         {
             Value = value;
         }

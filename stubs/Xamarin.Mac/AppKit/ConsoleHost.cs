@@ -226,14 +226,11 @@ namespace AppKit
                 case Switch toggle:
                     toggle.IsToggled = on;
                     break;
-                case CheckBox checkBox:
-                    checkBox.IsChecked = on;
-                    break;
                 case null:
                     NotFound(name);
                     break;
                 default:
-                    Console.WriteLine(name + " is not a Picker, DatePicker, TimePicker, Switch or CheckBox");
+                    Console.WriteLine(name + " is not a Picker, DatePicker, TimePicker or Switch");
                     break;
             }
             (element as VisualElement)?.Unfocus();
@@ -385,7 +382,6 @@ namespace AppKit
                 case DatePicker datePicker: return datePicker.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                 case TimePicker timePicker: return timePicker.Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture);
                 case Switch toggle: return toggle.IsToggled ? "on" : "off";
-                case CheckBox checkBox: return checkBox.IsChecked ? "on" : "off";
                 case Picker picker:
                     return picker.SelectedItem?.ToString()
                         ?? (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : null);
