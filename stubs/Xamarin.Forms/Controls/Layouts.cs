@@ -113,18 +113,11 @@ namespace Xamarin.Forms
         public double RowSpacing { get { return rowSpacing; } set { Set(ref rowSpacing, value); } }
         public double ColumnSpacing { get { return columnSpacing; } set { Set(ref columnSpacing, value); } }
 
-        // Attached properties: kept on the child, read by nobody but callers (no layout).
-        public static int GetRow(BindableObject bindable) => Get(bindable, "Grid.Row", 0);
+        // Attached properties: kept on the child, read by nobody (no layout).
         public static void SetRow(BindableObject bindable, int value) => bindable.AttachedValues["Grid.Row"] = value;
-        public static int GetColumn(BindableObject bindable) => Get(bindable, "Grid.Column", 0);
         public static void SetColumn(BindableObject bindable, int value) => bindable.AttachedValues["Grid.Column"] = value;
-        public static int GetRowSpan(BindableObject bindable) => Get(bindable, "Grid.RowSpan", 1);
         public static void SetRowSpan(BindableObject bindable, int value) => bindable.AttachedValues["Grid.RowSpan"] = value;
-        public static int GetColumnSpan(BindableObject bindable) => Get(bindable, "Grid.ColumnSpan", 1);
         public static void SetColumnSpan(BindableObject bindable, int value) => bindable.AttachedValues["Grid.ColumnSpan"] = value;
-
-        static int Get(BindableObject bindable, string key, int defaultValue) =>
-            bindable.AttachedValues.TryGetValue(key, out var value) ? (int)value : defaultValue;
 
         public sealed class GridChildren : ElementCollection<View>
         {
@@ -169,25 +162,16 @@ namespace Xamarin.Forms
 
     public class Frame : ContentView
     {
-        Color borderColor = Color.Default;
-        float cornerRadius = -1;
-        bool hasShadow = true;
-
         public Frame()
         {
             Padding = new Thickness(20);
         }
-
-        public Color BorderColor { get { return borderColor; } set { Set(ref borderColor, value); } }
-        public float CornerRadius { get { return cornerRadius; } set { Set(ref cornerRadius, value); } }
-        public bool HasShadow { get { return hasShadow; } set { Set(ref hasShadow, value); } }
     }
 
     [ContentProperty("Content")]
     public class ScrollView : Layout
     {
         View content;
-        ScrollOrientation orientation;
 
         public View Content
         {
@@ -195,17 +179,9 @@ namespace Xamarin.Forms
             set { SetChild(ref content, value); }
         }
 
-        public ScrollOrientation Orientation { get { return orientation; } set { Set(ref orientation, value); } }
-        public double ScrollX { get; private set; }
-        public double ScrollY { get; private set; }
-
-        public event EventHandler<ScrollToRequestedEventArgs> ScrollToRequested;
-
+        // Nothing is drawn: nothing to scroll.
         public Task ScrollToAsync(double x, double y, bool animated)
         {
-            ScrollX = x;
-            ScrollY = y;
-            ScrollToRequested?.Invoke(this, new ScrollToRequestedEventArgs(null, ScrollToPosition.Start, animated));
             return Task.CompletedTask;
         }
 

@@ -10,9 +10,6 @@ namespace Xamarin.Forms
 {
     public abstract class Cell : Element
     {
-        bool isEnabled = true;
-
-        public bool IsEnabled { get { return isEnabled; } set { Set(ref isEnabled, value); } }
     }
 
     [ContentProperty("View")]
@@ -40,32 +37,14 @@ namespace Xamarin.Forms
         }
     }
 
-    public class TextCell : Cell
-    {
-        string text;
-        string detail;
-        Color textColor = Color.Default;
-        Color detailColor = Color.Default;
-
-        public string Text { get { return text; } set { Set(ref text, value); } }
-        public string Detail { get { return detail; } set { Set(ref detail, value); } }
-        public Color TextColor { get { return textColor; } set { Set(ref textColor, value); } }
-        public Color DetailColor { get { return detailColor; } set { Set(ref detailColor, value); } }
-    }
-
     public class ListView : View
     {
         IEnumerable itemsSource;
         DataTemplate itemTemplate;
-        DataTemplate groupHeaderTemplate;
         BindingBase groupDisplayBinding;
         bool isGroupingEnabled;
         object selectedItem;
         bool hasUnevenRows;
-        int rowHeight = -1;
-        SeparatorVisibility separatorVisibility;
-        Color separatorColor = Color.Default;
-        ListViewSelectionMode selectionMode = ListViewSelectionMode.Single;
         readonly Dictionary<object, Cell> cells = new Dictionary<object, Cell>(ReferenceEqualityComparer.Instance);
 
         public IEnumerable ItemsSource
@@ -90,14 +69,9 @@ namespace Xamarin.Forms
             }
         }
 
-        public DataTemplate GroupHeaderTemplate { get { return groupHeaderTemplate; } set { Set(ref groupHeaderTemplate, value); } }
         public BindingBase GroupDisplayBinding { get { return groupDisplayBinding; } set { Set(ref groupDisplayBinding, value); } }
         public bool IsGroupingEnabled { get { return isGroupingEnabled; } set { Set(ref isGroupingEnabled, value); } }
         public bool HasUnevenRows { get { return hasUnevenRows; } set { Set(ref hasUnevenRows, value); } }
-        public int RowHeight { get { return rowHeight; } set { Set(ref rowHeight, value); } }
-        public SeparatorVisibility SeparatorVisibility { get { return separatorVisibility; } set { Set(ref separatorVisibility, value); } }
-        public Color SeparatorColor { get { return separatorColor; } set { Set(ref separatorColor, value); } }
-        public ListViewSelectionMode SelectionMode { get { return selectionMode; } set { Set(ref selectionMode, value); } }
 
         // A change raises ItemSelected.
         public object SelectedItem
@@ -115,36 +89,27 @@ namespace Xamarin.Forms
 
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
-        public event EventHandler<ScrollToRequestedEventArgs> ScrollToRequested;
 
+        // Nothing is drawn: nothing to scroll.
         public void ScrollTo(object item, ScrollToPosition position, bool animated)
         {
-            ScrollToRequested?.Invoke(this, new ScrollToRequestedEventArgs(item, position, animated));
         }
 
         // The user taps the row of item: it becomes the selection, then ItemTapped.
         public void SendItemTapped(object item)
         {
-            if (SelectionMode != ListViewSelectionMode.None)
-                SelectedItem = item;
+            SelectedItem = item;
             var place = IndexOf(item);
             ItemTapped?.Invoke(this, new ItemTappedEventArgs(place.Group, item, place.Index));
         }
 
-        // A group's heading: GroupDisplayBinding, else the GroupHeaderTemplate's texts, else its Heading, else ToString().
+        // A group's heading: GroupDisplayBinding, else its Heading, else ToString().
         public string GetGroupHeading(object group)
         {
             if (group == null)
                 return null;
             if (groupDisplayBinding is Binding binding)
                 return binding.Evaluate(group)?.ToString();
-            if (groupHeaderTemplate != null)
-            {
-                var header = CreateCell(groupHeaderTemplate, group);
-                string text = TextOf(header);
-                if (!string.IsNullOrEmpty(text))
-                    return text;
-            }
             var heading = group.GetType().GetProperty("Heading");
             if (heading != null)
                 return heading.GetValue(group)?.ToString();
@@ -198,8 +163,6 @@ namespace Xamarin.Forms
 
         static string TextOf(Cell cell)
         {
-            if (cell is TextCell textCell)
-                return string.IsNullOrEmpty(textCell.Detail) ? textCell.Text : textCell.Text + " | " + textCell.Detail;
             if (cell is ViewCell viewCell && viewCell.View != null)
             {
                 var texts = new List<string>();

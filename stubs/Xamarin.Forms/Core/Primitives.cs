@@ -283,14 +283,6 @@ namespace Xamarin.Forms
         Horizontal
     }
 
-    public enum ScrollOrientation
-    {
-        Vertical,
-        Horizontal,
-        Both,
-        Neither
-    }
-
     public enum ScrollToPosition
     {
         MakeVisible,
@@ -304,18 +296,6 @@ namespace Xamarin.Forms
         Default,
         Primary,
         Secondary
-    }
-
-    public enum SeparatorVisibility
-    {
-        Default,
-        None
-    }
-
-    public enum ListViewSelectionMode
-    {
-        None,
-        Single
     }
 
     public class DateChangedEventArgs : EventArgs
@@ -388,19 +368,5 @@ namespace Xamarin.Forms
         public object Group { get; }
         public object Item { get; }
         public int ItemIndex { get; }
-    }
-
-    public class ScrollToRequestedEventArgs : EventArgs
-    {
-        public ScrollToRequestedEventArgs(object item, ScrollToPosition position, bool shouldAnimate)
-        {
-            Item = item;
-            Position = position;
-            ShouldAnimate = shouldAnimate;
-        }
-
-        public object Item { get; }
-        public ScrollToPosition Position { get; }
-        public bool ShouldAnimate { get; }
     }
 }

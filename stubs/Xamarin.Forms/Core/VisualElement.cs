@@ -15,7 +15,6 @@ namespace Xamarin.Forms
         Color backgroundColor = Color.Default;
         double heightRequest = -1;
         double widthRequest = -1;
-        double opacity = 1;
         Style style;
         ResourceDictionary resources;
         INavigation navigation;
@@ -25,7 +24,6 @@ namespace Xamarin.Forms
         public Color BackgroundColor { get { return backgroundColor; } set { Set(ref backgroundColor, value); } }
         public double HeightRequest { get { return heightRequest; } set { Set(ref heightRequest, value); } }
         public double WidthRequest { get { return widthRequest; } set { Set(ref widthRequest, value); } }
-        public double Opacity { get { return opacity; } set { Set(ref opacity, value); } }
 
         public Style Style
         {
