@@ -9,7 +9,6 @@ namespace Xamarin.Forms
     public class Application : Element
     {
         Page mainPage;
-        ResourceDictionary resources;
 
         public Application()
         {
@@ -30,12 +29,6 @@ namespace Xamarin.Forms
             }
         }
 
-        public ResourceDictionary Resources
-        {
-            get { return resources ?? (resources = new ResourceDictionary()); }
-            set { Set(ref resources, value); }
-        }
-
         protected virtual void OnStart()
         {
         }
@@ -50,27 +43,21 @@ namespace Xamarin.Forms
 
         public void SendStart() => OnStart();
         public void SendSleep() => OnSleep();
-        public void SendResume() => OnResume();
     }
 
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         // Makes the calling thread the main thread: work posted to it (Device.BeginInvokeOnMainThread,
         // await continuations started on it) runs when the host's main loop calls MainThread.RunPending().
         public static void Init()
         {
             MainThread.SetCurrentThreadAsMain();
-            IsInitialized = true;
         }
     }
 
     public static class Device
     {
         public const string iOS = "iOS";
-        public const string Android = "Android";
-        public const string UWP = "UWP";
         public const string macOS = "macOS";
 
         public static string RuntimePlatform => macOS;

@@ -11,10 +11,7 @@ namespace Xamarin.Forms
     public class Page : VisualElement
     {
         string title;
-        Thickness padding;
-        ImageSource iconImageSource;
         FileImageSource icon;
-        bool isBusy;
         bool hasAppeared;
 
         public Page()
@@ -23,15 +20,9 @@ namespace Xamarin.Forms
         }
 
         public string Title { get { return title; } set { Set(ref title, value); } }
-        public Thickness Padding { get { return padding; } set { Set(ref padding, value); } }
-        public ImageSource IconImageSource { get { return iconImageSource; } set { Set(ref iconImageSource, value); } }
         public FileImageSource Icon { get { return icon; } set { Set(ref icon, value); } }
-        public bool IsBusy { get { return isBusy; } set { Set(ref isBusy, value); } }
 
         public IList<ToolbarItem> ToolbarItems { get; }
-
-        public event EventHandler Appearing;
-        public event EventHandler Disappearing;
 
         protected virtual void OnAppearing()
         {
@@ -48,7 +39,6 @@ namespace Xamarin.Forms
                 return;
             hasAppeared = true;
             OnAppearing();
-            Appearing?.Invoke(this, EventArgs.Empty);
             ShownChild?.SendAppearing();
         }
 
@@ -59,7 +49,6 @@ namespace Xamarin.Forms
                 return;
             hasAppeared = false;
             OnDisappearing();
-            Disappearing?.Invoke(this, EventArgs.Empty);
             ShownChild?.SendDisappearing();
         }
 
@@ -98,18 +87,12 @@ namespace Xamarin.Forms
     {
         readonly List<Page> stack = new List<Page>();
 
-        public NavigationPage()
-        {
-        }
-
         public NavigationPage(Page root)
         {
             Push(root);
         }
 
         public Page CurrentPage => stack.Count > 0 ? stack[stack.Count - 1] : null;
-        public Page RootPage => stack.Count > 0 ? stack[0] : null;
-        internal IReadOnlyList<Page> Stack => stack;
 
         internal override Page ShownChild => CurrentPage;
 
@@ -124,17 +107,12 @@ namespace Xamarin.Forms
             }
         }
 
-        public event EventHandler<NavigationEventArgs> Pushed;
-        public event EventHandler<NavigationEventArgs> Popped;
-
         void Push(Page page)
         {
             stack.Add(page);
             page.Parent = this;
             OnPropertyChanged(nameof(CurrentPage));
         }
-
-        public Task PushAsync(Page page) => PushAsync(page, true);
 
         public Task PushAsync(Page page, bool animated)
         {
@@ -144,43 +122,8 @@ namespace Xamarin.Forms
             Push(page);
             if (HasAppeared)
                 page.SendAppearing();
-            Pushed?.Invoke(this, new NavigationEventArgs(page));
             return Task.CompletedTask;
         }
-
-        public Task<Page> PopAsync() => PopAsync(true);
-
-        public Task<Page> PopAsync(bool animated)
-        {
-            if (stack.Count <= 1)
-                return Task.FromResult<Page>(null);
-            var page = CurrentPage;
-            if (HasAppeared)
-                page.SendDisappearing();
-            stack.RemoveAt(stack.Count - 1);
-            page.Parent = null;
-            OnPropertyChanged(nameof(CurrentPage));
-            if (HasAppeared)
-                CurrentPage.SendAppearing();
-            Popped?.Invoke(this, new NavigationEventArgs(page));
-            return Task.FromResult(page);
-        }
-
-        public async Task PopToRootAsync(bool animated = true)
-        {
-            while (stack.Count > 1)
-                await PopAsync(animated);
-        }
-    }
-
-    public class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(Page page)
-        {
-            Page = page;
-        }
-
-        public Page Page { get; }
     }
 
     [ContentProperty("Children")]
@@ -212,11 +155,8 @@ namespace Xamarin.Forms
                     value?.SendAppearing();
                 }
                 OnPropertyChanged();
-                CurrentPageChanged?.Invoke(this, EventArgs.Empty);
             }
         }
-
-        public event EventHandler CurrentPageChanged;
 
         internal override Page ShownChild => currentPage;
 
@@ -264,13 +204,7 @@ namespace Xamarin.Forms
     public interface INavigation
     {
         IReadOnlyList<Page> ModalStack { get; }
-        IReadOnlyList<Page> NavigationStack { get; }
         Task PushAsync(Page page);
-        Task PushAsync(Page page, bool animated);
-        Task<Page> PopAsync();
-        Task<Page> PopAsync(bool animated);
-        Task PopToRootAsync();
-        Task PopToRootAsync(bool animated);
         Task PushModalAsync(Page page);
         Task PushModalAsync(Page page, bool animated);
         Task<Page> PopModalAsync();
@@ -305,14 +239,7 @@ namespace Xamarin.Forms
 
         public IReadOnlyList<Page> ModalStack => Modals.ToArray();
 
-        public IReadOnlyList<Page> NavigationStack => NearestNavigationPage?.Stack ?? new Page[0];
-
         public Task PushAsync(Page page) => RequireNavigationPage.PushAsync(page, true);
-        public Task PushAsync(Page page, bool animated) => RequireNavigationPage.PushAsync(page, animated);
-        public Task<Page> PopAsync() => RequireNavigationPage.PopAsync(true);
-        public Task<Page> PopAsync(bool animated) => RequireNavigationPage.PopAsync(animated);
-        public Task PopToRootAsync() => RequireNavigationPage.PopToRootAsync(true);
-        public Task PopToRootAsync(bool animated) => RequireNavigationPage.PopToRootAsync(animated);
 
         public Task PushModalAsync(Page page) => PushModalAsync(page, true);
 
@@ -346,24 +273,14 @@ namespace Xamarin.Forms
     public class MenuItem : Element
     {
         string text;
-        bool isEnabled = true;
-        ImageSource iconImageSource;
-        ICommand command;
-        object commandParameter;
 
         public string Text { get { return text; } set { Set(ref text, value); } }
-        public bool IsEnabled { get { return isEnabled; } set { Set(ref isEnabled, value); } }
-        public ImageSource IconImageSource { get { return iconImageSource; } set { Set(ref iconImageSource, value); } }
-        public ICommand Command { get { return command; } set { Set(ref command, value); } }
-        public object CommandParameter { get { return commandParameter; } set { Set(ref commandParameter, value); } }
 
         public event EventHandler Clicked;
 
         // The user picks the item.
         public void Activate()
         {
-            if (Command != null && IsEnabled && Command.CanExecute(CommandParameter))
-                Command.Execute(CommandParameter);
             Clicked?.Invoke(this, EventArgs.Empty);
         }
     }
@@ -371,10 +288,7 @@ namespace Xamarin.Forms
     public class ToolbarItem : MenuItem
     {
         ToolbarItemOrder order;
-        int priority;
 
         public ToolbarItemOrder Order { get { return order; } set { Set(ref order, value); } }
-        public int Priority { get { return priority; } set { Set(ref priority, value); } }
-        public FileImageSource Icon { get; set; }
     }
 }

@@ -9,15 +9,12 @@ namespace Xamarin.Forms
     public enum FlyoutHeaderBehavior
     {
         Default,
-        Fixed,
-        Scroll,
         CollapseOnScroll
     }
 
     public enum FlyoutDisplayOptions
     {
-        AsSingleItem,
-        AsMultipleItems
+        AsSingleItem
     }
 
     public class BaseShellItem : Element
@@ -33,13 +30,10 @@ namespace Xamarin.Forms
         public ImageSource FlyoutIcon { get { return flyoutIcon; } set { Set(ref flyoutIcon, value); } }
     }
 
-    [ContentProperty("Content")]
     public class ShellContent : BaseShellItem
     {
-        object content;
         DataTemplate contentTemplate;
 
-        public object Content { get { return content; } set { Set(ref content, value); } }
         public DataTemplate ContentTemplate { get { return contentTemplate; } set { Set(ref contentTemplate, value); } }
     }
 

@@ -390,7 +390,7 @@ namespace Xamarin.Forms.Xaml
                 throw new XamlParseException("Resources need an x:Key", element);
         }
 
-        // Resources of the enclosing elements (innermost first), then the application's.
+        // Resources of the enclosing elements (innermost first).
         bool FindResource(string key, out object value)
         {
             for (int i = ancestors.Count - 1; i >= 0; i--)
@@ -400,12 +400,7 @@ namespace Xamarin.Forms.Xaml
                     return true;
                 if (ancestor is VisualElement visual && visual.HasResources && visual.Resources.TryGetValue(key, out value))
                     return true;
-                if (ancestor is Application app && app.Resources.TryGetValue(key, out value))
-                    return true;
             }
-            var current = Application.Current;
-            if (current != null && current.Resources.TryGetValue(key, out value))
-                return true;
             value = null;
             return false;
         }
