@@ -9,7 +9,6 @@ using System.Windows.Input;
 
 namespace Xamarin.Forms
 {
-    [ContentProperty("Text")]
     public class Label : View
     {
         string text;

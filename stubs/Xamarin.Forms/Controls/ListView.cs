@@ -41,7 +41,7 @@ namespace Xamarin.Forms
     {
         IEnumerable itemsSource;
         DataTemplate itemTemplate;
-        BindingBase groupDisplayBinding;
+        Binding groupDisplayBinding;
         bool isGroupingEnabled;
         object selectedItem;
         bool hasUnevenRows;
@@ -69,7 +69,7 @@ namespace Xamarin.Forms
             }
         }
 
-        public BindingBase GroupDisplayBinding { get { return groupDisplayBinding; } set { Set(ref groupDisplayBinding, value); } }
+        public Binding GroupDisplayBinding { get { return groupDisplayBinding; } set { Set(ref groupDisplayBinding, value); } }
         public bool IsGroupingEnabled { get { return isGroupingEnabled; } set { Set(ref isGroupingEnabled, value); } }
         public bool HasUnevenRows { get { return hasUnevenRows; } set { Set(ref hasUnevenRows, value); } }
 

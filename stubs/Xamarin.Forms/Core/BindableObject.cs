@@ -18,7 +18,6 @@ namespace Xamarin.Forms
         internal readonly Dictionary<string, object> AttachedValues = new Dictionary<string, object>();
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event EventHandler BindingContextChanged;
 
         public object BindingContext
         {
@@ -45,10 +44,7 @@ namespace Xamarin.Forms
                     expression.Apply(context);
             OnBindingContextChanged();
             if (changed)
-            {
-                BindingContextChanged?.Invoke(this, EventArgs.Empty);
                 OnPropertyChanged(nameof(BindingContext));
-            }
         }
 
         protected virtual void OnBindingContextChanged()
@@ -72,38 +68,17 @@ namespace Xamarin.Forms
             return true;
         }
 
-        internal void SetBinding(PropertyInfo property, BindingBase binding)
+        internal void SetBinding(PropertyInfo property, Binding binding)
         {
             if (Bindings == null)
                 Bindings = new Dictionary<string, BindingExpression>();
-            var expression = new BindingExpression(this, property, (Binding)binding);
+            var expression = new BindingExpression(this, property, binding);
             Bindings[property.Name] = expression;
             expression.Apply(bindingContext);
         }
     }
 
-    public enum BindingMode
-    {
-        Default,
-        TwoWay,
-        OneWay,
-        OneWayToSource,
-        OneTime
-    }
-
-    public interface IValueConverter
-    {
-        object Convert(object value, Type targetType, object parameter, CultureInfo culture);
-        object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
-    }
-
-    public abstract class BindingBase
-    {
-        public BindingMode Mode { get; set; }
-        public string StringFormat { get; set; }
-    }
-
-    public sealed class Binding : BindingBase
+    public sealed class Binding
     {
         public const string SelfPath = ".";
 
@@ -111,20 +86,7 @@ namespace Xamarin.Forms
         {
         }
 
-        public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null,
-            object converterParameter = null, string stringFormat = null, object source = null)
-        {
-            Path = path;
-            Mode = mode;
-            Converter = converter;
-            ConverterParameter = converterParameter;
-            StringFormat = stringFormat;
-            Source = source;
-        }
-
         public string Path { get; set; }
-        public IValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
         public object Source { get; set; }
 
         // The value at the end of Path, starting from source.
@@ -162,7 +124,8 @@ namespace Xamarin.Forms
         public object Resolve() => Scope?.FindByName(Name);
     }
 
-    // One binding of one target property: source -> target, and target -> source when two-way.
+    // One binding of one target property: source -> target, and target -> source when two-way (as its
+    // property is by default).
     internal sealed class BindingExpression
     {
         static readonly HashSet<string> TwoWayByDefault = new HashSet<string>
@@ -185,16 +148,14 @@ namespace Xamarin.Forms
             this.binding = binding;
         }
 
-        BindingMode Mode
+        bool IsTwoWay
         {
             get
             {
-                if (binding.Mode != BindingMode.Default)
-                    return binding.Mode;
                 for (var type = target.GetType(); type != null; type = type.BaseType)
                     if (TwoWayByDefault.Contains(type.Name + "." + property.Name))
-                        return BindingMode.TwoWay;
-                return BindingMode.OneWay;
+                        return true;
+                return false;
             }
         }
 
@@ -212,10 +173,7 @@ namespace Xamarin.Forms
         {
             context = bindingContext;
             Listen();
-            if (Mode == BindingMode.OneWayToSource)
-                TargetChanged();
-            else
-                UpdateTarget();
+            UpdateTarget();
         }
 
         void Listen()
@@ -223,8 +181,6 @@ namespace Xamarin.Forms
             foreach (var source in listened)
                 source.PropertyChanged -= SourcePropertyChanged;
             listened.Clear();
-            if (Mode == BindingMode.OneTime || Mode == BindingMode.OneWayToSource)
-                return;
             object value = Source;
             foreach (var part in binding.PathParts)
             {
@@ -262,10 +218,6 @@ namespace Xamarin.Forms
         void UpdateTarget()
         {
             object value = binding.Evaluate(Source);
-            if (binding.Converter != null)
-                value = binding.Converter.Convert(value, property.PropertyType, binding.ConverterParameter, CultureInfo.CurrentUICulture);
-            if (binding.StringFormat != null && value != null)
-                value = string.Format(CultureInfo.CurrentCulture, binding.StringFormat, value);
             value = XamlConverters.ConvertValue(value, property.PropertyType);
             updatingTarget = true;
             try
@@ -278,10 +230,10 @@ namespace Xamarin.Forms
             }
         }
 
-        // The target property changed: push it back to the source when the mode asks for it.
+        // The target property changed: push it back to the source when the binding is two-way.
         public void TargetChanged()
         {
-            if (updatingTarget || (Mode != BindingMode.TwoWay && Mode != BindingMode.OneWayToSource))
+            if (updatingTarget || !IsTwoWay)
                 return;
             var parts = binding.PathParts;
             if (parts.Length == 0)
@@ -293,8 +245,6 @@ namespace Xamarin.Forms
             if (sourceProperty == null || !sourceProperty.CanWrite)
                 return;
             object value = property.GetValue(target);
-            if (binding.Converter != null)
-                value = binding.Converter.ConvertBack(value, sourceProperty.PropertyType, binding.ConverterParameter, CultureInfo.CurrentUICulture);
             sourceProperty.SetValue(owner, XamlConverters.ConvertValue(value, sourceProperty.PropertyType));
         }
     }

@@ -15,18 +15,12 @@ namespace Xamarin.Forms
             this.canExecute = canExecute;
         }
 
-        public Command(Action execute, Func<bool> canExecute = null)
-            : this(o => execute(), canExecute == null ? (Func<object, bool>)null : o => canExecute())
-        {
-        }
-
-        public event EventHandler CanExecuteChanged;
+        // ICommand's event: nothing raises it here (the project never asks for CanExecute to be checked again).
+        public event EventHandler CanExecuteChanged { add { } remove { } }
 
         public bool CanExecute(object parameter) => canExecute == null || canExecute(parameter);
 
         public void Execute(object parameter) => execute(parameter);
-
-        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public sealed class Command<T> : Command

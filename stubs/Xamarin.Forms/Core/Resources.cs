@@ -6,34 +6,13 @@ using System.Reflection;
 
 namespace Xamarin.Forms
 {
-    public class ResourceDictionary : IEnumerable<KeyValuePair<string, object>>
+    public class ResourceDictionary
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
         public void Add(string key, object value) => values[key] = value;
 
-        // A style without a key applies to every element of its TargetType.
-        public void Add(Style implicitStyle) => values[implicitStyle.TargetType.FullName] = implicitStyle;
-
-        public object this[string key]
-        {
-            get
-            {
-                if (values.TryGetValue(key, out var value))
-                    return value;
-                throw new KeyNotFoundException("The resource '" + key + "' is not present in the dictionary.");
-            }
-            set { values[key] = value; }
-        }
-
-        public bool ContainsKey(string key) => values.ContainsKey(key);
         public bool TryGetValue(string key, out object value) => values.TryGetValue(key, out value);
-        public bool Remove(string key) => values.Remove(key);
-        public int Count => values.Count;
-        public IEnumerable<string> Keys => values.Keys;
-
-        public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => values.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     [ContentProperty("Setters")]
@@ -43,19 +22,12 @@ namespace Xamarin.Forms
         {
         }
 
-        public Style(Type targetType)
-        {
-            TargetType = targetType;
-        }
-
         public Type TargetType { get; set; }
-        public Style BasedOn { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
 
         // Sets each setter's property on the element, converting XAML text to the property's type.
         internal void Apply(BindableObject target)
         {
-            BasedOn?.Apply(target);
             foreach (var setter in Setters)
             {
                 var property = XamlConverters.FindProperty(target.GetType(), setter.Property);
@@ -76,10 +48,6 @@ namespace Xamarin.Forms
 
     public class DataTemplate
     {
-        public DataTemplate()
-        {
-        }
-
         public DataTemplate(Type type)
         {
             LoadTemplate = () => Activator.CreateInstance(type);

@@ -16,7 +16,6 @@ namespace Xamarin.Forms.Xaml
     [Flags]
     public enum XamlCompilationOptions
     {
-        Skip = 1,
         Compile = 2
     }
 
@@ -25,10 +24,7 @@ namespace Xamarin.Forms.Xaml
     {
         public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions)
         {
-            XamlCompilationOptions = xamlCompilationOptions;
         }
-
-        public XamlCompilationOptions XamlCompilationOptions { get; set; }
     }
 
     public class XamlParseException : Exception
@@ -36,10 +32,7 @@ namespace Xamarin.Forms.Xaml
         public XamlParseException(string message, IXmlLineInfo xmlInfo = null, Exception innerException = null)
             : base(xmlInfo != null && xmlInfo.HasLineInfo() ? "Position " + xmlInfo.LineNumber + ":" + xmlInfo.LinePosition + ". " + message : message, innerException)
         {
-            XmlInfo = xmlInfo;
         }
-
-        public IXmlLineInfo XmlInfo { get; }
     }
 
     public static class Extensions
@@ -170,9 +163,6 @@ namespace Xamarin.Forms.Xaml
             ancestors.Add(obj);
             try
             {
-                if (obj is VisualElement visual && FindResource(obj.GetType().FullName, out var implicitStyle) && implicitStyle is Style style)
-                    visual.Style = style;
-
                 // A Style attribute first, so that the element's own attributes win over its setters.
                 foreach (var attribute in element.Attributes().OrderBy(a => a.Name.LocalName == "Style" ? 0 : 1))
                 {
@@ -256,7 +246,7 @@ namespace Xamarin.Forms.Xaml
                 if (IsMarkup(text))
                 {
                     value = ParseMarkup(text, element, scope, attribute);
-                    if (value is Binding binding && !typeof(BindingBase).IsAssignableFrom(property.PropertyType))
+                    if (value is Binding binding && !typeof(Binding).IsAssignableFrom(property.PropertyType))
                     {
                         if (!(obj is BindableObject bindable))
                             throw new XamlParseException("{Binding} on " + type.Name + ", which is not a BindableObject", attribute);
@@ -384,8 +374,6 @@ namespace Xamarin.Forms.Xaml
             var key = element.Attributes().FirstOrDefault(a => IsX(a.Name.Namespace) && a.Name.LocalName == "Key")?.Value;
             if (key != null)
                 dictionary.Add(key, value);
-            else if (value is Style style && style.TargetType != null)
-                dictionary.Add(style);
             else
                 throw new XamlParseException("Resources need an x:Key", element);
         }
@@ -580,14 +568,6 @@ namespace Xamarin.Forms.Xaml
                 case "Binding":
                 {
                     var binding = new Binding { Path = Arg("Path") as string ?? Binding.SelfPath };
-                    if (named.TryGetValue("Mode", out var mode))
-                        binding.Mode = (BindingMode)Enum.Parse(typeof(BindingMode), (string)mode, true);
-                    if (named.TryGetValue("Converter", out var converter))
-                        binding.Converter = (IValueConverter)converter;
-                    if (named.TryGetValue("ConverterParameter", out var parameter))
-                        binding.ConverterParameter = parameter;
-                    if (named.TryGetValue("StringFormat", out var format))
-                        binding.StringFormat = (string)format;
                     if (named.TryGetValue("Source", out var source))
                         binding.Source = source;
                     return binding;
