@@ -69,14 +69,9 @@ namespace Xamarin.Forms
         {
             switch (size)
             {
-                case NamedSize.Micro: return 9;
                 case NamedSize.Small: return 11;
                 case NamedSize.Medium: return 14;
                 case NamedSize.Large: return 18;
-                case NamedSize.Header: return 22;
-                case NamedSize.Title: return 26;
-                case NamedSize.Subtitle: return 16;
-                case NamedSize.Caption: return 10;
                 default: return 13;
             }
         }

@@ -16,10 +16,6 @@ namespace Xamarin.Forms
             A = a;
         }
 
-        public Color(double r, double g, double b) : this(r, g, b, 1)
-        {
-        }
-
         public double R { get; }
         public double G { get; }
         public double B { get; }
@@ -31,18 +27,12 @@ namespace Xamarin.Forms
         public static readonly Color White = FromHex("#FFFFFF");
         public static readonly Color Red = FromHex("#FF0000");
         public static readonly Color Green = FromHex("#008000");
-        public static readonly Color Blue = FromHex("#0000FF");
         public static readonly Color Gray = FromHex("#808080");
-        public static readonly Color LightGray = FromHex("#D3D3D3");
-        public static readonly Color DarkGray = FromHex("#A9A9A9");
         public static readonly Color Orange = FromHex("#FFA500");
         public static readonly Color Gold = FromHex("#FFD700");
-        public static readonly Color Yellow = FromHex("#FFFF00");
         public static readonly Color AliceBlue = FromHex("#F0F8FF");
         public static readonly Color LightGreen = FromHex("#90EE90");
         public static readonly Color DarkGreen = FromHex("#006400");
-
-        public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
 
         public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
 
@@ -65,18 +55,7 @@ namespace Xamarin.Forms
             return FromRgba((argb >> 16) & 0xFF, (argb >> 8) & 0xFF, argb & 0xFF, (argb >> 24) & 0xFF);
         }
 
-        public string ToHex()
-        {
-            int Part(double v) => (int)Math.Round(Math.Max(0, Math.Min(1, v)) * 255);
-            return string.Format(CultureInfo.InvariantCulture, "#{0:X2}{1:X2}{2:X2}{3:X2}", Part(A), Part(R), Part(G), Part(B));
-        }
-
         public bool Equals(Color other) => R == other.R && G == other.G && B == other.B && A == other.A;
-        public override bool Equals(object obj) => obj is Color c && Equals(c);
-        public override int GetHashCode() => (R, G, B, A).GetHashCode();
-        public static bool operator ==(Color a, Color b) => a.Equals(b);
-        public static bool operator !=(Color a, Color b) => !a.Equals(b);
-        public override string ToString() => this == Default ? "Default" : ToHex();
     }
 
     public class ColorTypeConverter
@@ -119,8 +98,6 @@ namespace Xamarin.Forms
         public double Right { get; set; }
         public double Bottom { get; set; }
 
-        public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
-
         // "5", "5,0" or "0,10,0,0".
         internal static Thickness Parse(string value)
         {
@@ -157,7 +134,6 @@ namespace Xamarin.Forms
 
         public static readonly LayoutOptions Start = new LayoutOptions(LayoutAlignment.Start, false);
         public static readonly LayoutOptions Center = new LayoutOptions(LayoutAlignment.Center, false);
-        public static readonly LayoutOptions End = new LayoutOptions(LayoutAlignment.End, false);
         public static readonly LayoutOptions Fill = new LayoutOptions(LayoutAlignment.Fill, false);
         public static readonly LayoutOptions StartAndExpand = new LayoutOptions(LayoutAlignment.Start, true);
         public static readonly LayoutOptions CenterAndExpand = new LayoutOptions(LayoutAlignment.Center, true);
@@ -186,13 +162,9 @@ namespace Xamarin.Forms
 
         public double Value { get; }
         public GridUnitType GridUnitType { get; }
-        public bool IsAuto => GridUnitType == GridUnitType.Auto;
-        public bool IsStar => GridUnitType == GridUnitType.Star;
 
         public static readonly GridLength Auto = new GridLength(1, GridUnitType.Auto);
         public static readonly GridLength Star = new GridLength(1, GridUnitType.Star);
-
-        public static implicit operator GridLength(double absoluteValue) => new GridLength(absoluteValue);
 
         // "Auto", "*", "4.5*" or "30".
         internal static GridLength Parse(string value)
@@ -207,8 +179,6 @@ namespace Xamarin.Forms
             }
             return new GridLength(double.Parse(v, CultureInfo.InvariantCulture));
         }
-
-        public override string ToString() => IsAuto ? "Auto" : IsStar ? Value.ToString(CultureInfo.InvariantCulture) + "*" : Value.ToString(CultureInfo.InvariantCulture);
     }
 
     public class Keyboard
@@ -222,59 +192,38 @@ namespace Xamarin.Forms
 
         public static Keyboard Default { get; } = new Keyboard(nameof(Default));
         public static Keyboard Plain { get; } = new Keyboard(nameof(Plain));
-        public static Keyboard Text { get; } = new Keyboard(nameof(Text));
-        public static Keyboard Chat { get; } = new Keyboard(nameof(Chat));
         public static Keyboard Email { get; } = new Keyboard(nameof(Email));
         public static Keyboard Numeric { get; } = new Keyboard(nameof(Numeric));
-        public static Keyboard Telephone { get; } = new Keyboard(nameof(Telephone));
-        public static Keyboard Url { get; } = new Keyboard(nameof(Url));
-
-        public override string ToString() => name;
     }
 
     public abstract class ImageSource
     {
-        public static ImageSource FromFile(string file) => new FileImageSource { File = file };
-
-        public static implicit operator ImageSource(string source) => FromFile(source);
     }
 
     public sealed class FileImageSource : ImageSource
     {
         public string File { get; set; }
-
-        public static implicit operator FileImageSource(string file) => new FileImageSource { File = file };
-
-        public override string ToString() => File;
     }
 
     public enum NamedSize
     {
         Default,
-        Micro,
         Small,
         Medium,
-        Large,
-        Body,
-        Header,
-        Title,
-        Subtitle,
-        Caption
+        Large
     }
 
     [Flags]
     public enum FontAttributes
     {
         None = 0,
-        Bold = 1,
-        Italic = 2
+        Bold = 1
     }
 
     public enum TextAlignment
     {
         Start,
-        Center,
-        End
+        Center
     }
 
     public enum StackOrientation
@@ -285,10 +234,7 @@ namespace Xamarin.Forms
 
     public enum ScrollToPosition
     {
-        MakeVisible,
-        Start,
-        Center,
-        End
+        Center
     }
 
     public enum ToolbarItemOrder
