@@ -77,9 +77,8 @@ namespace Xamarin.Forms
             get { return text; }
             set
             {
-                string old = text;
                 if (Set(ref text, value))
-                    TextChanged?.Invoke(this, new TextChangedEventArgs(old, value));
+                    TextChanged?.Invoke(this, new TextChangedEventArgs());
             }
         }
 
@@ -125,7 +124,7 @@ namespace Xamarin.Forms
             set
             {
                 if (Set(ref isToggled, value))
-                    Toggled?.Invoke(this, new ToggledEventArgs(value));
+                    Toggled?.Invoke(this, new ToggledEventArgs());
             }
         }
 
@@ -144,9 +143,8 @@ namespace Xamarin.Forms
             get { return date; }
             set
             {
-                var old = date;
                 if (Set(ref date, Clamp(value.Date)))
-                    DateSelected?.Invoke(this, new DateChangedEventArgs(old, date));
+                    DateSelected?.Invoke(this, new DateChangedEventArgs());
             }
         }
 

@@ -83,7 +83,7 @@ namespace Xamarin.Forms
                     return;
                 selectedItem = value;
                 OnPropertyChanged();
-                ItemSelected?.Invoke(this, new SelectedItemChangedEventArgs(value, IndexOf(value).Index));
+                ItemSelected?.Invoke(this, new SelectedItemChangedEventArgs());
             }
         }
 
@@ -99,8 +99,7 @@ namespace Xamarin.Forms
         public void SendItemTapped(object item)
         {
             SelectedItem = item;
-            var place = IndexOf(item);
-            ItemTapped?.Invoke(this, new ItemTappedEventArgs(place.Group, item, place.Index));
+            ItemTapped?.Invoke(this, new ItemTappedEventArgs(item));
         }
 
         // A group's heading: GroupDisplayBinding, else its Heading, else ToString().
@@ -181,34 +180,6 @@ namespace Xamarin.Forms
                 texts.Add(text);
             foreach (var child in Internals.ElementTree.Children(element))
                 CollectTexts(child, texts);
-        }
-
-        (object Group, int Index) IndexOf(object item)
-        {
-            if (item == null || itemsSource == null)
-                return (null, -1);
-            if (!isGroupingEnabled)
-                return (null, Find(itemsSource, item));
-            foreach (var group in itemsSource)
-                if (group is IEnumerable items)
-                {
-                    int index = Find(items, item);
-                    if (index >= 0)
-                        return (group, index);
-                }
-            return (null, -1);
-        }
-
-        static int Find(IEnumerable items, object item)
-        {
-            int i = 0;
-            foreach (var candidate in items)
-            {
-                if (Equals(candidate, item))
-                    return i;
-                i++;
-            }
-            return -1;
         }
     }
 }

@@ -246,73 +246,31 @@ namespace Xamarin.Forms
 
     public class DateChangedEventArgs : EventArgs
     {
-        public DateChangedEventArgs(DateTime oldDate, DateTime newDate)
-        {
-            OldDate = oldDate;
-            NewDate = newDate;
-        }
-
-        public DateTime OldDate { get; }
-        public DateTime NewDate { get; }
     }
 
     public class ToggledEventArgs : EventArgs
     {
-        public ToggledEventArgs(bool value)
-        {
-            Value = value;
-        }
-
-        public bool Value { get; }
     }
 
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(string oldTextValue, string newTextValue)
-        {
-            OldTextValue = oldTextValue;
-            NewTextValue = newTextValue;
-        }
-
-        public string OldTextValue { get; }
-        public string NewTextValue { get; }
     }
 
     public class FocusEventArgs : EventArgs
     {
-        public FocusEventArgs(VisualElement visualElement, bool isFocused)
-        {
-            VisualElement = visualElement;
-            IsFocused = isFocused;
-        }
-
-        public VisualElement VisualElement { get; }
-        public bool IsFocused { get; }
     }
 
     public class SelectedItemChangedEventArgs : EventArgs
     {
-        public SelectedItemChangedEventArgs(object selectedItem, int selectedItemIndex)
-        {
-            SelectedItem = selectedItem;
-            SelectedItemIndex = selectedItemIndex;
-        }
-
-        public object SelectedItem { get; }
-        public int SelectedItemIndex { get; }
     }
 
     public class ItemTappedEventArgs : EventArgs
     {
-        public ItemTappedEventArgs(object group, object item, int itemIndex)
+        public ItemTappedEventArgs(object item)
         {
-            Group = group;
             Item = item;
-            ItemIndex = itemIndex;
         }
 
-        public object Group { get; }
         public object Item { get; }
-        public int ItemIndex { get; }
     }
 }

@@ -64,7 +64,7 @@ namespace Xamarin.Forms
             focusedElement = this;
             previous?.Unfocus();
             IsFocused = true;
-            Focused?.Invoke(this, new FocusEventArgs(this, true));
+            Focused?.Invoke(this, new FocusEventArgs());
             return true;
         }
 
@@ -75,7 +75,7 @@ namespace Xamarin.Forms
             if (focusedElement == this)
                 focusedElement = null;
             IsFocused = false;
-            Unfocused?.Invoke(this, new FocusEventArgs(this, false));
+            Unfocused?.Invoke(this, new FocusEventArgs());
             OnUnfocused();
         }
 
