@@ -66,16 +66,12 @@ namespace Plugin.Settings
         public string GetValueOrDefault(string key, string defaultValue) => Get(key) ?? defaultValue;
         public bool GetValueOrDefault(string key, bool defaultValue) => Get(key) is string s ? bool.Parse(s) : defaultValue;
         public int GetValueOrDefault(string key, int defaultValue) => Get(key) is string s ? int.Parse(s, Inv) : defaultValue;
-        public long GetValueOrDefault(string key, long defaultValue) => Get(key) is string s ? long.Parse(s, Inv) : defaultValue;
-        public double GetValueOrDefault(string key, double defaultValue) => Get(key) is string s ? double.Parse(s, Inv) : defaultValue;
         public DateTime GetValueOrDefault(string key, DateTime defaultValue) =>
             Get(key) is string s ? DateTime.Parse(s, Inv, DateTimeStyles.RoundtripKind) : defaultValue;
 
         public bool AddOrUpdateValue(string key, string value) => Set(key, value);
         public bool AddOrUpdateValue(string key, bool value) => Set(key, value.ToString(Inv));
         public bool AddOrUpdateValue(string key, int value) => Set(key, value.ToString(Inv));
-        public bool AddOrUpdateValue(string key, long value) => Set(key, value.ToString(Inv));
-        public bool AddOrUpdateValue(string key, double value) => Set(key, value.ToString("R", Inv));
         public bool AddOrUpdateValue(string key, DateTime value) => Set(key, value.ToString("o", Inv));
     }
 }

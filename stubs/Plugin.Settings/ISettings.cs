@@ -8,15 +8,11 @@ namespace Plugin.Settings.Abstractions
         string GetValueOrDefault(string key, string defaultValue);
         bool GetValueOrDefault(string key, bool defaultValue);
         int GetValueOrDefault(string key, int defaultValue);
-        long GetValueOrDefault(string key, long defaultValue);
-        double GetValueOrDefault(string key, double defaultValue);
         DateTime GetValueOrDefault(string key, DateTime defaultValue);
 
         bool AddOrUpdateValue(string key, string value);
         bool AddOrUpdateValue(string key, bool value);
         bool AddOrUpdateValue(string key, int value);
-        bool AddOrUpdateValue(string key, long value);
-        bool AddOrUpdateValue(string key, double value);
         bool AddOrUpdateValue(string key, DateTime value);
     }
 }

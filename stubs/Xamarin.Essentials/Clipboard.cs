@@ -7,14 +7,10 @@ namespace Xamarin.Essentials
     {
         private static string text;
 
-        public static bool HasText => !string.IsNullOrEmpty(text);
-
         public static Task SetTextAsync(string value)
         {
             text = value;
             return Task.CompletedTask;
         }
-
-        public static Task<string> GetTextAsync() => Task.FromResult(text);
     }
 }

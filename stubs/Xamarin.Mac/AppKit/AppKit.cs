@@ -39,7 +39,6 @@ namespace AppKit
     [Flags]
     public enum NSWindowStyle
     {
-        Borderless = 0,
         Titled = 1,
         Closable = 2,
         Miniaturizable = 4,
@@ -48,8 +47,6 @@ namespace AppKit
 
     public enum NSBackingStore
     {
-        Retained = 0,
-        Nonretained = 1,
         Buffered = 2,
     }
 
@@ -63,12 +60,8 @@ namespace AppKit
     {
         public NSWindow(CGRect contentRect, NSWindowStyle aStyle, NSBackingStore bufferingType, bool deferCreation)
         {
-            ContentRect = contentRect;
-            StyleMask = aStyle;
         }
 
-        public CGRect ContentRect { get; }
-        public NSWindowStyle StyleMask { get; }
         public string Title { get; set; }
         public NSWindowTitleVisibility TitleVisibility { get; set; }
     }
@@ -90,7 +83,6 @@ namespace AppKit
     {
         Warning = 0,
         Informational = 1,
-        Critical = 2,
     }
 
     public class NSAlert : NSObject

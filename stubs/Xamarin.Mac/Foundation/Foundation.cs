@@ -21,10 +21,7 @@ namespace Foundation
     {
         public RegisterAttribute(string name)
         {
-            Name = name;
         }
-
-        public string Name { get; }
     }
 
     public class NSNotification : NSObject
