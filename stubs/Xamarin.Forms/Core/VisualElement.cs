@@ -15,7 +15,6 @@ namespace Xamarin.Forms
         Color backgroundColor = Color.Default;
         double heightRequest = -1;
         double widthRequest = -1;
-        double opacity = 1;
         Style style;
         ResourceDictionary resources;
         INavigation navigation;
@@ -25,7 +24,6 @@ namespace Xamarin.Forms
         public Color BackgroundColor { get { return backgroundColor; } set { Set(ref backgroundColor, value); } }
         public double HeightRequest { get { return heightRequest; } set { Set(ref heightRequest, value); } }
         public double WidthRequest { get { return widthRequest; } set { Set(ref widthRequest, value); } }
-        public double Opacity { get { return opacity; } set { Set(ref opacity, value); } }
 
         public Style Style
         {
@@ -66,7 +64,7 @@ namespace Xamarin.Forms
             focusedElement = this;
             previous?.Unfocus();
             IsFocused = true;
-            Focused?.Invoke(this, new FocusEventArgs(this, true));
+            Focused?.Invoke(this, new FocusEventArgs());
             return true;
         }
 
@@ -77,7 +75,26 @@ namespace Xamarin.Forms
             if (focusedElement == this)
                 focusedElement = null;
             IsFocused = false;
-            Unfocused?.Invoke(this, new FocusEventArgs(this, false));
+            Unfocused?.Invoke(this, new FocusEventArgs());
+            OnUnfocused();
+        }
+
+        // A page is popped: a control of it that has the focus lets it go without events, as a closed
+        // page raises no more events.
+        internal static void ReleaseFocusWithin(Page page)
+        {
+            for (Element e = focusedElement; e != null; e = e.Parent)
+                if (e == page)
+                {
+                    focusedElement.isFocused = false;
+                    focusedElement = null;
+                    return;
+                }
+        }
+
+        // After the focus has left (an Editor completes then).
+        internal virtual void OnUnfocused()
+        {
         }
     }
 
