@@ -57,7 +57,7 @@ namespace Pursuit.Cloud
             }
             catch (InvalidParameterException)
             {
-                result = AuthResult.SignUpErrorPasswordUnacceptable;
+                result = AuthResult.AuthenticationErrorInvalidParameter;
             }
             catch (InvalidPasswordException)
             {
@@ -163,7 +163,7 @@ namespace Pursuit.Cloud
         protected async Task RetrieveCognitoIdentityIdAsync(string authIdToken, CognitoAWSCredentials cognitoAWSCredentials)
         {
             CognitoAWSCredentials = cognitoAWSCredentials;
-            AmazonCognitoIdentityClient agent = new AmazonCognitoIdentityClient(CognitoAWSCredentials, AWSRegionEndpoint);
+            using AmazonCognitoIdentityClient agent = new AmazonCognitoIdentityClient(CognitoAWSCredentials, AWSRegionEndpoint);
             var idRequest = new Amazon.CognitoIdentity.Model.GetIdRequest();
             idRequest.IdentityPoolId = AWSCognitoIdentityPoolId;
             idRequest.Logins.Add(AWSCognitoIdentityProvider + AWSCognitoUserPoolId, authIdToken);

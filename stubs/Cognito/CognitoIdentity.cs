@@ -10,7 +10,7 @@ using Amazon.CognitoIdentity.Model;
 
 namespace Amazon.CognitoIdentity
 {
-    public class AmazonCognitoIdentityClient
+    public class AmazonCognitoIdentityClient : System.IDisposable
     {
         private readonly RegionEndpoint region;
 
@@ -30,6 +30,11 @@ namespace Amazon.CognitoIdentity
                     throw new NotAuthorizedException("Unauthenticated access is not supported for this identity pool.");
                 return new GetIdResponse { IdentityId = identityId };
             });
+        }
+
+        // The stand-in holds no connection: nothing to release.
+        public void Dispose()
+        {
         }
     }
 

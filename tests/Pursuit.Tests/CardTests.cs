@@ -31,8 +31,8 @@ namespace Pursuit.Tests
                     "tab Pursuits", "tap New Project", "type TitleEntry Garden", "done TitleEntry", "tap Close",
                     "tab Notes", "tap New Card", "tap Close",
                     "tap New Card", "type CanvasEditor Seeds to buy\\ntomatoes and beans", "done CanvasEditor",
-                    "tap ContainerPickerButton", "type SearchEntry unn", "tap Cancel",
-                    "tap ContainerPickerButton", "select ContainersList 1",
+                    "tap ContainerPickerButton", "type SearchEntry zz", "tap Cancel",
+                    "tap ContainerPickerButton", "type SearchEntry unn", // the one folder left is picked
                     "tap SetHighlighted", "tap SetHighlighted", "tap SetHighlighted",
                     "tap DueDateButton", "pick DatePicker " + due.ToString("yyyy-MM-dd"), "tap Done",
                     "tap AddTaskTimeButton", "pick DatePicker " + task.ToString("yyyy-MM-dd"), "tap SetTimeButton",
@@ -47,7 +47,7 @@ namespace Pursuit.Tests
                 Assert.Contains("FooterLabel \"Updated " + today.ToStringUserFriendly() + "｜Created " + today.ToStringUserFriendly() + "\"", screens[14]);
                 Assert.Contains("ContainerPickerButton \"Garden\"", screens[14]);
                 Assert.Equal(new[] { "Item 1 \"➢ | Unnamed Folder\"", "Item 2 \"➢ | Garden\"" }, Lines(screens[15].Substring(screens[15].IndexOf("ContainersList")), "Item "));
-                Assert.Equal(new[] { "Item 1 \"➢ | Unnamed Folder\"" }, Lines(screens[16].Substring(screens[16].IndexOf("ContainersList")), "Item "));
+                Assert.Empty(Lines(screens[16].Substring(screens[16].IndexOf("ContainersList")), "Item "));
                 Assert.Contains("ContainerPickerButton \"Garden\"", screens[17]);
                 Assert.Contains("ContainerPickerButton \"Unnamed Folder\"", screens[19]);
                 Assert.Contains("Button \"" + evening + "\"", screens[39]);
@@ -73,7 +73,8 @@ namespace Pursuit.Tests
             }
         }
 
-        // The save/load rules: Ghost -> New -> Available, the container relation, clips, the to-do string's due date.
+        // The save/load rules: Ghost -> New -> Available, the container relation, clips, the to-do string's due date, a new
+        // wob not actionable unless asked for, the folder filter.
         [Fact]
         public void A_new_wob_is_saved_once_with_its_folder_and_clips_and_loads_back()
         {
@@ -88,6 +89,8 @@ namespace Pursuit.Tests
             card.MoveToContainer(unnamedFolder);
             card.LoadCanvas();
             Assert.Empty(card.Canvas);
+            card.SetValuesFromTodoString("Buy seeds due:2031-13-05");
+            Assert.Equal(("Buy seeds", null), (card.Title, card.DueDate)); // no such date
             card.SetValuesFromTodoString("Buy seeds due:2031-03-05");
             card.CreateClip();
             card.CreateClip();
@@ -100,7 +103,13 @@ namespace Pursuit.Tests
             Assert.Null(WobPlanItem.Null.DueDate);
 
             AppCore.MemStore.CreateNewWob(unnamedFolder, WobType.Target, "Sow");
-            Assert.Single(AppCore.MemStore.Wobs, w => w.Title == "Sow");
+            Assert.False(Assert.Single(AppCore.MemStore.Wobs, w => w.Title == "Sow").IsActionable); // not actionable unless asked
+
+            var folders = new Assortment(AssortmentType.ContainerSelector, ((int)WobType.Card).ToString(), false);
+            folders.Open();
+            folders.ApplyFilter("Unnamed");
+            folders.ApplyFilter("Sow"); // as many found as before: the new one listed
+            Assert.Equal("Sow", Assert.Single(folders.Items).Title);
 
             AppCore.DeviceStore.LoadData();
             var loaded = AppCore.MemStore.GetById(card.ID);

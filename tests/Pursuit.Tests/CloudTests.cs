@@ -121,6 +121,7 @@ namespace Pursuit.Tests
             a.Run(logIn.Concat(new[] { "tab Notes", "tap New Card", "type CanvasEditor Seeds to buy\\ntomatoes", "done CanvasEditor",
                 "tap DueDateButton", "pick DatePicker " + due.ToString("yyyy-MM-dd"), "tap Done", "tap Close" }).ToArray());
             Assert.Contains("[Online]", ConsoleApp.LastScreen(a.Run("wait 4", "tab Online")));
+            Assert.DoesNotContain("password1", File.ReadAllText(Path.Combine(a.Home, ".local", "share", "Plugin.Settings.json")));
 
             var b = new ConsoleApp();
             var received = b.Run(logIn.Concat(new[] { "tab Notes", "select listAssortment 1",
@@ -136,8 +137,18 @@ namespace Pursuit.Tests
             Assert.Contains("Editor CanvasEditor \"Seeds to buy now\\ntomatoes and beans", screen);
         }
 
-        // The sync rules: records that can't be sent yet (an end with no cloud id, no wob) wait and the sync ends;
-        // an expired login token logs in again and the sync goes on.
+        static void ExpireTokens()
+        {
+            var file = Environment.GetEnvironmentVariable("PURSUIT_COGNITO_FILE");
+            var store = JsonNode.Parse(File.ReadAllText(file));
+            foreach (var token in store["Tokens"].AsObject())
+                token.Value["Expires"] = DateTime.UtcNow.AddMinutes(-1);
+            File.WriteAllText(file, store.ToJsonString());
+        }
+
+        // The sync rules: the session timer registers the install, and runs on after a registration that failed; records
+        // that can't be sent yet (an end with no cloud id, no wob) wait and the sync ends; an expired login token logs in
+        // again and the sync goes on, with a wob that has no title, or ends on an error.
         [Fact]
         public async Task A_sync_ends_while_records_wait_and_logs_in_again_when_the_token_expired()
         {
@@ -153,6 +164,7 @@ namespace Pursuit.Tests
                 AppCore.DeviceStore.InitializeNewDataStore();
                 AppCore.DeviceStore.SeedNewDataStore();
                 AppCore.LoadDataFile();
+                Assert.Null(link.GetCloudWobID(2)); // no cloud id before any sync
 
                 var email = NewEmail();
                 var printed = new StringWriter();
@@ -161,7 +173,15 @@ namespace Pursuit.Tests
                 Console.SetOut(console);
                 Assert.Equal(AuthResult.ConfirmationSuccessful, await link.ConfirmAccountAsync(email, LastCode(printed.ToString())));
                 Assert.Equal(AuthResult.AuthenticationSuccessful, await link.AuthenticateAccountAsync(email, "password1"));
-                await AppCore.SetUpCloudLinkAsync();
+
+                // The session timer logs in and registers this install; a registration that fails leaves the timer running.
+                var endpoint = Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_DYNAMODB");
+                Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_DYNAMODB", "http://127.0.0.1:9");
+                try { await Assert.ThrowsAnyAsync<Exception>(AppCore.OnTaskSchedulerTimerAsync); }
+                finally { Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_DYNAMODB", endpoint); }
+                AppCore.SetCloudLinkState(CloudLinkState.Unknown);
+                await AppCore.OnTaskSchedulerTimerAsync().WaitAsync(TimeSpan.FromSeconds(60));
+                Assert.NotEqual(0, link.ClientID);
 
                 using (var db = new SQLiteConnection(device.OpenDataFilePathName))
                 {
@@ -175,19 +195,29 @@ namespace Pursuit.Tests
                     Assert.DoesNotContain(db.Table<LocalWob>().Where(w => w.ID != 1).ToList(), w => w.CloudID == null);
                     Assert.Equal(99, db.Table<LocalWobRelation>().Where(r => r.CloudID == null).Single().TargetWobID);
 
-                    var file = Environment.GetEnvironmentVariable("PURSUIT_COGNITO_FILE");
-                    var store = JsonNode.Parse(File.ReadAllText(file));
-                    foreach (var token in store["Tokens"].AsObject())
-                        token.Value["Expires"] = DateTime.UtcNow.AddMinutes(-1);
-                    File.WriteAllText(file, store.ToJsonString());
+                    ExpireTokens();
                     var area = db.Table<LocalWob>().First(w => w.Title == "Unnamed Area");
                     area.LocalVersion++;
                     db.Update(area);
+                    var folder = db.Table<LocalWob>().First(w => w.Title == "Unnamed Folder");
+                    folder.Title = null; // an update with no title
+                    folder.LocalVersion++;
+                    db.Update(folder);
                 }
                 await AppCore.CloudSyncAsync().WaitAsync(TimeSpan.FromSeconds(60));
                 Assert.Equal(CloudLinkState.LoggedIn, AppCore.CloudLinkState);
                 using (var db = new SQLiteConnection(device.OpenDataFilePathName))
+                {
                     Assert.Equal(1, db.Table<LocalWob>().First(w => w.Title == "Unnamed Area").CloudVersion);
+                    Assert.Equal(1, db.Table<LocalWob>().First(w => w.Title == null).CloudVersion);
+                }
+
+                // Logged in again after the token expired, a sync that fails ends with a network error.
+                ExpireTokens();
+                Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_DYNAMODB", "http://127.0.0.1:9");
+                try { await AppCore.CloudSyncAsync().WaitAsync(TimeSpan.FromSeconds(60)); }
+                finally { Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_DYNAMODB", endpoint); }
+                Assert.Equal(CloudLinkState.NetworkError, AppCore.CloudLinkState);
             }
             finally
             {

@@ -67,16 +67,19 @@ namespace Pursuit.Tests
             var app = new ConsoleApp();
             var fulfill = DateTime.Today.AddDays(300);
             var output = app.Run(Start, Started, "tab Compass",
-                "tap New Area", "type TitleEntry Health", "done TitleEntry", "tap Close",
+                "tap New Area", "type TitleEntry Health", "type CanvasEditor Health\\nEat well", "tap Close", // the canvas not completed
                 "tap New Ambition", "type TitleEntry Run a marathon", "done TitleEntry", "pick StatusPicker Planning",
                 "pick TargetDatesSwitch on", "pick FulfillDatePicker " + fulfill.ToString("yyyy-MM-dd"), "tap ContainerPickerButton", "select ContainersList 2", "tap Close",
-                "tap New Desire", "type TitleEntry Be fit", "done TitleEntry", "tap ContainerPickerButton", "select ContainersList 2", "tap Close",
+                "tap New Desire", "tap ContainerPickerButton", "select ContainersList 2", "type TitleEntry Be fit", "tap Close", // the title not completed
                 "tab Pursuits", "tap New Project", "type TitleEntry Training", "done TitleEntry", "tap Close");
             Assert.Contains("Ambition 'Run a marathon' created.", output);
+            Assert.Contains("Desire 'Be fit' created.", output);
             Assert.Equal("Item 1 \"➢ | Unnamed Folder\" / Item 2 \"➢ | Training\"", Items(ConsoleApp.LastScreen(output)));
             Assert.DoesNotContain("error", output);
 
-            var screen = ConsoleApp.LastScreen(app.Run("tab Compass", "select listAssortment 4"));
+            var screens = app.Run("tab Compass", "select listAssortment 2", "tap Close", "select listAssortment 4").Split("----\n");
+            Assert.Contains("Editor CanvasEditor \"Health\\nEat well", screens[screens.Length - 3]);
+            var screen = screens[screens.Length - 1];
             foreach (var line in new[] { "Entry TitleEntry \"Run a marathon\"", "Picker StatusPicker \"Planning\"", "DatePicker FulfillDatePicker \"" + fulfill.ToString("yyyy-MM-dd") + "\"", "Button ContainerPickerButton \"Health\"" })
                 Assert.Contains(line, screen);
             screen = ConsoleApp.LastScreen(app.Run("tab Compass"));
@@ -141,15 +144,19 @@ namespace Pursuit.Tests
             var done = New(pursuit, WobType.Card, "Done");
             done.SetDone(true);
             done.SaveChangesRetainingGhost();
+            var later = New(area, WobType.Pursuit, "Later"); // starts after next week: after Training, which is Next
+            later.SetPursuitStartDate(MCalendar.Today.AddDays(30));
+            New(later, WobType.Card, "Someday");
 
             var toDo = new Assortment(AssortmentType.ToDoList, null, false);
             toDo.Open();
-            Assert.Equal(new[] { "To Do: Soon", "To Do: Anytime", "Overdue: Late", "Due: Today" }, Listed(toDo));
+            Assert.Equal(new[] { "To Do: Soon", "To Do: Anytime", "To Do: Someday", "Overdue: Late", "Due: Today" }, Listed(toDo));
 
             var soon = toDo.Items.Single(i => i.Title == "Soon");
             Assert.True(soon.HasWorkPlanItem);
             AppCore.MemStore.ApplyWobItemAction(soon, item => item.ToggleDone());
             Assert.True(soon.Wob.IsDone);
+            Assert.Equal(WorkPlanItemStatus.Completed, soon.WobPlanItem.Status);
             toDo.LoadFresh();
             Assert.DoesNotContain("To Do: Soon", Listed(toDo));
         }
@@ -165,10 +172,15 @@ namespace Pursuit.Tests
             list.Open();
             Assert.Equal(new[] { "Garden", "Dig beds" }, list.Items.Select(i => i.Title));
             Assert.Equal(AssortmentItemStyle.TitleCard, list.Items[0].Style);
+            list.ApplyGroupType(GroupType.None);
+            Assert.Equal(new[] { "Garden", "Dig beds" }, list.Items.Select(i => i.Title));
+            Assert.Equal(WobPlanItem.StringPlanNextAction, garden.GetPlanPeriodItem().DisplayValueString); // no plan yet: next
 
             var end = DateTime.Today.AddDays(100);
             garden.SetPursuitEndDate(end);
             Assert.Equal((null, end), (garden.PlanStartDate, garden.PlanEndDate));
+            garden.PlanPeriodItem.SetPlan(MCalendar.Today, end);
+            Assert.Equal((MCalendar.Today, end), (garden.PlanStartDate, garden.PlanEndDate));
             var ambition = New(area, WobType.Ambition, "Marathon");
             ambition.SetPursuitEndDate(end);
             var compass = new Assortment(AssortmentType.CompassDrawer, null, true);

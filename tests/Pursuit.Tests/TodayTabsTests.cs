@@ -99,11 +99,12 @@ namespace Pursuit.Tests
             task.AddTaskTime(Day, 9 * 60, 60);
             var midnight = Wob(WobType.Card, "Calendar midnight", Day);
             midnight.AddTaskTime(Day, 1440, 30); // the last hour row, not out of range
+            Wob(WobType.Card, "Calendar start only", Day).AddTaskTime(Day, 10 * 60); // no duration given
             Wob(WobType.Card, "Calendar next day", Day).SetDueDate(Day.AddDays(1));
 
             var calendar = new Assortment(AssortmentType.Calendar, null, false);
             calendar.ApplyDate(Day);
-            Assert.Equal(new[] { "Due: Calendar due", "Tasks: Calendar task", "Tasks: Calendar midnight" }, Items(calendar));
+            Assert.Equal(new[] { "Due: Calendar due", "Tasks: Calendar task", "Tasks: Calendar start only", "Tasks: Calendar midnight" }, Items(calendar));
             Assert.Contains(calendar.CalendarLayout.Rows[2 + 23].Columns[0].PlannedItems, p => p.NodeItem.Wob == midnight);
 
             calendar.ApplyPeriodShift(1);

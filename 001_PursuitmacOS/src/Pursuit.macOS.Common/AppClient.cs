@@ -48,7 +48,7 @@ namespace Pursuit.macOS
             }
             catch (Exception ex)
             {
-                AppClient.Device.WriteLog(DateTime.Now.ToString() + " Error while starting application " + Environment.NewLine + ex);
+                AppClient.Device.WriteLog(DateTime.Now.ToString() + " Error while starting application " + Environment.NewLine + ex + Environment.NewLine);
                 AppClient.Device.HandleException(ex, "Error while starting application");
             }
         }

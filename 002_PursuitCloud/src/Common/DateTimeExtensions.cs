@@ -20,7 +20,7 @@ namespace Pursuit.Common
 
         public static string ToIsoUTCString(this DateTime value)
         {
-            return value.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+            return value.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture);
         }
 
         public static DateTime ToUtcDateTime(this string value)

@@ -111,20 +111,24 @@ namespace Pursuit.Core
                 return;
 
             IgnoreSessionTimerEvent = true;
-
-            MCalendar.OnTimeChanged();
-
-            if (LastAutoFlushTimeUtc.AddSeconds(30) <= DateTime.UtcNow || DateTime.UtcNow < LastAutoFlushTimeUtc) // Last flush at least 30 seconds ago, or clock set back.
-                AutoFlush();
-
-            if (CloudLinkState == CloudLinkState.Unknown || (CloudLinkState == CloudLinkState.LoggedIn && LastSyncTimeUtc.AddSeconds(30) <= DateTime.UtcNow) ||
-                (CloudLinkState == CloudLinkState.NetworkError && LastSyncTimeUtc.AddSeconds(900) <= DateTime.UtcNow) ||
-                DateTime.UtcNow < LastSyncTimeUtc) // last sync was at least 30 sec ago, or 15 min ago after a network error, or clock set back
+            try
             {
-                await CloudSyncAsync();
-            }
+                MCalendar.OnTimeChanged();
 
-            IgnoreSessionTimerEvent = false;
+                if (LastAutoFlushTimeUtc.AddSeconds(30) <= DateTime.UtcNow || DateTime.UtcNow < LastAutoFlushTimeUtc) // Last flush at least 30 seconds ago, or clock set back.
+                    AutoFlush();
+
+                if (CloudLinkState == CloudLinkState.Unknown || (CloudLinkState == CloudLinkState.LoggedIn && LastSyncTimeUtc.AddSeconds(30) <= DateTime.UtcNow) ||
+                    (CloudLinkState == CloudLinkState.NetworkError && LastSyncTimeUtc.AddSeconds(900) <= DateTime.UtcNow) ||
+                    DateTime.UtcNow < LastSyncTimeUtc) // last sync was at least 30 sec ago, or 15 min ago after a network error, or clock set back
+                {
+                    await CloudSyncAsync();
+                }
+            }
+            finally
+            {
+                IgnoreSessionTimerEvent = false;
+            }
         }
 
         public static void AutoFlush()
@@ -190,8 +194,9 @@ namespace Pursuit.Core
                         throw new Exception("Unexpected AuthResult value returned by BackgroundLogIn(): " + logInAuthResult.ToString());
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Error("Error while logging in to cloud account." + Environment.NewLine + ex.ToString());
                 SetCloudLinkState(CloudLinkState.NetworkError);
             }
         }
@@ -250,6 +255,7 @@ namespace Pursuit.Core
                     {
                         Logger.Error("Error while synchronizing data to cloud account." + Environment.NewLine + ex.ToString());
                         SetCloudLinkState(CloudLinkState.NetworkError);
+                        tryAgain = false;
                     }
                 }
                 finally

@@ -119,6 +119,8 @@ namespace Pursuit.Core
             {
                 Format = Content.StartsWith("<FlowDocument") ? ContentFormat.XAML : Content.StartsWith(@"{\rtf") ? ContentFormat.RTF : ContentFormat.PlainText;
             }
+            else
+                Format = ContentFormat.PlainText;
             OnChange();
         }
 

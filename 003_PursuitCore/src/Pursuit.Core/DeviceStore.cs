@@ -411,7 +411,7 @@ namespace Pursuit.Core
                         });
                     }
                     catch (SQLiteException) { 
-                        if (DB.Get<LocalCloudChangeset>(cloudChangeset.ID).SyncCompleted == true)
+                        if (DB.Get<LocalCloudChangeset>(cloudChangeset.ID).SyncCompleted == true || changesetsToGet.Exists(cs => cs.ID == cloudChangeset.ID))
                         {
                             continue;
                         }

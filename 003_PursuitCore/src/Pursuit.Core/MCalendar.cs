@@ -38,7 +38,7 @@ namespace Pursuit.Core
 
         public static int NowMinute
         {
-            get { return System.DateTime.Now.Hour * 60 + System.DateTime.Now.Minute; }
+            get { System.DateTime now = System.DateTime.Now; return now.Hour * 60 + now.Minute; }
         }
 
         public static int NowSecond
@@ -48,7 +48,7 @@ namespace Pursuit.Core
 
         public static int NowTimeHHMM
         {
-            get { return (NowMinute / 60) * 100 + NowMinute % 60; }
+            get { int nowMinute = NowMinute; return (nowMinute / 60) * 100 + nowMinute % 60; }
         }
 
         public static System.DateTime Today { get; private set; }
@@ -186,7 +186,7 @@ namespace Pursuit.Core
             LastDayForWeeksAgo = LastDayForLastWeek.AddDays(-7);
 
             LastDayForLastMonth = Today.AddDays(-DaysSinceLastMonth);
-            LastDayForMonthsAgo = Today.AddDays(-DaysSinceLastMonth - 31); //Max of 31 days in a month
+            LastDayForMonthsAgo = LastDayForLastMonth.AddDays(-LastDayForLastMonth.Day);
 
             LastDayForLastYear = Today.AddDays(-DaysSinceLastYear);
             LastDayForYearsAgo = LastDayForLastYear.AddYears(-1);

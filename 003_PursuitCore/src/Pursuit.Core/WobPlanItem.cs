@@ -274,7 +274,7 @@ namespace Pursuit.Core
 
     public string TaskStartTimeString
     {
-      get { return ((TaskStartMinute / 60 <= 12 ? TaskStartMinute / 60 : TaskStartMinute / 60 - 12) + (TaskStartMinute % 60 < 10 ? ":0" : ":") + (TaskStartMinute % 60) + (TaskStartMinute<720 ? " am" : " pm")); }
+      get { return ((TaskStartMinute / 60 == 0 ? 12 : TaskStartMinute / 60 <= 12 ? TaskStartMinute / 60 : TaskStartMinute / 60 - 12) + (TaskStartMinute % 60 < 10 ? ":0" : ":") + (TaskStartMinute % 60) + (TaskStartMinute<720 ? " am" : " pm")); }
     }
     public string DateString { get { return MCalendar.ToStringShort(Date); } }
 
@@ -396,14 +396,14 @@ namespace Pursuit.Core
     }
     public void SetPlan(DateTime startDate, DateTime endDate)
     {
-      SetPlanPeriod(startDate, endDate.Subtract(Date).Days);
+      SetPlanPeriod(startDate, endDate.Subtract(startDate).Days);
     }
     private void SetPlanPeriod(DateTime? startDate, int durationInDays)
     {
       if (Type != WorkPlanItemType.PlanPeriod) throw new Exception("SetPlanPeriod() not applicable for Type: " + Type);
       bool isChanged = false;
 
-      if (startDate.Equals(MCalendar.EndOfTime)) throw new Exception("Plan Period Start Date cannot be EndOfTime!");
+      if (startDate.Equals(MCalendar.EndOfTime) && durationInDays < PlanNoAction) throw new Exception("Plan Period Start Date cannot be EndOfTime!");
       DateTime beginTime = startDate ?? MCalendar.BeginingOfTime;
       if (!Date.Equals(beginTime))
       {
@@ -577,6 +577,7 @@ namespace Pursuit.Core
     public void ToggleDone()
     {
       IsDone = !IsDone;
+      this.UpdateAttributes();
       this.OnChange();
     }
     internal void SetDone(bool isDone)
@@ -584,6 +585,7 @@ namespace Pursuit.Core
       if (IsDone != isDone)
       {
         IsDone = isDone;
+        this.UpdateAttributes();
         this.OnChange();
       }
     }
@@ -753,7 +755,7 @@ namespace Pursuit.Core
           break;
 
         default:
-          SetTaskDuration(Duration - (Duration % 60) - 60);
+          SetTaskDuration(Duration % 60 == 0 ? Duration - 60 : Duration - (Duration % 60));
           break;
       }
 

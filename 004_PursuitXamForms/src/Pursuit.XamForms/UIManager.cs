@@ -187,7 +187,7 @@ namespace Pursuit.XamForms
                 if (cardView.Wob.State != WobState.Ghost)
                     flashMessage = cardView.Wob.Title + " created "
                         + (cardView.Wob.Type == WobType.Card
-                            ? " in project " + cardView.Wob.GetContainerOfType(WobType.Pursuit).Title
+                            ? " in project " + cardView.Wob.GetContainerOfType(WobType.Pursuit)?.Title
                             : " as type " + cardView.Wob.Type.ToString());
                 else
                     flashMessage = "Card wasn't created";

@@ -516,6 +516,7 @@ namespace Pursuit.Cloud
             if (JitterThrottle > 0)
             {
                 await Task.Delay(JitterThrottle);
+                ResetRequestMeter();
             }
             else if (newRequestMeterTick >= TimeSpan.TicksPerSecond)
             {
@@ -780,7 +781,7 @@ namespace Pursuit.Cloud
                         { ":Df", new AttributeValue { BOOL = sendWob.Df }},
                         { ":Im", new AttributeValue { BOOL = sendWob.Im }},
                         { ":Hi", new AttributeValue { BOOL = sendWob.Hi }},
-                        { ":CTi", new AttributeValue { S = sendWob.CTi }},
+                        { ":CTi", new AttributeValue { S = sendWob.CTi.IsNullOrEmpty() ? "EMPTY" : sendWob.CTi }},
                         { ":Cr", new AttributeValue { S = sendWob.Cr.ToIsoUTCString() }},
                         { ":Up", new AttributeValue { S = sendWob.Up.ToIsoUTCString() }},
                         { ":Sta", new AttributeValue { N = sendWob.Sta.ToString()}},

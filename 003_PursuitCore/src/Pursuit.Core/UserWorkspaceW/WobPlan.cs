@@ -837,7 +837,7 @@ namespace Pursuit.Core
                             break;
                         case WorkPlanItemType.TaskTime:
                             if (taskStartMinute != null)
-                                prevDeleted.SetTaskDateTimeDuration(dateValue.Value, taskStartMinute.Value, taskDurationMinutes.Value);
+                                prevDeleted.SetTaskDateTimeDuration(dateValue.Value, taskStartMinute.Value, taskDurationMinutes ?? 0);
                             else
                                 prevDeleted.SetTaskDateTimeDuration(dateValue.Value, 0, 0);
                             break;
@@ -1002,6 +1002,7 @@ namespace Pursuit.Core
 
 
             // Request awareness for changes in time of toast and other onFocus minder/user displays
+            this.TrackAttentionNeedOnTimeChange = false;
             if (this.NextTaskItem != WobPlanItem.Null && !this.NextTaskItem.IsDone && this.NextTaskItem.IsToday)
             {
                 this.EvaluateAttentionNeedOnTimeChanged();

@@ -874,7 +874,7 @@ namespace Pursuit.Core
                     else
                     {
                         nodeItem.SetGroupingTitleOrder("To Do", areaNode.PositionInContainer, ambitionNode == null ? LowestPosition : ambitionNode.PositionInContainer,
-                            (int)(pursuitNode.WorkPlanStatus) * HighestPosition + pursuitNode.PositionInContainer,
+                            (int)(pursuitNode.WorkPlanStatus) * 10000000000L + pursuitNode.PositionInContainer,
                             targetNode == null ? LowestPosition : (int)(targetNode.WorkPlanStatus) * 10000000000L + targetNode.PositionInContainer,
                             listNode == null ? LowestPosition : (int)(listNode.WorkPlanStatus) * 10000000000L + listNode.PositionInContainer,
                             node.Type == WobType.Card ? (int)(node.WorkPlanStatus) * 10000000000L + node.PositionInContainer : LowestPosition);
@@ -1280,6 +1280,7 @@ namespace Pursuit.Core
 
             this.ViewNeedsItemsAdded = false;
             this.ViewNeedsItemsRemoved = false;
+            this.ViewNeedsItemsRepositioned = false;
             this.ViewNeedsItemsRefreshed = false;
 
             if (this.UnfilteredItems == null || freshLoad)
@@ -1472,6 +1473,8 @@ namespace Pursuit.Core
                                       orderby i.GroupSortOrder1, i.GroupSortOrder2, i.GroupSortOrder3, i.GroupSortOrder4, i.GroupSortOrder5, i.GroupSortOrder6, i.GroupSortOrder7 
                                       select i;
             }
+            else
+                sortedItems = this.UnfilteredItems!.OrderBy(i => 0);
 
             switch (this.EffectiveSortType)
 			{
@@ -1667,7 +1670,7 @@ namespace Pursuit.Core
 					}
 				}
 
-				if (this.Items == null || this.Items.Count != this.FilteredItems.Count)
+				if (this.Items == null || !this.Items.Select(i => i.Wob).SequenceEqual(this.FilteredItems.Select(i => i.Wob)))
 				{
 					this.Items = this.FilteredItems;
                     ++this.ChangeVersion; // n.b. May be fake change because the change was not because of done, so it is irrelevant, but so rare matters not.

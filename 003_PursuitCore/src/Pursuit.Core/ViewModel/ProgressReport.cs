@@ -20,7 +20,7 @@ namespace Pursuit.Core.ViewModel
             for (int i = 0; i < NumberOfColumns; ++i)
                 this.Columns[i] = new ProgressReportColumn();
 
-            var dtf = new DateTimeFormatInfo();
+            var dtf = CultureInfo.CurrentCulture.DateTimeFormat;
             var periodMonth = MCalendar.Today.AddMonths(-2);
             this.Columns[0].PeriodBeginDate = new DateTime(periodMonth.Year, periodMonth.Month, 1);
             this.Columns[0].PeriodEndDate = this.Columns[0].PeriodBeginDate.AddMonths(1).AddDays(-1);

@@ -197,7 +197,7 @@ namespace Pursuit.Core
 			WorkObject newNode = new WorkObject(nodeType);
 			if (title != null)
 				newNode.SetTitle(title);
-			if (newNode.IsActionable && !isNotActionable)
+			if (newNode.IsActionable && isNotActionable)
 				newNode.ToggleActionable();
 
 			while (container != null)

@@ -159,7 +159,7 @@ namespace Pursuit.Core
 				if (requestedIndex < 0)
 					throw new Exception("positionReferenceWob " + positionReferenceWob.ID + " does not exist in TargetWob relationship items");
 
-				if (requestedPosition == RelativePosition.AfterWob)
+				if (requestedPosition == RelativePosition.AfterWob && requestedIndex < bottomIndex)
 					requestedIndex++;
 
 				requestedPosition = RelativePosition.AtIndex;
@@ -179,7 +179,7 @@ namespace Pursuit.Core
 				{
 					case RelativePosition.OnTop: // Option not available
 					{
-						if (currentIndex != 0)
+						if (currentIndex == 0)
 							return;
 						prevPos = targetItemsRelations[0].PositionInTarget;
 						break;
@@ -232,7 +232,7 @@ namespace Pursuit.Core
 					}
 				}
 
-				this.PositionInTarget = nextPos + ((prevPos - nextPos) / 2);
+				this.PositionInTarget = (int)(nextPos + (((long)prevPos - nextPos) / 2));
 
 				if (this.PositionInTarget != Int32.MinValue && this.PositionInTarget != nextPos &&
 						this.PositionInTarget != prevPos && this.PositionInTarget != Int32.MaxValue)

@@ -2,11 +2,12 @@ using System;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
 using Pursuit.Core;
+using Xamarin.Essentials;
 
 namespace Pursuit.XamForms.Helpers
 {
     /// <summary>
-    /// The app's saved settings, kept through Plugin.Settings.
+    /// The app's saved settings, kept through Plugin.Settings (the account password in SecureStorage).
     /// </summary>
     public static class Settings
     {
@@ -47,8 +48,8 @@ namespace Pursuit.XamForms.Helpers
 
         public static string AccountPassword
         {
-            get { return AppSettings.GetValueOrDefault(AccountPasswordKey, ""); }
-            set { AppSettings.AddOrUpdateValue(AccountPasswordKey, value); }
+            get { return SecureStorage.GetAsync(AccountPasswordKey).Result ?? ""; }
+            set { SecureStorage.SetAsync(AccountPasswordKey, value).Wait(); }
         }
     }
 }

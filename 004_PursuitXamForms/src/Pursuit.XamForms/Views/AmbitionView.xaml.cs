@@ -57,6 +57,9 @@ namespace Pursuit.XamForms.Views
 
         public void PrepareViewForClosure()
         {
+            if (IsTitleEntryTextChanged)
+                Wob.SetTitle(TitleEntry.Text);
+            IsTitleEntryTextChanged = false;
             FlushView();
         }
 
@@ -265,6 +268,7 @@ namespace Pursuit.XamForms.Views
         // Helper functions
         void FlushView()
         {
+            CanvasEditor.FlushView();
             Wob.SaveChangesRetainingGhost();
         }
 

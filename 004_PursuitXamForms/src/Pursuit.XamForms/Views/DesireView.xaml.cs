@@ -47,6 +47,9 @@ namespace Pursuit.XamForms.Views
 
         public void PrepareViewForClosure()
         {
+            if (IsTitleEntryTextChanged)
+                Wob.SetTitle(TitleEntry.Text);
+            IsTitleEntryTextChanged = false;
             FlushView();
         }
 
@@ -122,6 +125,7 @@ namespace Pursuit.XamForms.Views
 
         private void FlushView()
         {
+            CanvasEditor.FlushView();
             Wob.SaveChangesRetainingGhost();
         }
 

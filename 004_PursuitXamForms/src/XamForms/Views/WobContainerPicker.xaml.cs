@@ -75,7 +75,11 @@ namespace Pursuit.XamForms.Views
                         }
 
                         if (ContainerAssortment.Items.Count==1 )
+                        {
                             ContainersList.SelectedItem = ContainerAssortment.Items[0];
+                            SelectedWob = ContainerAssortment.Items[0].Wob;
+                            fireOnSelectionChangedEvent = true;
+                        }
                         break;
                     case EventType.ItemSelected:
                         SelectedWob = ((AssortmentItem)ContainersList.SelectedItem).Wob;

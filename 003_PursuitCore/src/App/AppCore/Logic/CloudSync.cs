@@ -342,7 +342,7 @@ namespace Pursuit.Core
 
         public string GetCloudWobID(long localWobID)
         {
-            return LocalStore.GetCloudWobID(localWobID);
+            return AppCore.DeviceStore.GetCloudWobID(localWobID);
         }
 
         #endregion

@@ -333,6 +333,8 @@ namespace Pursuit.Core
         {
             switch (containerWobType)
             {
+                case WobType.Desire:
+                    return true;
                 case WobType.Ambition:
                     return true;
                 case WobType.Pursuit:
@@ -419,6 +421,7 @@ namespace Pursuit.Core
         public void RemoveFromContainer()
         {
             this.ContainerRel.SetTarget(null);
+            this.SetRelsChangedFlag();
         }
         #endregion
 

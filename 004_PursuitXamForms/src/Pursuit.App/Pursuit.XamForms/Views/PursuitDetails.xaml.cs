@@ -194,6 +194,7 @@ namespace Pursuit.XamForms.Pages
 
         void FlushView()
         {
+            CanvasEditor.FlushView();
             Wob.SaveChangesRetainingGhost();
         }
 

@@ -111,7 +111,10 @@ namespace Pursuit.XamForms.Views
                 listAssortment.ItemsSource = grList;
             }
             else
+            {
+                listAssortment.IsGroupingEnabled = false;
                 listAssortment.ItemsSource = Assortment.Items;
+            }
             
             AssortmentLastChangeVersion = Assortment.ChangeVersion;
             IgnoreUIEvents = false;

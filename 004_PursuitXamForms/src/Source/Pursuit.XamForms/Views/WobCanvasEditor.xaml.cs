@@ -116,7 +116,7 @@ namespace Pursuit.XamForms.Views
 			int l = CanvasEditor.Text.IndexOf(Environment.NewLine);
 			
 			if (l > 0)
-				sb.Append(CanvasEditor.Text.Substring(0,l).Trim());
+				sb.Append(CanvasEditor.Text.Substring(0,Math.Min(l, max)).Trim());
 
 			if (sb.Length == 0)
 			{

@@ -48,6 +48,9 @@ namespace Pursuit.XamForms.Views
 
         public void PrepareViewForClosure()
         {
+            if (IsTitleEntryTextChanged)
+                Wob.SetTitle(TitleEntry.Text);
+            IsTitleEntryTextChanged = false;
             FlushView();
         }
 
@@ -90,6 +93,7 @@ namespace Pursuit.XamForms.Views
         // Storage: save edits to storage without resetting ghost status
         private void FlushView()
         {
+            CanvasEditor.FlushView();
             Wob.SaveChangesRetainingGhost();
         }
 

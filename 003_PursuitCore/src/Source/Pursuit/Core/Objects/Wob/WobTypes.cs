@@ -148,6 +148,7 @@ namespace Pursuit.Core {
 
 			this.IsActionable = true;
 			this.IsDeferred = !this.IsDeferred;
+			this.IconID = GetIconIDForType(this.Type, this.IsActionable);
 			this.StatusChanged = DateTime.Now;
 			this.SetWobChangedFlag();
 		}
@@ -321,6 +322,7 @@ namespace Pursuit.Core {
 					break;
 			}
 			if (isStatusChanged) {
+				this.IconID = GetIconIDForType(this.Type, this.IsActionable);
 				this.StatusChanged = DateTime.Now;
 				this.SetWobChangedFlag();
 			}

@@ -305,8 +305,8 @@ namespace Pursuit.Core {
 			regEx = new Regex(@"due:(?<date>(\d{4})-(\d{2})-(\d{2}))");
 			var dateString = regEx.Match(raw).Groups["date"].Value.Trim();
 			raw = regEx.Replace(raw, "");
-			if (!dateString.IsNullOrEmpty()) {
-				SetDueDate(DateTime.ParseExact(dateString, "yyyy-MM-dd", null));
+			if (!dateString.IsNullOrEmpty() && DateTime.TryParseExact(dateString, "yyyy-MM-dd", null, DateTimeStyles.None, out DateTime dueDate)) {
+				SetDueDate(dueDate);
 			}
 
 			this.SetTitle(raw.Trim());
