@@ -31,7 +31,7 @@ namespace Xamarin.Essentials
             {
                 var path = FilePath;
                 var values = Load(path);
-                values[key] = value ?? throw new ArgumentNullException(nameof(value));
+                values[key] = value;
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 if (!File.Exists(path))
                     new FileStream(path, new FileStreamOptions { Mode = FileMode.CreateNew, Access = FileAccess.Write, UnixCreateMode = UnixFileMode.UserRead | UnixFileMode.UserWrite }).Dispose();
