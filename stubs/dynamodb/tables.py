@@ -1,5 +1,5 @@
 # Stand-in for the cloud DynamoDB: waits until the moto server answers, then creates Pursuit's tables with
-# the keys and local secondary indexes of 002_PursuitCloud/src/Pursuit.Cloud/DynamoDBSchema/* and the
+# the keys and local secondary indexes of Pursuit.Cloud/DynamoDBSchema/* and the
 # tables and indexes CloudStore queries. Tables that exist are left as they are.
 #   python3 tables.py ENDPOINT SERVER_PID
 import os
