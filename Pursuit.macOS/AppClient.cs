@@ -11,7 +11,7 @@ namespace Pursuit.macOS
     public static class AppClient
     {
         public const string ProductName = "Pursuit.app" + "for macOS";
-        public const string ProductSlug = "Pursuit_app_" + "macos";       // file/document identifer, no spaces
+        public const string ProductSlug = AppCore.ProductSlug + "_macos";       // file/document identifer, no spaces
         public readonly static CloudLinkAdapter CloudLink = new CloudLinkAdapter();
         public readonly static DeviceAdapter Device = new DeviceAdapter();
         internal readonly static XamForms.UIManager UIManager = new XamForms.UIManager();
@@ -44,7 +44,7 @@ namespace Pursuit.macOS
                 xamFormsApp.Initialize(UIManager);
                 UIManager.Initialize(xamFormsApp.MainPage);
                 AppCore.SetupAccount();
-                StartTaskSchedulerAsync(30);
+                StartTaskScheduler(30);
             }
             catch (Exception ex)
             {
@@ -62,7 +62,7 @@ namespace Pursuit.macOS
         #region task scheduler 
         private static Timer Timer;
 
-        internal static void StartTaskSchedulerAsync(int intervalSeconds)
+        internal static void StartTaskScheduler(int intervalSeconds)
         {
             AppCore.OnTaskSchedulerTimerAsync();
 

@@ -136,8 +136,8 @@ namespace Pursuit.macOS
 
             if (AccountID == 0 || ClientID == 0)
             {
-                var rtClient = new CloudStore(this);
-                await rtClient.RegisterClientAsync();
+                var cloudStore = new CloudStore(this);
+                await cloudStore.RegisterClientAsync();
             }
         }
 

@@ -26,7 +26,7 @@ namespace Pursuit.macOS
 
         private const double SHORT_DELAY = 0.75;
 
-        public string _logFile;
+        private string _logFile;
 
 
         public void FlashMessageLong(string message)
@@ -62,7 +62,7 @@ namespace Pursuit.macOS
         {
             get
             {
-                return "Pursuit_" + "app" + "_db.db";
+                return AppCore.ProductSlug + "_db.db";
             }
         }
 
@@ -124,7 +124,7 @@ namespace Pursuit.macOS
             {
                 if (_logFile == null)
                 {
-                    _logFile = Path.Combine(GetApplicationDataPath(), "Pursuit_" + "app" +"_macos.log");
+                    _logFile = Path.Combine(GetApplicationDataPath(), AppClient.ProductSlug + ".log");
                 }
                 return _logFile;
             }
