@@ -15,7 +15,7 @@ namespace Pursuit.Cloud
 {
     public class CloudStore
     {
-        private readonly ICloudLinkAdapter CloudClient;
+        private readonly ICloudLinkAdapter CloudLink;
         private readonly AmazonDynamoDBClient DbClient;
         private readonly DynamoDBContext DB;
         private long MeterStartTick;
@@ -23,14 +23,14 @@ namespace Pursuit.Cloud
         private const int RequestsLimitPerSecond = 5;
         private int JitterThrottle;
 
-        public CloudStore(ICloudLinkAdapter cloudClient)
+        public CloudStore(ICloudLinkAdapter cloudLink)
         {
-            CloudClient = cloudClient;
+            CloudLink = cloudLink;
 
             Amazon.AWSConfigsDynamoDB.Context.TableNamePrefix = "Gartevan_Dev.";
             Amazon.AWSConfigs.InitializeCollections = true;
 
-            DbClient = new AmazonDynamoDBClient(CloudClient.CognitoAWSCredentials, CloudClient.AWSRegionEndpoint);
+            DbClient = new AmazonDynamoDBClient(CloudLink.CognitoAWSCredentials, CloudLink.AWSRegionEndpoint);
             DB = new DynamoDBContext(DbClient);
         }
 
@@ -46,7 +46,7 @@ namespace Pursuit.Cloud
         // ********************************
         public async Task RegisterClientAsync()
         {
-            var accountInfo = await RetrieveAccountAsync(CloudClient.IdentityID);
+            var accountInfo = await RetrieveAccountAsync(CloudLink.IdentityID);
 
             if (accountInfo == null)
             {
@@ -54,14 +54,14 @@ namespace Pursuit.Cloud
 
                 await DB.SaveAsync(new CloudAccount { ID = accountID,
                                                                 NextCsN = 0,
-                                                                Cr = CloudClient.CorrectedUtcNow,
-                                                                Up = CloudClient.CorrectedUtcNow,
+                                                                Cr = CloudLink.CorrectedUtcNow,
+                                                                Up = CloudLink.CorrectedUtcNow,
                                                                 Sta = 1,
-                                                                Own = CloudClient.IdentityID
+                                                                Own = CloudLink.IdentityID
                                                               });
             }
 
-            accountInfo = await RetrieveAccountAsync(CloudClient.IdentityID);
+            accountInfo = await RetrieveAccountAsync(CloudLink.IdentityID);
 
             if (accountInfo == null)
                 throw new Exception("Unable to register Cloud Account");
@@ -73,26 +73,26 @@ namespace Pursuit.Cloud
             do
             {
                 retrievedClientID ++;
-                curClient = await DB.LoadAsync<CloudClient>(CloudClient.IdentityID, retrievedClientID);
+                curClient = await DB.LoadAsync<CloudClient>(CloudLink.IdentityID, retrievedClientID);
             } while (curClient != null);
 
             await DB.SaveAsync(new CloudClient { ID = retrievedClientID,
-                                                 InstallID = CloudClient.InstallID,
-                                                 InstallDescription = CloudClient.InstallDescription,
-                                                 DeviceID = CloudClient.DeviceID,
-                                                 DeviceDescription = CloudClient.DeviceDescription,
+                                                 InstallID = CloudLink.InstallID,
+                                                 InstallDescription = CloudLink.InstallDescription,
+                                                 DeviceID = CloudLink.DeviceID,
+                                                 DeviceDescription = CloudLink.DeviceDescription,
                                                  AID = accountInfo.ID,
-                                                 Cr = CloudClient.CorrectedUtcNow,
-                                                 Up = CloudClient.CorrectedUtcNow,
+                                                 Cr = CloudLink.CorrectedUtcNow,
+                                                 Up = CloudLink.CorrectedUtcNow,
                                                  Sta = 1,
-                                                 Own = CloudClient.IdentityID});
+                                                 Own = CloudLink.IdentityID});
 
-            curClient = await DB.LoadAsync<CloudClient>(CloudClient.IdentityID, retrievedClientID);
+            curClient = await DB.LoadAsync<CloudClient>(CloudLink.IdentityID, retrievedClientID);
 
             if (curClient == null)
                 throw new Exception("Unable to register Cloud Client");
 
-            CloudClient.SetAccountClientID(accountInfo.ID, curClient.ID);
+            CloudLink.SetAccountClientID(accountInfo.ID, curClient.ID);
         }
 
         public async Task<CloudAccount> RetrieveAccountAsync(string identitiyID)
@@ -126,8 +126,8 @@ namespace Pursuit.Cloud
         // ********************************
         public async Task<List<CloudChangeset>> RetrieveRecentChangesetsAsync()
         {
-            DateTime minTime = CloudClient.GetLastChangesetTimestamp();
-            DateTime maxTime = CloudClient.CorrectedUtcNow;
+            DateTime minTime = CloudLink.GetLastChangesetTimestamp();
+            DateTime maxTime = CloudLink.CorrectedUtcNow;
 
             QueryRequest request = new QueryRequest
             {
@@ -137,7 +137,7 @@ namespace Pursuit.Cloud
 
                 ExpressionAttributeValues = new Dictionary<string, AttributeValue>
                 {
-                    {":Own", new AttributeValue { S = CloudClient.IdentityID }},
+                    {":Own", new AttributeValue { S = CloudLink.IdentityID }},
                     {":MinCr", new AttributeValue { S =  minTime.ToString("yyyy-MM-dd\\THH:mm:ss.fff\\Z")}},
                     {":MaxCr", new AttributeValue { S =  maxTime.ToString("yyyy-MM-dd\\THH:mm:ss.fff\\Z")}}
                 },
@@ -201,7 +201,7 @@ namespace Pursuit.Cloud
 
                 ExpressionAttributeValues = new Dictionary<string, AttributeValue>
                 {
-                    {":Own", new AttributeValue { S = CloudClient.IdentityID }},
+                    {":Own", new AttributeValue { S = CloudLink.IdentityID }},
                     {":MinCsN", new AttributeValue { N =  minCsN.ToString()}}
                 },
                 Select = Select.ALL_ATTRIBUTES
@@ -260,7 +260,7 @@ namespace Pursuit.Cloud
                     requestedWobs.Add(new Dictionary<string, AttributeValue>
                                         {
                                             { "ID", new AttributeValue { S =  wobCloudIDs[batchGetEndIndex]}},
-                                            { "Own", new AttributeValue { S = CloudClient.IdentityID}}
+                                            { "Own", new AttributeValue { S = CloudLink.IdentityID}}
                                         });                    
                 } while (++batchGetEndIndex < wobCloudIDs.Count && batchGetEndIndex < batchGetStartIndex + 100);
 
@@ -319,7 +319,7 @@ namespace Pursuit.Cloud
 
                 ExpressionAttributeValues = new Dictionary<string, AttributeValue>
                 {
-                    {":Own", new AttributeValue { S = CloudClient.IdentityID }},
+                    {":Own", new AttributeValue { S = CloudLink.IdentityID }},
                     {":MinCsN", new AttributeValue { N =  minCsN.ToString()}}
                 },
                 Select = Select.ALL_ATTRIBUTES
@@ -374,7 +374,7 @@ namespace Pursuit.Cloud
 
                 ExpressionAttributeValues = new Dictionary<string, AttributeValue>
                 {
-                    {":Own", new AttributeValue { S = CloudClient.IdentityID }},
+                    {":Own", new AttributeValue { S = CloudLink.IdentityID }},
                     {":MinCsN", new AttributeValue { N =  minCsN.ToString()}}
                 },
                 Select = Select.ALL_ATTRIBUTES
@@ -431,7 +431,7 @@ namespace Pursuit.Cloud
 
                 ExpressionAttributeValues = new Dictionary<string, AttributeValue>
                 {
-                    {":Own", new AttributeValue { S = CloudClient.IdentityID }},
+                    {":Own", new AttributeValue { S = CloudLink.IdentityID }},
                     {":MinCsN", new AttributeValue { N =  minCsN.ToString()}}
                 },
                 Select = Select.ALL_ATTRIBUTES
@@ -478,12 +478,12 @@ namespace Pursuit.Cloud
                     TableName = Amazon.AWSConfigsDynamoDB.Context.TableNamePrefix + AccountTableName,
                     Key = new Dictionary<string, AttributeValue>
                     {
-                        { "Own", new AttributeValue { S = CloudClient.IdentityID }}
+                        { "Own", new AttributeValue { S = CloudLink.IdentityID }}
                     },
                     AttributeUpdates = new Dictionary<string, AttributeValueUpdate>
                     {
                         { "NextCsN", new AttributeValueUpdate(new AttributeValue { N = "1" }, AttributeAction.ADD) },
-                        { "Up", new AttributeValueUpdate(new AttributeValue { S = CloudClient.CorrectedUtcNow.ToIsoUTCString() }, AttributeAction.PUT) }
+                        { "Up", new AttributeValueUpdate(new AttributeValue { S = CloudLink.CorrectedUtcNow.ToIsoUTCString() }, AttributeAction.PUT) }
                     },
                     ReturnValues = "UPDATED_NEW"
                 });
@@ -577,8 +577,8 @@ namespace Pursuit.Cloud
                     {
                         relation.CsN = tokenChangeset.ID;
 
-                        relation.SNd = CloudClient.GetCloudWobID(relation.LocalSourceNodeID);
-                        relation.TNd = relation.LocalTargetNodeID == 0 ? "0" : CloudClient.GetCloudWobID(relation.LocalTargetNodeID ?? 0);
+                        relation.SNd = CloudLink.GetCloudWobID(relation.LocalSourceNodeID);
+                        relation.TNd = relation.LocalTargetNodeID == 0 ? "0" : CloudLink.GetCloudWobID(relation.LocalTargetNodeID ?? 0);
                         if (relation.SNd != null && relation.TNd != null)
                         {
                             try
@@ -612,7 +612,7 @@ namespace Pursuit.Cloud
                     {
                         planItem.CsN = tokenChangeset.ID;
 
-                        planItem.Nd = CloudClient.GetCloudWobID(planItem.LocalNodeID ?? 0);
+                        planItem.Nd = CloudLink.GetCloudWobID(planItem.LocalNodeID ?? 0);
 
                         if (planItem.Nd != null)
                         {
@@ -647,7 +647,7 @@ namespace Pursuit.Cloud
                     {
                         clip.CsN = tokenChangeset.ID;
 
-                        clip.Nd = CloudClient.GetCloudWobID(clip.LocalNodeID ?? 0);
+                        clip.Nd = CloudLink.GetCloudWobID(clip.LocalNodeID ?? 0);
 
                         if (clip.Nd != null)
                         {
@@ -678,9 +678,9 @@ namespace Pursuit.Cloud
 
                 if (tokenChangeset.Nd > 0 || tokenChangeset.Re > 0 || tokenChangeset.Ep > 0 || tokenChangeset.Cl > 0)
                 {
-                    tokenChangeset.AID = CloudClient.AccountID;
-                    tokenChangeset.Own = CloudClient.IdentityID;
-                    tokenChangeset.Cr = CloudClient.CorrectedUtcNow;
+                    tokenChangeset.AID = CloudLink.AccountID;
+                    tokenChangeset.Own = CloudLink.IdentityID;
+                    tokenChangeset.Cr = CloudLink.CorrectedUtcNow;
                     await DB.SaveAsync(tokenChangeset);
                 }
             }
@@ -699,22 +699,22 @@ namespace Pursuit.Cloud
 
         private string ComputeCloudID(CloudWob wob)
         {
-            return CloudClient.ClientID.ToString() + "-" + wob.LocalID.ToString();
+            return CloudLink.ClientID.ToString() + "-" + wob.LocalID.ToString();
         }
 
         private string ComputeCloudID(CloudWobRelation relation)
         {
-            return CloudClient.ClientID.ToString() + "-" + relation.LocalID.ToString();
+            return CloudLink.ClientID.ToString() + "-" + relation.LocalID.ToString();
         }
 
         private string ComputeCloudID(CloudWobPlan planItem)
         {
-            return CloudClient.ClientID.ToString() + "-" + planItem.LocalID.ToString();
+            return CloudLink.ClientID.ToString() + "-" + planItem.LocalID.ToString();
         }
 
         private string ComputeCloudID(CloudWobClip clip)
         {
-            return CloudClient.ClientID.ToString() + "-" + clip.LocalID.ToString();
+            return CloudLink.ClientID.ToString() + "-" + clip.LocalID.ToString();
         }
 
         private async Task<CloudWob> SendAsync(CloudWob sendWob)
@@ -729,7 +729,7 @@ namespace Pursuit.Cloud
                     TableName = Amazon.AWSConfigsDynamoDB.Context.TableNamePrefix + WobTableName,
                     Item = new Dictionary<string, AttributeValue>
                     {
-                        { "Own", new AttributeValue { S = CloudClient.IdentityID }},
+                        { "Own", new AttributeValue { S = CloudLink.IdentityID }},
                         { "ID", new AttributeValue { S = sendWob.ID }},
                         { "Ty", new AttributeValue { N = sendWob.Ty.ToString()}},
                         { "St", new AttributeValue { N = sendWob.St.ToString()}},
@@ -744,7 +744,7 @@ namespace Pursuit.Cloud
                         { "Up", new AttributeValue { S = sendWob.Up.ToIsoUTCString() }},
                         { "Sta", new AttributeValue { N = sendWob.Sta.ToString()}},
                         { "CsN", new AttributeValue { N = sendWob.CsN.ToString()}},
-                        { "CUp", new AttributeValue { S = CloudClient.CorrectedUtcNow.ToIsoUTCString() }},
+                        { "CUp", new AttributeValue { S = CloudLink.CorrectedUtcNow.ToIsoUTCString() }},
                         { "Ver", new AttributeValue { N = sendWob.Ver.ToString()}}
                     },
                     ReturnValues = "NONE", // Returns nothing
@@ -768,7 +768,7 @@ namespace Pursuit.Cloud
 
                     Key = new Dictionary<string, AttributeValue>
                     {
-                        { "Own", new AttributeValue { S = CloudClient.IdentityID }},
+                        { "Own", new AttributeValue { S = CloudLink.IdentityID }},
                         { "ID", new AttributeValue { S = sendWob.ID }}
                     },
                     ExpressionAttributeValues = new Dictionary<string, AttributeValue>
@@ -786,7 +786,7 @@ namespace Pursuit.Cloud
                         { ":Up", new AttributeValue { S = sendWob.Up.ToIsoUTCString() }},
                         { ":Sta", new AttributeValue { N = sendWob.Sta.ToString()}},
                         { ":CsN", new AttributeValue { N = sendWob.CsN.ToString()}},
-                        { ":CUp", new AttributeValue { S = CloudClient.CorrectedUtcNow.ToIsoUTCString() }},
+                        { ":CUp", new AttributeValue { S = CloudLink.CorrectedUtcNow.ToIsoUTCString() }},
                         { ":Ver", new AttributeValue { N = sendWob.Ver.ToString()}},
                         { ":One", new AttributeValue { N = "1" }}
                     },
@@ -823,7 +823,7 @@ namespace Pursuit.Cloud
                     TableName = Amazon.AWSConfigsDynamoDB.Context.TableNamePrefix + RelationTableName,
                     Item = new Dictionary<string, AttributeValue>
                     {
-                        { "Own", new AttributeValue { S = CloudClient.IdentityID }},
+                        { "Own", new AttributeValue { S = CloudLink.IdentityID }},
                         { "ID", new AttributeValue { S = sendRelation.ID }},
                         { "Ty", new AttributeValue { N = sendRelation.Ty.ToString()}},
                         { "SNd", new AttributeValue { S = sendRelation.SNd }},
@@ -833,7 +833,7 @@ namespace Pursuit.Cloud
                         { "Up", new AttributeValue { S = sendRelation.Up.ToIsoUTCString() }},
                         { "Sta", new AttributeValue { N = sendRelation.Sta.ToString()}},
                         { "CsN", new AttributeValue { N = sendRelation.CsN.ToString()}},
-                        { "CUp", new AttributeValue { S = CloudClient.CorrectedUtcNow.ToIsoUTCString() }},
+                        { "CUp", new AttributeValue { S = CloudLink.CorrectedUtcNow.ToIsoUTCString() }},
                         { "Ver", new AttributeValue { N = sendRelation.Ver.ToString()}}
                     },
                     ReturnValues = "NONE", // Returns nothing
@@ -851,7 +851,7 @@ namespace Pursuit.Cloud
 
                     Key = new Dictionary<string, AttributeValue>
                     {
-                        { "Own", new AttributeValue { S = CloudClient.IdentityID }},
+                        { "Own", new AttributeValue { S = CloudLink.IdentityID }},
                         { "ID", new AttributeValue { S = sendRelation.ID }}
                     },
                     ExpressionAttributeValues = new Dictionary<string, AttributeValue>
@@ -864,7 +864,7 @@ namespace Pursuit.Cloud
                         { ":Up", new AttributeValue { S = sendRelation.Up.ToIsoUTCString() }},
                         { ":Sta", new AttributeValue { N = sendRelation.Sta.ToString()}},
                         { ":CsN", new AttributeValue { N = sendRelation.CsN.ToString()}},
-                        { ":CUp", new AttributeValue { S = CloudClient.CorrectedUtcNow.ToIsoUTCString() }},
+                        { ":CUp", new AttributeValue { S = CloudLink.CorrectedUtcNow.ToIsoUTCString() }},
                         { ":Ver", new AttributeValue { N = sendRelation.Ver.ToString()}},
                         { ":One", new AttributeValue { N = "1" }}
                     },
@@ -893,7 +893,7 @@ namespace Pursuit.Cloud
                     TableName = Amazon.AWSConfigsDynamoDB.Context.TableNamePrefix + PlanItemTableName,
                     Item = new Dictionary<string, AttributeValue>
                     {
-                        { "Own", new AttributeValue { S = CloudClient.IdentityID }},
+                        { "Own", new AttributeValue { S = CloudLink.IdentityID }},
                         { "ID", new AttributeValue { S = sendPlanItem.ID }},
                         { "Ty", new AttributeValue { N = sendPlanItem.Ty.ToString()}},
                         { "Nd", new AttributeValue { S = sendPlanItem.Nd }},
@@ -905,7 +905,7 @@ namespace Pursuit.Cloud
                         { "Up", new AttributeValue { S = sendPlanItem.Up.ToIsoUTCString() }},
                         { "Sta", new AttributeValue { N = sendPlanItem.Sta.ToString()}},
                         { "CsN", new AttributeValue { N = sendPlanItem.CsN.ToString()}},
-                        { "CUp", new AttributeValue { S = CloudClient.CorrectedUtcNow.ToIsoUTCString() }},
+                        { "CUp", new AttributeValue { S = CloudLink.CorrectedUtcNow.ToIsoUTCString() }},
                         { "Ver", new AttributeValue { N = sendPlanItem.Ver.ToString()}}
                     },
                     ReturnValues = "NONE", // Returns nothing
@@ -923,7 +923,7 @@ namespace Pursuit.Cloud
 
                     Key = new Dictionary<string, AttributeValue>
                     {
-                        { "Own", new AttributeValue { S = CloudClient.IdentityID }},
+                        { "Own", new AttributeValue { S = CloudLink.IdentityID }},
                         { "ID", new AttributeValue { S = sendPlanItem.ID }}
                     },
                     ExpressionAttributeValues = new Dictionary<string, AttributeValue>
@@ -938,7 +938,7 @@ namespace Pursuit.Cloud
                         { ":Up", new AttributeValue { S = sendPlanItem.Up.ToIsoUTCString() }},
                         { ":Sta", new AttributeValue { N = sendPlanItem.Sta.ToString()}},
                         { ":CsN", new AttributeValue { N = sendPlanItem.CsN.ToString()}},
-                        { ":CUp", new AttributeValue { S = CloudClient.CorrectedUtcNow.ToIsoUTCString() }},
+                        { ":CUp", new AttributeValue { S = CloudLink.CorrectedUtcNow.ToIsoUTCString() }},
                         { ":Ver", new AttributeValue { N = sendPlanItem.Ver.ToString()}},
                         { ":One", new AttributeValue { N = "1" }}
                     },
@@ -967,7 +967,7 @@ namespace Pursuit.Cloud
                     TableName = Amazon.AWSConfigsDynamoDB.Context.TableNamePrefix + ClipTableName,
                     Item = new Dictionary<string, AttributeValue>
                     {
-                        { "Own", new AttributeValue { S = CloudClient.IdentityID }},
+                        { "Own", new AttributeValue { S = CloudLink.IdentityID }},
                         { "ID", new AttributeValue { S = sendClip.ID }},
                         { "Nd", new AttributeValue { S = sendClip.Nd }},
                         { "Con", new AttributeValue { S = sendClip.Con }},
@@ -975,7 +975,7 @@ namespace Pursuit.Cloud
                         { "Up", new AttributeValue { S = sendClip.Up.ToIsoUTCString() }},
                         { "Sta", new AttributeValue { N = sendClip.Sta.ToString()}},
                         { "CsN", new AttributeValue { N = sendClip.CsN.ToString()}},
-                        { "CUp", new AttributeValue { S = CloudClient.CorrectedUtcNow.ToIsoUTCString() }},
+                        { "CUp", new AttributeValue { S = CloudLink.CorrectedUtcNow.ToIsoUTCString() }},
                         { "Ver", new AttributeValue { N = sendClip.Ver.ToString()}}
                     },
                     ReturnValues = "NONE", // Returns nothing
@@ -993,7 +993,7 @@ namespace Pursuit.Cloud
 
                     Key = new Dictionary<string, AttributeValue>
                     {
-                        { "Own", new AttributeValue { S = CloudClient.IdentityID }},
+                        { "Own", new AttributeValue { S = CloudLink.IdentityID }},
                         { "ID", new AttributeValue { S = sendClip.ID }}
                     },
                     ExpressionAttributeValues = new Dictionary<string, AttributeValue>
@@ -1004,7 +1004,7 @@ namespace Pursuit.Cloud
                         { ":Up", new AttributeValue { S = sendClip.Up.ToIsoUTCString() }},
                         { ":Sta", new AttributeValue { N = sendClip.Sta.ToString()}},
                         { ":CsN", new AttributeValue { N = sendClip.CsN.ToString()}},
-                        { ":CUp", new AttributeValue { S = CloudClient.CorrectedUtcNow.ToIsoUTCString() }},
+                        { ":CUp", new AttributeValue { S = CloudLink.CorrectedUtcNow.ToIsoUTCString() }},
                         { ":Ver", new AttributeValue { N = sendClip.Ver.ToString()}},
                         { ":One", new AttributeValue { N = "1" }}
                     },
