@@ -95,7 +95,7 @@ namespace Pursuit.Cloud
             CloudLink.SetAccountClientID(accountInfo.ID, curClient.ID);
         }
 
-        public async Task<CloudAccount> RetrieveAccountAsync(string identitiyID)
+        public async Task<CloudAccount> RetrieveAccountAsync(string identityID)
         {
             QueryRequest request1 = new QueryRequest
             {
@@ -103,7 +103,7 @@ namespace Pursuit.Cloud
                 KeyConditionExpression = "Own=:Own",
                 ExpressionAttributeValues = new Dictionary<string, AttributeValue>
                     {
-                        {":Own", new AttributeValue { S = identitiyID }}
+                        {":Own", new AttributeValue { S = identityID }}
                     },
                 Select = Select.ALL_ATTRIBUTES
             };
@@ -189,7 +189,7 @@ namespace Pursuit.Cloud
         // *****************************
         public async Task<int> RetrieveWobsAsync(long minCsN, long maxCsN, Action<CloudWob> OnSyncRetrieved)
         {
-            int retrivedRecordCount = 0;
+            int retrievedRecordCount = 0;
 
             QueryRequest request = new QueryRequest
             {
@@ -220,21 +220,21 @@ namespace Pursuit.Cloud
                     foreach (Dictionary<string, AttributeValue> item in response.Items)
                     {
                         OnSyncRetrieved(CloudWobFromAttributeMap(item));
-                        retrivedRecordCount++;
+                        retrievedRecordCount++;
                     }
 
                 request.ExclusiveStartKey = response.LastEvaluatedKey;
             }
             while (response.LastEvaluatedKey.Count > 0);
 
-            return retrivedRecordCount;
+            return retrievedRecordCount;
         }
 
         public async Task<int> RetrieveWobsAsync(List<string> wobCloudIDs, Action<CloudWob> OnSyncRetrieved)
         {
-            int retrivedRecordCount = 0;
+            int retrievedRecordCount = 0;
             if (wobCloudIDs.Count < 1)
-                return retrivedRecordCount;
+                return retrievedRecordCount;
 
             string wobTableName = Amazon.AWSConfigsDynamoDB.Context.TableNamePrefix + WobTableName;
 
@@ -279,7 +279,7 @@ namespace Pursuit.Cloud
                             foreach (Dictionary<string, AttributeValue> item in batchResponse.Responses[wobTableName])
                             {
                                 OnSyncRetrieved(CloudWobFromAttributeMap(item));
-                                retrivedRecordCount++;
+                                retrievedRecordCount++;
                             }
                         }
 
@@ -302,12 +302,12 @@ namespace Pursuit.Cloud
                 } while (fetchMore);
             } while (batchGetEndIndex < wobCloudIDs.Count);
 
-            return retrivedRecordCount;
+            return retrievedRecordCount;
         }
 
         public async Task<int> RetrieveRelationsAsync(long minCsN, long maxCsN, Action<CloudWobRelation> OnSyncRetrieved)
         {
-            int retrivedRecordCount = 0;
+            int retrievedRecordCount = 0;
 
             QueryRequest request = new QueryRequest
             {
@@ -350,19 +350,19 @@ namespace Pursuit.Cloud
                             Ver = long.Parse(item["Ver"].N)
                         });
 
-                        retrivedRecordCount++;
+                        retrievedRecordCount++;
                     }
 
                 request.ExclusiveStartKey = response.LastEvaluatedKey;
             }
             while (response.LastEvaluatedKey.Count > 0);
 
-            return retrivedRecordCount;
+            return retrievedRecordCount;
         }
 
         public async Task<int> RetrievePlanItemsAsync(long minCsN, long maxCsN, Action<CloudWobPlan> OnSyncRetrieved)
         {
-            int retrivedRecordCount = 0;
+            int retrievedRecordCount = 0;
 
             QueryRequest request = new QueryRequest
             {
@@ -407,19 +407,19 @@ namespace Pursuit.Cloud
                             Ver = long.Parse(item["Ver"].N)
                         });
 
-                        retrivedRecordCount++;
+                        retrievedRecordCount++;
                     }
 
                 request.ExclusiveStartKey = response.LastEvaluatedKey;
             }
             while (response.LastEvaluatedKey.Count > 0);
 
-            return retrivedRecordCount;
+            return retrievedRecordCount;
         }
 
         public async Task<int> RetrieveClipsAsync(long minCsN, long maxCsN, Action<CloudWobClip> OnSyncRetrieved)
         {
-            int retrivedRecordCount = 0;
+            int retrievedRecordCount = 0;
 
             QueryRequest request = new QueryRequest
             {
@@ -460,14 +460,14 @@ namespace Pursuit.Cloud
                             Ver = long.Parse(item["Ver"].N)
                         });
 
-                        retrivedRecordCount++;
+                        retrievedRecordCount++;
                     }
 
                 request.ExclusiveStartKey = response.LastEvaluatedKey;
             }
             while (response.LastEvaluatedKey.Count > 0);
 
-            return retrivedRecordCount;
+            return retrievedRecordCount;
         }
 
         public async Task<long> RetrieveTokenChangesetIDAsync()
