@@ -97,7 +97,7 @@ namespace Pursuit.Cloud
 
         public async Task<CloudAccount> RetrieveAccountAsync(string identityID)
         {
-            QueryRequest request1 = new QueryRequest
+            QueryRequest request = new QueryRequest
             {
                 TableName = Amazon.AWSConfigsDynamoDB.Context.TableNamePrefix + AccountTableName,
                 KeyConditionExpression = "Own=:Own",
@@ -107,12 +107,12 @@ namespace Pursuit.Cloud
                     },
                 Select = Select.ALL_ATTRIBUTES
             };
-            var response1 = await DbClient.QueryAsync(request1);
+            var response = await DbClient.QueryAsync(request);
 
             CloudAccount latestAccount = null;
-            if (response1.Items.Count == 1)
+            if (response.Items.Count == 1)
             {
-                var item = response1.Items[0];
+                var item = response.Items[0];
                 latestAccount = new CloudAccount { Own = item["Own"].S,
                                        ID = long.Parse(item["ID"].N),
                                        Cr = item["Cr"].S.ToUtcDateTime(),
@@ -803,9 +803,9 @@ namespace Pursuit.Cloud
                 request.ConditionExpression = "Ver=:Ver";
                 request.ReturnValues = "UPDATED_NEW"; // Give me the new Ver
 
-                var response2 = await DbClient.UpdateItemAsync(request);
-                IncrementRequestMeter(response2.ConsumedCapacity.CapacityUnits ?? 0);
-                sendWob.Ver = long.Parse(response2.Attributes["Ver"].N);
+                var response = await DbClient.UpdateItemAsync(request);
+                IncrementRequestMeter(response.ConsumedCapacity.CapacityUnits ?? 0);
+                sendWob.Ver = long.Parse(response.Attributes["Ver"].N);
             }
 
             return sendWob;
@@ -875,9 +875,9 @@ namespace Pursuit.Cloud
 
                 request.ReturnValues = "UPDATED_NEW"; // Give me the new Ver
 
-                var response2 = await DbClient.UpdateItemAsync(request);
-                IncrementRequestMeter(response2.ConsumedCapacity.CapacityUnits ?? 0);
-                sendRelation.Ver = long.Parse(response2.Attributes["Ver"].N);
+                var response = await DbClient.UpdateItemAsync(request);
+                IncrementRequestMeter(response.ConsumedCapacity.CapacityUnits ?? 0);
+                sendRelation.Ver = long.Parse(response.Attributes["Ver"].N);
             }
         }
 
@@ -949,9 +949,9 @@ namespace Pursuit.Cloud
 
                 request.ReturnValues = "UPDATED_NEW"; // Give me the new Ver
 
-                var response2 = await DbClient.UpdateItemAsync(request);
-                IncrementRequestMeter(response2.ConsumedCapacity.CapacityUnits ?? 0);
-                sendPlanItem.Ver = long.Parse(response2.Attributes["Ver"].N);
+                var response = await DbClient.UpdateItemAsync(request);
+                IncrementRequestMeter(response.ConsumedCapacity.CapacityUnits ?? 0);
+                sendPlanItem.Ver = long.Parse(response.Attributes["Ver"].N);
             }
         }
 
@@ -1015,9 +1015,9 @@ namespace Pursuit.Cloud
 
                 request.ReturnValues = "UPDATED_NEW"; // Give me the new Ver
 
-                var response2 = await DbClient.UpdateItemAsync(request);
-                IncrementRequestMeter(response2.ConsumedCapacity.CapacityUnits ?? 0);
-                sendClip.Ver = long.Parse(response2.Attributes["Ver"].N);
+                var response = await DbClient.UpdateItemAsync(request);
+                IncrementRequestMeter(response.ConsumedCapacity.CapacityUnits ?? 0);
+                sendClip.Ver = long.Parse(response.Attributes["Ver"].N);
             }
         }
 
