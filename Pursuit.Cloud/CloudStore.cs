@@ -66,7 +66,7 @@ namespace Pursuit.Cloud
             if (accountInfo == null)
                 throw new Exception("Unable to register Cloud Account");
 
-            // Create purCal client
+            // Create client
             int retrievedClientID = 0;
             CloudClient curClient;
 

@@ -28,11 +28,7 @@ namespace Pursuit.Cloud.DynamoDBSchema
                 _Cr = value.AsUtc();
             }
         }
-        public DateTime _Up
-        {
-            get;
-            set;
-        }
+        private DateTime _Up;
         public DateTime Up
         {
             get
