@@ -1,4 +1,0 @@
-namespace Pursuit.Core.ViewModel
-{
-    public delegate void AccountSettingsCompletedEventHandle(UserAccountSetupType userAccountSetupType);
-}

@@ -1,0 +1,4 @@
+namespace Pursuit.Core.ViewModel
+{
+    public delegate void AccountSettingsCompletedEventHandler(UserAccountSetupType userAccountSetupType);
+}
