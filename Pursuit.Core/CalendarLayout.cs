@@ -264,7 +264,7 @@ namespace Pursuit.Core
 
             if (plannedItem.Type == WorkPlanItemType.DueDate)
             {
-                gridRowIndex = 0; // Row Index: 0 is Due Date row
+                gridRowIndex = DueDateRowIndex; // Row Index: 0 is Due Date row
                 continuity = SpanType.OneSlot;
             }
             else if (plannedItem.TaskDurationMinutes == 0)

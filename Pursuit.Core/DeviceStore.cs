@@ -474,15 +474,15 @@ namespace Pursuit.Core
 
         internal string GetCloudWobID(long localID)
         {
-            return localID == 1
-                ? "1"
+            return localID == RootWobID
+                ? RootWobCloudID
                 : DB.Find<LocalWob>(wob => wob.ID == localID)?.CloudID;
         }
 
         internal long? GetLocalWobID(string cloudID)
         {
-            return cloudID == "1"
-                ? 1
+            return cloudID == RootWobCloudID
+                ? RootWobID
                 : DB.Find<LocalWob>(wob => wob.CloudID == cloudID)?.ID;
         }
 
