@@ -121,7 +121,7 @@ namespace Pursuit.Core
                                 rangeMinCsN, rangeMaxCsN,
                                 delegate (CloudWob retrievedWob)
                                 {
-                                    LocalStore.UpdateFromCloud(ToLocalDBSchema(retrievedWob));
+                                    LocalStore.UpdateFromCloudSync(ToLocalDBSchema(retrievedWob));
                                 }
                             );
                             Logger.Info($"Retrieved changed Wobs - {retrievedWobs}");
@@ -133,7 +133,7 @@ namespace Pursuit.Core
                                 rangeMinCsN, rangeMaxCsN,
                                 delegate (CloudWobRelation retrievedRelations)
                                 {
-                                    LocalStore.UpdateFromCloud(ToLocalDBSchema(retrievedRelations));
+                                    LocalStore.UpdateFromCloudSync(ToLocalDBSchema(retrievedRelations));
                                 }
                             );
                             Logger.Info("Retrieved changed Relations - " + retrievedRelations);
@@ -206,7 +206,7 @@ namespace Pursuit.Core
                         wobCloudIDs,
                         delegate (CloudWob retrievedWobs)
                         {
-                            LocalStore.UpdateFromCloud(ToLocalDBSchema(retrievedWobs));
+                            LocalStore.UpdateFromCloudSync(ToLocalDBSchema(retrievedWobs));
                         }
                     );
                     Logger.Trace("Retrieved " + retrievedMissingWobs + " missing Wobs");
@@ -243,7 +243,7 @@ namespace Pursuit.Core
                     if (changeset == null)
                     {
                         long tokenChangesetID = await CloudStore.RetrieveTokenChangesetIDAsync();
-                        changeset = LocalStore.CreateTokenChangesetID(ClientID, tokenChangesetID);
+                        changeset = LocalStore.CreateTokenChangeset(ClientID, tokenChangesetID);
                     }
                     try
                     {

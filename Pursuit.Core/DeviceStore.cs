@@ -422,7 +422,7 @@ namespace Pursuit.Core
             return changesetsToGet;
         }
 
-        internal CloudChangeset CreateTokenChangesetID(long clientID, long tokenChangesetID)
+        internal CloudChangeset CreateTokenChangeset(long clientID, long tokenChangesetID)
         {
             LocalCloudChangeset dbTokenChangeset = new LocalCloudChangeset()
             {
@@ -486,7 +486,7 @@ namespace Pursuit.Core
                 : DB.Find<LocalWob>(wob => wob.CloudID == cloudID)?.ID;
         }
 
-        internal void UpdateFromCloud(LocalWob syncWob)
+        internal void UpdateFromCloudSync(LocalWob syncWob)
         {
             LocalWob dbResult = DB.Find<LocalWob>(findWob => findWob.CloudID == syncWob.CloudID);
             if (dbResult == null)
@@ -517,7 +517,7 @@ namespace Pursuit.Core
             }
         }
 
-        internal void UpdateFromCloud(LocalWobRelation syncRel)
+        internal void UpdateFromCloudSync(LocalWobRelation syncRel)
         {
             WorkObject memWob = syncRel.TargetWobID.HasValue
                 ? AppCore.MemStore.GetById(syncRel.SourceWobID)
