@@ -131,9 +131,9 @@ namespace Pursuit.Core
                         {
                             retrievedRelations = await CloudStore.RetrieveRelationsAsync(
                                 rangeMinCsN, rangeMaxCsN,
-                                delegate (CloudWobRelation retrievedRelations)
+                                delegate (CloudWobRelation retrievedRelation)
                                 {
-                                    LocalStore.UpdateFromCloudSync(ToLocalDBSchema(retrievedRelations));
+                                    LocalStore.UpdateFromCloudSync(ToLocalDBSchema(retrievedRelation));
                                 }
                             );
                             Logger.Info("Retrieved changed Relations - " + retrievedRelations);
@@ -204,9 +204,9 @@ namespace Pursuit.Core
                     Logger.Trace("Attempting to retrieve " + wobCloudIDs.Count + " MissingWobCloudIDs");
                     retrievedMissingWobs = await CloudStore.RetrieveWobsAsync(
                         wobCloudIDs,
-                        delegate (CloudWob retrievedWobs)
+                        delegate (CloudWob retrievedWob)
                         {
-                            LocalStore.UpdateFromCloudSync(ToLocalDBSchema(retrievedWobs));
+                            LocalStore.UpdateFromCloudSync(ToLocalDBSchema(retrievedWob));
                         }
                     );
                     Logger.Trace("Retrieved " + retrievedMissingWobs + " missing Wobs");

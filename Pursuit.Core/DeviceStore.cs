@@ -306,29 +306,29 @@ namespace Pursuit.Core
                 List<LocalWobClip> dbCanvas = wob.FlushCanvas();
                 if (dbCanvas != null)
                 {
-                    foreach (LocalWobClip memClip in dbCanvas)
+                    foreach (LocalWobClip dbClip in dbCanvas)
                     {
-                        memClip.Updated = MCalendar.UtcNow;
-                        if (memClip.State == ClipState.New)
+                        dbClip.Updated = MCalendar.UtcNow;
+                        if (dbClip.State == ClipState.New)
                         {
-                            memClip.Created = MCalendar.UtcNow;
-                            memClip.LocalVersion = 1;
-                            memClip.LocalVersionSynced = 0;
-                            memClip.LocalVersionConflicted = 0;
-                            memClip.CloudVersion = 0;
-                            memClip.CloudID = null;
-                            DB.Insert(memClip);
+                            dbClip.Created = MCalendar.UtcNow;
+                            dbClip.LocalVersion = 1;
+                            dbClip.LocalVersionSynced = 0;
+                            dbClip.LocalVersionConflicted = 0;
+                            dbClip.CloudVersion = 0;
+                            dbClip.CloudID = null;
+                            DB.Insert(dbClip);
                         }
                         else
                         {
-                            LocalWobClip dbCopy = DB.Find<LocalWobClip>(findClip => findClip.ID == memClip.ID);
-                            memClip.Created = dbCopy.Created;
-                            memClip.LocalVersion = dbCopy.LocalVersion + 1;
-                            memClip.LocalVersionSynced = dbCopy.LocalVersionSynced;
-                            memClip.LocalVersionConflicted = dbCopy.LocalVersionConflicted;
-                            memClip.CloudVersion = dbCopy.CloudVersion;
-                            memClip.CloudID = dbCopy.CloudID;
-                            DB.Update(memClip);
+                            LocalWobClip dbCopy = DB.Find<LocalWobClip>(findClip => findClip.ID == dbClip.ID);
+                            dbClip.Created = dbCopy.Created;
+                            dbClip.LocalVersion = dbCopy.LocalVersion + 1;
+                            dbClip.LocalVersionSynced = dbCopy.LocalVersionSynced;
+                            dbClip.LocalVersionConflicted = dbCopy.LocalVersionConflicted;
+                            dbClip.CloudVersion = dbCopy.CloudVersion;
+                            dbClip.CloudID = dbCopy.CloudID;
+                            DB.Update(dbClip);
                         }
                     }
                     wob.ConfirmCanvasFlushedToDB(dbCanvas);

@@ -266,9 +266,9 @@ namespace Pursuit.Core
 		void UpdateFoldersList()
 		{
 			Projects.Clear();
-			foreach (var wip in RootWob.Items)
-				if (wip.Type == WobType.Area)
-					foreach (var project in wip.Items)
+			foreach (var area in RootWob.Items)
+				if (area.Type == WobType.Area)
+					foreach (var project in area.Items)
 						if (project.Type == WobType.Pursuit)
 							Projects.Add((WorkObject)project);
 						else if (project.Type == WobType.Ambition || project.Type == WobType.Desire)
