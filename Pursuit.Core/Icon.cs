@@ -49,7 +49,7 @@ namespace Pursuit.Core
         private const string LabelSearch = "Search";
 
         private const string SymbolViewSavedSearches = "🔍";
-        private const string LabelViewSearchSearches = "Saved Searches";
+        private const string LabelViewSavedSearches = "Saved Searches";
 
         private const string SymbolViewSavedSearch = "🔍";
         private const string LabelViewSavedSearch = "Saved Search";
@@ -376,7 +376,7 @@ namespace Pursuit.Core
                 case IconID.SearchModule:
                     return LabelSearch;
                 case IconID.SavedSearchesModule:
-                    return LabelViewSearchSearches;
+                    return LabelViewSavedSearches;
                 case IconID.NotificationsModule:
                     return LabelReminders;
                 case IconID.Help:
