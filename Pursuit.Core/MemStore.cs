@@ -317,8 +317,7 @@ namespace Pursuit.Core
 
 		public Assortment LoadAssortment(AssortmentType assortmentType, string assortmentKey, bool includeArchived)
 		{
-			Assortment assortment = null;
-				assortment = this.Assortments.Find(a => a.AssortmentType == assortmentType && a.AssortmentKey == assortmentKey);
+			Assortment assortment = this.Assortments.Find(a => a.AssortmentType == assortmentType && a.AssortmentKey == assortmentKey);
 
 			if (assortment == null)
 			{
