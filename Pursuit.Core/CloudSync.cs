@@ -121,7 +121,7 @@ namespace Pursuit.Core
                                 rangeMinCsN, rangeMaxCsN,
                                 delegate (CloudWob retrievedWob)
                                 {
-                                    LocalStore.UpdateFromCloud(ToLocalDBSchema(retrievedWob));
+                                    LocalStore.UpdateFromCloudSync(ToLocalDBSchema(retrievedWob));
                                 }
                             );
                             Logger.Info($"Retrieved changed Wobs - {retrievedWobs}");
@@ -131,9 +131,9 @@ namespace Pursuit.Core
                         {
                             retrievedRelations = await CloudStore.RetrieveRelationsAsync(
                                 rangeMinCsN, rangeMaxCsN,
-                                delegate (CloudWobRelation retrievedRelations)
+                                delegate (CloudWobRelation retrievedRelation)
                                 {
-                                    LocalStore.UpdateFromCloud(ToLocalDBSchema(retrievedRelations));
+                                    LocalStore.UpdateFromCloudSync(ToLocalDBSchema(retrievedRelation));
                                 }
                             );
                             Logger.Info("Retrieved changed Relations - " + retrievedRelations);
@@ -204,9 +204,9 @@ namespace Pursuit.Core
                     Logger.Trace("Attempting to retrieve " + wobCloudIDs.Count + " MissingWobCloudIDs");
                     retrievedMissingWobs = await CloudStore.RetrieveWobsAsync(
                         wobCloudIDs,
-                        delegate (CloudWob retrievedWobs)
+                        delegate (CloudWob retrievedWob)
                         {
-                            LocalStore.UpdateFromCloud(ToLocalDBSchema(retrievedWobs));
+                            LocalStore.UpdateFromCloudSync(ToLocalDBSchema(retrievedWob));
                         }
                     );
                     Logger.Trace("Retrieved " + retrievedMissingWobs + " missing Wobs");
@@ -243,7 +243,7 @@ namespace Pursuit.Core
                     if (changeset == null)
                     {
                         long tokenChangesetID = await CloudStore.RetrieveTokenChangesetIDAsync();
-                        changeset = LocalStore.CreateTokenChangesetID(ClientID, tokenChangesetID);
+                        changeset = LocalStore.CreateTokenChangeset(ClientID, tokenChangesetID);
                     }
                     try
                     {

@@ -306,29 +306,29 @@ namespace Pursuit.Core
                 List<LocalWobClip> dbCanvas = wob.FlushCanvas();
                 if (dbCanvas != null)
                 {
-                    foreach (LocalWobClip memClip in dbCanvas)
+                    foreach (LocalWobClip dbClip in dbCanvas)
                     {
-                        memClip.Updated = MCalendar.UtcNow;
-                        if (memClip.State == ClipState.New)
+                        dbClip.Updated = MCalendar.UtcNow;
+                        if (dbClip.State == ClipState.New)
                         {
-                            memClip.Created = MCalendar.UtcNow;
-                            memClip.LocalVersion = 1;
-                            memClip.LocalVersionSynced = 0;
-                            memClip.LocalVersionConflicted = 0;
-                            memClip.CloudVersion = 0;
-                            memClip.CloudID = null;
-                            DB.Insert(memClip);
+                            dbClip.Created = MCalendar.UtcNow;
+                            dbClip.LocalVersion = 1;
+                            dbClip.LocalVersionSynced = 0;
+                            dbClip.LocalVersionConflicted = 0;
+                            dbClip.CloudVersion = 0;
+                            dbClip.CloudID = null;
+                            DB.Insert(dbClip);
                         }
                         else
                         {
-                            LocalWobClip dbCopy = DB.Find<LocalWobClip>(findClip => findClip.ID == memClip.ID);
-                            memClip.Created = dbCopy.Created;
-                            memClip.LocalVersion = dbCopy.LocalVersion + 1;
-                            memClip.LocalVersionSynced = dbCopy.LocalVersionSynced;
-                            memClip.LocalVersionConflicted = dbCopy.LocalVersionConflicted;
-                            memClip.CloudVersion = dbCopy.CloudVersion;
-                            memClip.CloudID = dbCopy.CloudID;
-                            DB.Update(memClip);
+                            LocalWobClip dbCopy = DB.Find<LocalWobClip>(findClip => findClip.ID == dbClip.ID);
+                            dbClip.Created = dbCopy.Created;
+                            dbClip.LocalVersion = dbCopy.LocalVersion + 1;
+                            dbClip.LocalVersionSynced = dbCopy.LocalVersionSynced;
+                            dbClip.LocalVersionConflicted = dbCopy.LocalVersionConflicted;
+                            dbClip.CloudVersion = dbCopy.CloudVersion;
+                            dbClip.CloudID = dbCopy.CloudID;
+                            DB.Update(dbClip);
                         }
                     }
                     wob.ConfirmCanvasFlushedToDB(dbCanvas);
@@ -422,7 +422,7 @@ namespace Pursuit.Core
             return changesetsToGet;
         }
 
-        internal CloudChangeset CreateTokenChangesetID(long clientID, long tokenChangesetID)
+        internal CloudChangeset CreateTokenChangeset(long clientID, long tokenChangesetID)
         {
             LocalCloudChangeset dbTokenChangeset = new LocalCloudChangeset()
             {
@@ -474,19 +474,19 @@ namespace Pursuit.Core
 
         internal string GetCloudWobID(long localID)
         {
-            return localID == 1
-                ? "1"
+            return localID == RootWobID
+                ? RootWobCloudID
                 : DB.Find<LocalWob>(wob => wob.ID == localID)?.CloudID;
         }
 
         internal long? GetLocalWobID(string cloudID)
         {
-            return cloudID == "1"
-                ? 1
+            return cloudID == RootWobCloudID
+                ? RootWobID
                 : DB.Find<LocalWob>(wob => wob.CloudID == cloudID)?.ID;
         }
 
-        internal void UpdateFromCloud(LocalWob syncWob)
+        internal void UpdateFromCloudSync(LocalWob syncWob)
         {
             LocalWob dbResult = DB.Find<LocalWob>(findWob => findWob.CloudID == syncWob.CloudID);
             if (dbResult == null)
@@ -517,7 +517,7 @@ namespace Pursuit.Core
             }
         }
 
-        internal void UpdateFromCloud(LocalWobRelation syncRel)
+        internal void UpdateFromCloudSync(LocalWobRelation syncRel)
         {
             WorkObject memWob = syncRel.TargetWobID.HasValue
                 ? AppCore.MemStore.GetById(syncRel.SourceWobID)
