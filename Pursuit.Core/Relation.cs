@@ -80,7 +80,7 @@ namespace Pursuit.Core
 
 		internal LocalWobRelation FlushToDbRelation()
 		{
-			LocalWobRelation dbRelation = new LocalWobRelation
+			return new LocalWobRelation
 			{
 				Relation = this,
 				ID = this.ID,
@@ -90,8 +90,6 @@ namespace Pursuit.Core
 				TargetWobID = (TargetWob == null ? 0 : TargetWob.ID),
 				PositionInTarget = this.PositionInTarget
 			};
-
-			return dbRelation;
 		}
 
 		internal void ConfirmDbRelationFlushed(LocalWobRelation dbRelation)
@@ -134,8 +132,8 @@ namespace Pursuit.Core
 				throw new Exception("TargetWob is null for Relationship ID " + this.ID);
 
       List<Relation> targetItemsRelations = new List<Relation>();
-      foreach (var relLink in TargetWob.Items)
-        targetItemsRelations.Add(relLink.GetRelation(TargetWob));
+      foreach (var itemWob in TargetWob.Items)
+        targetItemsRelations.Add(itemWob.GetRelation(TargetWob));
 
       targetItemsRelations.Sort((relx, rely) => relx.PositionInTarget.CompareTo(rely.PositionInTarget));
 
@@ -172,8 +170,8 @@ namespace Pursuit.Core
 
 			for (int recalcTries = 1; recalcTries <= 2; recalcTries++)
 			{
-				int nextPos = Int32.MinValue;
-				int prevPos = Int32.MaxValue;
+				int prevPos = Int32.MinValue;
+				int nextPos = Int32.MaxValue;
 
 				switch (requestedPosition)
 				{
@@ -181,7 +179,7 @@ namespace Pursuit.Core
 					{
 						if (currentIndex == 0)
 							return;
-						prevPos = targetItemsRelations[0].PositionInTarget;
+						nextPos = targetItemsRelations[0].PositionInTarget;
 						break;
 					}
 					case RelativePosition.BeforePrevious:// Option not available
@@ -189,11 +187,11 @@ namespace Pursuit.Core
 						if (currentIndex == 0)
 							return;
 						if (currentIndex == 1)
-							prevPos = targetItemsRelations[0].PositionInTarget;
+							nextPos = targetItemsRelations[0].PositionInTarget;
 						else
 						{
-							nextPos = targetItemsRelations[currentIndex - 2].PositionInTarget;
-							prevPos = targetItemsRelations[currentIndex - 1].PositionInTarget;
+							prevPos = targetItemsRelations[currentIndex - 2].PositionInTarget;
+							nextPos = targetItemsRelations[currentIndex - 1].PositionInTarget;
 						}
 						break;
 					}
@@ -202,11 +200,11 @@ namespace Pursuit.Core
 						if (currentIndex == bottomIndex)
 							return;
 						if (currentIndex == (bottomIndex - 1))
-							nextPos = targetItemsRelations[bottomIndex].PositionInTarget;
+							prevPos = targetItemsRelations[bottomIndex].PositionInTarget;
 						else
 						{
-							nextPos = targetItemsRelations[currentIndex + 1].PositionInTarget;
-							prevPos = targetItemsRelations[currentIndex + 2].PositionInTarget;
+							prevPos = targetItemsRelations[currentIndex + 1].PositionInTarget;
+							nextPos = targetItemsRelations[currentIndex + 2].PositionInTarget;
 						}
 						break;
 					}
@@ -214,28 +212,28 @@ namespace Pursuit.Core
 					{
 						if (currentIndex == bottomIndex)
 							return;
-						nextPos = targetItemsRelations[bottomIndex].PositionInTarget;
+						prevPos = targetItemsRelations[bottomIndex].PositionInTarget;
 						break;
 					}
 					case RelativePosition.AtIndex:
 					{
 						if (requestedIndex == 0)
-							prevPos = targetItemsRelations[0].PositionInTarget;
+							nextPos = targetItemsRelations[0].PositionInTarget;
 						else if (requestedIndex == bottomIndex)
-							nextPos = targetItemsRelations[bottomIndex].PositionInTarget;
+							prevPos = targetItemsRelations[bottomIndex].PositionInTarget;
 						else
 						{
-							nextPos = targetItemsRelations[requestedIndex - 1].PositionInTarget;
-							prevPos = targetItemsRelations[requestedIndex + 1].PositionInTarget;
+							prevPos = targetItemsRelations[requestedIndex - 1].PositionInTarget;
+							nextPos = targetItemsRelations[requestedIndex + 1].PositionInTarget;
 						}
 						break;
 					}
 				}
 
-				this.PositionInTarget = (int)(nextPos + (((long)prevPos - nextPos) / 2));
+				this.PositionInTarget = (int)(prevPos + (((long)nextPos - prevPos) / 2));
 
-				if (this.PositionInTarget != Int32.MinValue && this.PositionInTarget != nextPos &&
-						this.PositionInTarget != prevPos && this.PositionInTarget != Int32.MaxValue)
+				if (this.PositionInTarget != Int32.MinValue && this.PositionInTarget != prevPos &&
+						this.PositionInTarget != nextPos && this.PositionInTarget != Int32.MaxValue)
 					break;
 
 				int sliceWeightage = (int)(UInt32.MaxValue / (targetItemsRelations.Count + 1));
