@@ -329,9 +329,9 @@ namespace Pursuit.Core
         {
             return CanTypeBeContained(this.Type);
         }
-        public static bool CanTypeBeContained(WobType containerWobType)
+        public static bool CanTypeBeContained(WobType wobType)
         {
-            switch (containerWobType)
+            switch (wobType)
             {
                 case WobType.Desire:
                     return true;
