@@ -641,7 +641,7 @@ namespace Pursuit.Core
         public void AddTaskTime(DateTime date,
             int? taskStartMinute = null, int? taskDurationMinutes = null)
         {
-            var workPlanItem = this.CreateOrRecycleWorkPlanItem(WorkPlanItemType.TaskTime, date,
+            this.CreateOrRecycleWorkPlanItem(WorkPlanItemType.TaskTime, date,
                 taskStartMinute: taskStartMinute, taskDurationMinutes: taskDurationMinutes);
         }
 
@@ -797,7 +797,7 @@ namespace Pursuit.Core
 
         public void CopyWorkPlanItem(WobPlanItem workPlanItemToCopy)
         {
-            var workPlanItem = this.CreateOrRecycleWorkPlanItem(workPlanItemToCopy.Type, workPlanItem: workPlanItemToCopy);
+            this.CreateOrRecycleWorkPlanItem(workPlanItemToCopy.Type, workPlanItem: workPlanItemToCopy);
         }
 
         /// <summary>
@@ -1021,7 +1021,7 @@ namespace Pursuit.Core
         /// Returns all work plan items for this Wob as a list
         /// </summary>
         /// <returns></returns>
-        public List<WobPlanItem> GetTaskTimes()
+        public List<WobPlanItem> GetWorkPlanItems()
         {
             return this.WorkPlan;
         }
