@@ -1034,7 +1034,7 @@ namespace Pursuit.Core
 
                 case AssortmentType.Project:
 					{
-                        bool includeArchivedCircumstancially = this.IncludeArchived || this.KeyWob!.State == WobState.Archived;
+                        bool includeArchivedCircumstantially = this.IncludeArchived || this.KeyWob!.State == WobState.Archived;
                         var actionableNodes = new List<WorkObject>();
 
                         fetchedItems.Add(new AssortmentItem(this.KeyWob!, AssortmentItemStyle.TitleCard));
@@ -1043,7 +1043,7 @@ namespace Pursuit.Core
                         {
                             if (!this.IncludeActive || node.IsDeferred || node.State!= WobState.Available) 
                                 if (!this.IncludeDeferred || !node.IsDeferred || node.State != WobState.Available)
-                                    if (!(this.IncludeArchived || includeArchivedCircumstancially) || node.State != WobState.Archived)
+                                    if (!(this.IncludeArchived || includeArchivedCircumstantially) || node.State != WobState.Archived)
                                         return false;
                             return true;
                         });
@@ -1061,7 +1061,7 @@ namespace Pursuit.Core
 					{
                         fetchedItems.Add(new AssortmentItem(this.KeyWob!, AssortmentItemStyle.TitleCard));
 
-                        bool includeArchivedCircumstancially = this.IncludeArchived || this.KeyWob!.State == WobState.Archived;
+                        bool includeArchivedCircumstantially = this.IncludeArchived || this.KeyWob!.State == WobState.Archived;
 
                         foreach (WorkObject node in this.KeyWob.Items)
                         {
@@ -1070,7 +1070,7 @@ namespace Pursuit.Core
 
                             if (node.Type == WobType.Pursuit)
                             {
-                                if (includeArchivedCircumstancially || node.State == WobState.Available)
+                                if (includeArchivedCircumstantially || node.State == WobState.Available)
                                 {
                                     var section = node;
                                     var actionableNodes = new List<WorkObject>();
@@ -1081,7 +1081,7 @@ namespace Pursuit.Core
                                     {
                                         if (!this.IncludeActive || sectionWob.IsDeferred || sectionWob.State != WobState.Available)
                                             if (!this.IncludeDeferred || !sectionWob.IsDeferred || sectionWob.State != WobState.Available)
-                                                if (!(this.IncludeArchived || includeArchivedCircumstancially) || sectionWob.State != WobState.Archived)
+                                                if (!(this.IncludeArchived || includeArchivedCircumstantially) || sectionWob.State != WobState.Archived)
                                                     return false;
                                         return true;
                                     });
@@ -1096,7 +1096,7 @@ namespace Pursuit.Core
                             }
                             else
                             {
-                                if (includeArchivedCircumstancially || node.State == WobState.Available)
+                                if (includeArchivedCircumstantially || node.State == WobState.Available)
                                     fetchedItems.Add(new AssortmentItem(node, AssortmentItemStyle.Card));
                             }
                         }
@@ -1108,11 +1108,11 @@ namespace Pursuit.Core
 					{
                         fetchedItems.Add(new AssortmentItem(this.KeyWob!, AssortmentItemStyle.TitleCard));
 
-                        bool includeArchivedCircumstancially = this.IncludeArchived || this.KeyWob!.State == WobState.Archived;
+                        bool includeArchivedCircumstantially = this.IncludeArchived || this.KeyWob!.State == WobState.Archived;
 
                         foreach (WorkObject node in this.KeyWob.Items)
 						{
-                            if (includeArchivedCircumstancially || node.State == WobState.Available)
+                            if (includeArchivedCircumstantially || node.State == WobState.Available)
                                 fetchedItems.Add(new AssortmentItem(node, AssortmentItemStyle.Card));
                         }
                     }
@@ -1122,11 +1122,11 @@ namespace Pursuit.Core
                     {
                         fetchedItems.Add(new AssortmentItem(this.KeyWob!, AssortmentItemStyle.TitleCard));
 
-                        bool includeArchivedCircumstancially = this.IncludeArchived || this.KeyWob!.State == WobState.Archived;
+                        bool includeArchivedCircumstantially = this.IncludeArchived || this.KeyWob!.State == WobState.Archived;
 
                         foreach (WorkObject node in this.KeyWob.Items)
                         {
-                            if (includeArchivedCircumstancially || node.State == WobState.Available)
+                            if (includeArchivedCircumstantially || node.State == WobState.Available)
                                 fetchedItems.Add(new AssortmentItem(node, AssortmentItemStyle.Card));
                         }
                     }
@@ -1136,13 +1136,13 @@ namespace Pursuit.Core
                     {
                         fetchedItems.Add(new AssortmentItem(this.KeyWob!, AssortmentItemStyle.TitleCard));
 
-                        bool includeArchivedCircumstancially = this.IncludeArchived || this.KeyWob!.State == WobState.Archived;
+                        bool includeArchivedCircumstantially = this.IncludeArchived || this.KeyWob!.State == WobState.Archived;
 
                         foreach (WorkObject node in this.KeyWob.Items)
                         {
                             if (node.Type == WobType.Pursuit)
                             {
-                                if (includeArchivedCircumstancially || node.State == WobState.Available)
+                                if (includeArchivedCircumstantially || node.State == WobState.Available)
                                 {
                                     var section = node;
                                     var actionableNodes = new List<WorkObject>();
@@ -1153,7 +1153,7 @@ namespace Pursuit.Core
                                     {
                                         if (!this.IncludeActive || sectionWob.IsDeferred || sectionWob.State != WobState.Available)
                                             if (!this.IncludeDeferred || !sectionWob.IsDeferred || sectionWob.State != WobState.Available)
-                                                if (!(this.IncludeArchived || includeArchivedCircumstancially) || sectionWob.State != WobState.Archived)
+                                                if (!(this.IncludeArchived || includeArchivedCircumstantially) || sectionWob.State != WobState.Archived)
                                                     return false;
                                         return true;
                                     });
@@ -1168,7 +1168,7 @@ namespace Pursuit.Core
                             }
                             else
                             {
-                                if (includeArchivedCircumstancially || node.State == WobState.Available)
+                                if (includeArchivedCircumstantially || node.State == WobState.Available)
                                     fetchedItems.Add(new AssortmentItem(node, AssortmentItemStyle.Card));
                             }
                         }
@@ -1264,11 +1264,11 @@ namespace Pursuit.Core
 							if (n.IsDone || n.State != WobState.Available)
 								return false;
 
-							foreach (var planment in n.WorkPlan)
+							foreach (var planItem in n.WorkPlan)
 							{
-                                if (planment.IsReminderTimeSet && planment.ReminderTime <= MCalendar.Now)
+                                if (planItem.IsReminderTimeSet && planItem.ReminderTime <= MCalendar.Now)
 							    {
-                                    AssortmentItem nodeItem = new AssortmentItem(n, planment);
+                                    AssortmentItem nodeItem = new AssortmentItem(n, planItem);
 					                fetchedItems.Add(nodeItem);
 							    }
                         
