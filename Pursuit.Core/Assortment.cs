@@ -415,7 +415,7 @@ namespace Pursuit.Core
 			{
 				PlaceholderTimeSlot placeholderTimeSlot = (PlaceholderTimeSlot)targetObject!;
 
-				if (placeholderTimeSlot.Row == 0)
+				if (placeholderTimeSlot.Row == CalendarLayout.DueDateRowIndex)
 				{
                     if (draggedNode.DueDateItem == WobPlanItem.Null)
 					{
@@ -444,7 +444,7 @@ namespace Pursuit.Core
 							draggedNodeItem.WobPlanItem.SetTaskDateTimeDuration(
 								placeholderTimeSlot.Date,
 								placeholderTimeSlot.StartMinute,
-								placeholderTimeSlot.DurationMinutes != 0 ? placeholderTimeSlot.DurationMinutes : (placeholderTimeSlot.Row == 1 ? 0 : 60)); // If drops into basic item add task duration, if drops into big option, preserve it.
+								placeholderTimeSlot.DurationMinutes != 0 ? placeholderTimeSlot.DurationMinutes : (placeholderTimeSlot.Row == CalendarLayout.TaskTimeUnspecifiedRowIndex ? 0 : 60)); // If drops into basic item add task duration, if drops into big option, preserve it.
 						}
                     }
 				}
