@@ -1268,8 +1268,7 @@ namespace Pursuit.Core
 							{
                                 if (planItem.IsReminderTimeSet && planItem.ReminderTime <= MCalendar.Now)
 							    {
-                                    AssortmentItem nodeItem = new AssortmentItem(n, planItem);
-					                fetchedItems.Add(nodeItem);
+                                    fetchedItems.Add(new AssortmentItem(n, planItem));
 							    }
                         
                             }
@@ -1364,9 +1363,7 @@ namespace Pursuit.Core
 
 		public void GroupItems()
 		{
-			GroupType effectiveGroupType = this.EffectiveGroupType;
-
-			switch (effectiveGroupType)
+			switch (this.EffectiveGroupType)
 			{
 				case GroupType.None:
 				case GroupType.Default:
