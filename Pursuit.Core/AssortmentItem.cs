@@ -76,7 +76,7 @@ namespace Pursuit.Core
         public Boolean HighlightFlag { get { return Wob.IsHighlighted; } }
         public String CanvasHighlightsText { get { return Wob.CanvasHighlights; } }
         public Boolean HasCanvasHighlights { get { return Wob.CanvasHighlights != null && Wob.CanvasHighlights.Length > 0; } }
-        public Boolean HasNextDue { get { return Wob.CanHaveTaskTime() && (object)Wob.DueDateItem != (object)WobPlanItem.Null && !Wob.DueDateItem.IsDone; } }
+        public Boolean HasNextDue { get { return Wob.CanHaveTaskTime() && Wob.DueDateItem != WobPlanItem.Null && !Wob.DueDateItem.IsDone; } }
         public String NextDueText
         {
             get
@@ -105,9 +105,9 @@ namespace Pursuit.Core
         {
             get
             {
-                if ((object)Wob.NextTaskItem == (object)WobPlanItem.Null || ((object)this.WobPlanItem != (object)WobPlanItem.Null && (object)this.WobPlanItem == (object)Wob.NextTaskItem))
+                if (Wob.NextTaskItem == WobPlanItem.Null || (this.WobPlanItem != WobPlanItem.Null && this.WobPlanItem == Wob.NextTaskItem))
                 {
-                    if ((object)Wob.PlanPeriodItem == (object)WobPlanItem.Null || ((object)this.WobPlanItem != (object)WobPlanItem.Null && (object)this.WobPlanItem == (object)Wob.PlanPeriodItem))
+                    if (Wob.PlanPeriodItem == WobPlanItem.Null || (this.WobPlanItem != WobPlanItem.Null && this.WobPlanItem == Wob.PlanPeriodItem))
                     {
                         return "";
                     }
@@ -123,11 +123,11 @@ namespace Pursuit.Core
             }
         }
 
-        public Boolean HasWorkPlanItem { get { return (object)this.WobPlanItem != (object)WobPlanItem.Null; } }
+        public Boolean HasWorkPlanItem { get { return this.WobPlanItem != WobPlanItem.Null; } }
         public String PlanItemSymbol { get { return Pursuit.Core.Icon.GetSymbol(this.WobPlanItem.Type == WorkPlanItemType.TaskTime ? IconID.WorkPlanTaskTime : IconID.WorkPlanDueDate); } }
-        public Boolean IsTaskTimeDone { get { return (object)this.WobPlanItem != (object)WobPlanItem.Null && this.WobPlanItem.IsDone; } set { } }
-        public Boolean IsTaskTimeMissed { get { return (object)this.WobPlanItem != (object)WobPlanItem.Null && this.WobPlanItem.IsInactive && !this.WobPlanItem.IsDone; } }
-        public Boolean IsTaskTimeDeleted { get { return (object)this.WobPlanItem != (object)WobPlanItem.Null && this.WobPlanItem.State == WorkPlanItemState.Deleted; } }
+        public Boolean IsTaskTimeDone { get { return this.WobPlanItem != WobPlanItem.Null && this.WobPlanItem.IsDone; } set { } }
+        public Boolean IsTaskTimeMissed { get { return this.WobPlanItem != WobPlanItem.Null && this.WobPlanItem.IsInactive && !this.WobPlanItem.IsDone; } }
+        public Boolean IsTaskTimeDeleted { get { return this.WobPlanItem != WobPlanItem.Null && this.WobPlanItem.State == WorkPlanItemState.Deleted; } }
         public JournalItemEffectiveness JournalItemEffectiveness { get { return this.WobPlanItem.JournalEntryEffectiveness; } }
         public String JournalEntryEffectiveness
         {
@@ -231,12 +231,12 @@ namespace Pursuit.Core
         {
             get
             {
-                if ((object)Wob.NextTaskItem == (object)WobPlanItem.Null ||
-                    ((object)this.WobPlanItem != (object)WobPlanItem.Null && (object)this.WobPlanItem == (object)Wob.NextTaskItem))
+                if (Wob.NextTaskItem == WobPlanItem.Null ||
+                    (this.WobPlanItem != WobPlanItem.Null && this.WobPlanItem == Wob.NextTaskItem))
                 {
                     if (!Wob.IsDone)
                     {
-                        if ((object)Wob.PlanPeriodItem == (object)WobPlanItem.Null)
+                        if (Wob.PlanPeriodItem == WobPlanItem.Null)
                         {
                             return (Wob.IsDeferred ? AssortmentItem.DeferredIconBitmap : (Wob.IsActionable ? AssortmentItem.QueuedIconBitmap : null));
                         }
