@@ -157,16 +157,16 @@ namespace Pursuit.Core
         public Int64 GroupSortOrder6 { get; set; } = Int32.MinValue;
         public Int64 GroupSortOrder7 { get; set; } = Int32.MinValue;
 
-        public AssortmentItem(WorkObject n, AssortmentItemStyle style = AssortmentItemStyle.Card)
+        public AssortmentItem(WorkObject wob, AssortmentItemStyle style = AssortmentItemStyle.Card)
         {
-            Wob = n;
+            Wob = wob;
             Style = style;
             WobPlanItem = WobPlanItem.Null;
         }
-        public AssortmentItem(WorkObject n, WobPlanItem e)
+        public AssortmentItem(WorkObject wob, WobPlanItem wobPlanItem)
         {
-            Wob = n;
-            WobPlanItem = e ?? WobPlanItem.Null;
+            Wob = wob;
+            WobPlanItem = wobPlanItem ?? WobPlanItem.Null;
         }
 
         public override string ToString()
