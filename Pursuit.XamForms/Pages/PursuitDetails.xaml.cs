@@ -27,7 +27,7 @@ namespace Pursuit.XamForms.Pages
             InitializeComponent();
 
             StatusPicker.ItemsSource = WobTypes.GetStatusStringValues(WobType.Pursuit);
-            CanvasEditor.OnCompleted = CavasEditor_Completed;
+            CanvasEditor.OnCompleted = CanvasEditor_Completed;
         }
 
         public void StartNewWob()
@@ -167,7 +167,7 @@ namespace Pursuit.XamForms.Pages
             UpdateView();
         }
 
-        void CavasEditor_Completed()
+        void CanvasEditor_Completed()
         {
             if (IgnoreUIEvents)
             {

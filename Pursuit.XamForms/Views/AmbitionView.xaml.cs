@@ -29,7 +29,7 @@ namespace Pursuit.XamForms.Views
             InitializeComponent();
 
             StatusPicker.ItemsSource = WobTypes.GetStatusStringValues(WobType.Ambition);
-            CanvasEditor.OnCompleted = CavasEditor_Completed;
+            CanvasEditor.OnCompleted = CanvasEditor_Completed;
         }
 
         public void StartNewWob()
@@ -253,7 +253,7 @@ namespace Pursuit.XamForms.Views
             UpdateView();
         }
 
-        void CavasEditor_Completed()
+        void CanvasEditor_Completed()
         {
             if (IgnoreUIEvents)
             {

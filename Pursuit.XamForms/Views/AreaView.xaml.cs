@@ -18,7 +18,7 @@ namespace Pursuit.XamForms.Views
         {
             InitializeComponent();
 
-            CanvasEditor.OnCompleted = new WobCanvasEditorChangedEventHandler(CavasEditor_Completed);
+            CanvasEditor.OnCompleted = new WobCanvasEditorChangedEventHandler(CanvasEditor_Completed);
         }
 
         // Create a new WOB
@@ -84,7 +84,7 @@ namespace Pursuit.XamForms.Views
             UpdateView();
         }
 
-        private void CavasEditor_Completed()
+        private void CanvasEditor_Completed()
         {
             FlushView();
             UpdateView();

@@ -26,7 +26,7 @@ namespace Pursuit.XamForms.Views
         public CardView()
         { 
             InitializeComponent();
-            CanvasEditor.OnCompleted = CavasEditor_Completed;
+            CanvasEditor.OnCompleted = CanvasEditor_Completed;
         }
 
         public void New(WorkObject defaultContainerWob)
@@ -116,7 +116,7 @@ namespace Pursuit.XamForms.Views
             UpdateView();
         }
 
-        private void CavasEditor_Completed()
+        private void CanvasEditor_Completed()
         {
             string firstline = CanvasEditor.GetFirstLine();
             if (Wob.Title != firstline)

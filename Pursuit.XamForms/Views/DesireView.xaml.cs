@@ -22,7 +22,7 @@ namespace Pursuit.XamForms.Views
         public DesireView()
         {
             InitializeComponent();
-            CanvasEditor.OnCompleted = CavasEditor_Completed;
+            CanvasEditor.OnCompleted = CanvasEditor_Completed;
             DesireLabel.Text = Core.WobTypes.GetLabelForType(Core.WobType.Desire);
         }
 
@@ -117,7 +117,7 @@ namespace Pursuit.XamForms.Views
             UpdateView();
         }
 
-        private void CavasEditor_Completed()
+        private void CanvasEditor_Completed()
         {
             FlushView();
             UpdateView();
