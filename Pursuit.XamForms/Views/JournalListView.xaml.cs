@@ -74,7 +74,7 @@ namespace Pursuit.XamForms.Views
         void JournalEntryEffectivenessButton_Clicked(AssortmentItem journalAssortmentItem)
         {
             JournalItemEffectiveness curEffectiveness = journalAssortmentItem.WobPlanItem == WobPlanItem.NullJournalEntry ? JournalItemEffectiveness.NoEntry :
-                 ((WobPlan)journalAssortmentItem.Wob).GetJournalEntry(journalAssortmentItem.WobPlanItem);
+                 journalAssortmentItem.Wob.GetJournalEntry(journalAssortmentItem.WobPlanItem);
 
             JournalItemEffectiveness newEffectiveness;
             switch (curEffectiveness)
@@ -99,11 +99,11 @@ namespace Pursuit.XamForms.Views
             if (journalAssortmentItem.WobPlanItem == WobPlanItem.NullJournalEntry)
             {
                 // The New Entry case
-                ((WobPlan)journalAssortmentItem.Wob).SetJournalEntry(Assortment.UserPeriodStartDate, newEffectiveness);
+                journalAssortmentItem.Wob.SetJournalEntry(Assortment.UserPeriodStartDate, newEffectiveness);
             }
             else
             {
-                ((WobPlan)journalAssortmentItem.Wob).SetJournalEntry(journalAssortmentItem.WobPlanItem, newEffectiveness);
+                journalAssortmentItem.Wob.SetJournalEntry(journalAssortmentItem.WobPlanItem, newEffectiveness);
             }
             journalAssortmentItem.Wob.SaveChanges(true);
 
@@ -155,7 +155,7 @@ namespace Pursuit.XamForms.Views
                     grp.Add(item);
 
                     // Set effectivess color
-                    var curEffectiveness = ((WobPlan)item.Wob).GetJournalEntry(item.WobPlanItem);
+                    var curEffectiveness = item.Wob.GetJournalEntry(item.WobPlanItem);
                     switch (curEffectiveness)
                     {
                         case JournalItemEffectiveness.NoEntry:

@@ -160,12 +160,12 @@ namespace Pursuit.XamForms.Views
                         lastWob = assortmentItem.Wob;
                         gridRowNo++;
                         ReviewGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-                        Label targetTitleLabel = new Label() { Text = ((WobCanvas)assortmentItem.Wob).Title, FontSize = targetGridFontSize, BackgroundColor = targetBackgroundColor };
+                        Label targetTitleLabel = new Label() { Text = assortmentItem.Wob.Title, FontSize = targetGridFontSize, BackgroundColor = targetBackgroundColor };
                         ReviewGrid.Children.Add(targetTitleLabel, 0, gridRowNo);
 
                         Label targetPlanDateLabel = new Label()
                         {
-                            Text = ((WobPlan)assortmentItem.Wob).HasPlanPeriod ? ((WobPlan)assortmentItem.Wob).PlanPeriodItem.PlanEndDate.Value.ToStringUserFriendlyShort() : "",
+                            Text = assortmentItem.Wob.HasPlanPeriod ? assortmentItem.Wob.PlanPeriodItem.PlanEndDate.Value.ToStringUserFriendlyShort() : "",
                             FontSize = targetGridFontSize,
                             BackgroundColor = targetBackgroundColor,
                             HorizontalTextAlignment = TextAlignment.Center,
