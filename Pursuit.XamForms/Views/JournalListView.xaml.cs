@@ -121,9 +121,9 @@ namespace Pursuit.XamForms.Views
                 return;
             }
 
-            // Regenerating the list on each Assortment LayoutVersion change ensures good correspondence with user action 
-            int curAssortmentLayoutVersion = Assortment.ChangeVersion;
-            if (curAssortmentLayoutVersion == AssortmentLastChangeVersion)
+            // Regenerating the list on each Assortment ChangeVersion change ensures good correspondence with user action 
+            int curAssortmentChangeVersion = Assortment.ChangeVersion;
+            if (curAssortmentChangeVersion == AssortmentLastChangeVersion)
             {
                 // no view refresh needed
                 return;
