@@ -15,7 +15,7 @@ namespace Pursuit.XamForms
         {
             InitializeComponent();
 
-            if (Device.RuntimePlatform == "macOS")
+            if (Device.RuntimePlatform == Device.macOS)
                 MainPage = new AppTabNav();
             else
                 MainPage = new AppShell();

@@ -40,7 +40,7 @@ namespace Pursuit.XamForms
 
         internal void NotifySyncStatus()
         {
-            if (Device.RuntimePlatform == "macOS")
+            if (Device.RuntimePlatform == Device.macOS)
                 ((AppTabNav)MainPage).NotifySyncStatus();
             else
                 ((AppShell)MainPage).NotifySyncStatus();
